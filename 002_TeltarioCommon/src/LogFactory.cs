@@ -1,0 +1,14 @@
+using log4net;
+
+namespace Teltario.Common
+{
+    public class LogFactory
+    {
+        public static LogHelper GetLogger(System.Type type)
+        {
+            // The logger is named after the type, so log4net configuration can filter per class.
+            ILog log = LogManager.GetLogger(type);
+            return new LogHelper(log);
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System;
+
+namespace Mivatia.AnalyzIRFileSDK
+{
+    /// <summary>
+    /// Parses absolute temperatures; a number with no suffix uses
+    /// TemperatureFormatInfo.CurrentInfo.Unit.
+    /// </summary>
+    static class TemperatureParse
+    {
+        const string CELSIUR_UNIT_STR = "℃";
+        const string KELVIN_UNIT_STR = "K";
+        /// <summary>
+        /// The plain letter "F" is accepted, but Format writes "℉", so formatted Fahrenheit text
+        /// does not match this suffix.
+        /// </summary>
+        const string FAHRENHEIT_UNIT_STR = "F";
+
+        internal static bool TryParse(string text, out Temperature value, out TemperatureUnit unit)
+        {
+            value = new Temperature();
+            unit = TemperatureFormatInfo.CurrentInfo.Unit;
+            if (text.EndsWith(CELSIUR_UNIT_STR))
+            {
+                text = text.Substring(0, text.Length - CELSIUR_UNIT_STR.Length);
+                unit = TemperatureUnit.Celsiur;
+            }
+            else if (text.EndsWith(FAHRENHEIT_UNIT_STR))
+            {
+                text = text.Substring(0, text.Length - FAHRENHEIT_UNIT_STR.Length);
+                unit = TemperatureUnit.Fahrenheit;
+            }
+            else if (text.EndsWith(KELVIN_UNIT_STR))
+            {
+                text = text.Substring(0, text.Length - KELVIN_UNIT_STR.Length);
+                unit = TemperatureUnit.Kelvin;
+            }
+
+            float numValue = 0;
+            // Parsing uses the current culture. On failure, value is the default, which is 0 K.
+            if (Single.TryParse(text, out numValue))
+            {
+                value = new Temperature(numValue,unit);
+                return true;
+            }
+            return false;
+        }
+    }
+}
