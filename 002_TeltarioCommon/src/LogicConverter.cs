@@ -12,17 +12,6 @@ using System.Windows.Data;
 namespace Teltario.Common
 {
     /// <summary>
-    /// 逻辑操作的枚举
-    /// </summary>
-    public enum LogicOperation
-    {
-        None,
-        Not,
-        And,
-        Or
-    }
-
-    /// <summary>
     /// 逻辑操作转换，用于布尔和可见性的值的反转和组合
     /// </summary>
     public class LogicConverter<T> : IValueConverter, IMultiValueConverter
