@@ -31,27 +31,27 @@ namespace Mivatia.AnalyzIRFileSDK
             return new AnalyzeIRImageSDK();
         }
 
-        public FileType IsValidFile(string fileName)
+        public Teltario.ThermalImageFile.FileType IsValidFile(string fileName)
         {
             return PeekFileType(fileName);
         }
 
         // Return fileType
-        private FileType PeekFileType(string fileName)
+        private Teltario.ThermalImageFile.FileType PeekFileType(string fileName)
         {
             // A file is reported as JPG only if it opens; any exception counts as not valid.
-            FileType fileType = FileType.FILE_TYPE_NONE;
+            Teltario.ThermalImageFile.FileType fileType = Teltario.ThermalImageFile.FileType.FILE_TYPE_NONE;
             JPGIRFileSDK viewModel = new JPGIRFileSDK(MivatiaFileCreateMode.LUT);
             try
             {
                 if (viewModel.Open(fileName, FileMode.Open))
-                    fileType = FileType.FILE_TYPE_JPG;
+                    fileType = Teltario.ThermalImageFile.FileType.FILE_TYPE_JPG;
                 else
-                    fileType = FileType.FILE_TYPE_NONE;
+                    fileType = Teltario.ThermalImageFile.FileType.FILE_TYPE_NONE;
             }
             catch
             {
-                fileType = FileType.FILE_TYPE_NONE;
+                fileType = Teltario.ThermalImageFile.FileType.FILE_TYPE_NONE;
             }
             finally
             {

@@ -1,0 +1,4 @@
+namespace Teltario.ThermalImageFile
+{
+    public delegate void DeltaEventHandler(object sender, DeltaEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Teltario.ThermalImageFile
+{
+    public delegate void MarkerEventHandler(object sender, MarkerEventArgs e);
+}

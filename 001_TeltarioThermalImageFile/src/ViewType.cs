@@ -1,0 +1,26 @@
+namespace Teltario.ThermalImageFile
+{
+    /// <summary>
+    /// How the thermal image is shown over the visual one. The frame renderer spells the same
+    /// views differently and reads them from the file under the same conditions, so IRImage is
+    /// VisualOnly, PictureInPictureTransparency is Fusion and PictureInPictureThreshold is Isotherm.
+    /// </summary>
+    public enum ViewType
+    {
+        /// <summary>
+        /// No blending.
+        /// </summary>
+        VisualOnly = 1,
+        /// <summary>
+        /// Thermal blended over the visual image with ViewInfo.Alpha.
+        /// </summary>
+        Fusion = 2,
+        /// <summary>
+        /// Only thermal pixels between ViewInfo.Min and ViewInfo.Max over the visual image.
+        /// </summary>
+        Isotherm = 3,
+        IRImage = VisualOnly,
+        PictureInPictureTransparency = Fusion,
+        PictureInPictureThreshold = Isotherm
+    }
+}
