@@ -1387,6 +1387,7 @@ namespace Mivatia.AnalyzIRFileSDK
             // The visual image is stored as BMP here, whereas rotate and mirror store it as JPEG.
             value.Save(stream, ImageFormat.Bmp);
             _file.SetDCImage(stream);
+            _visualImageCache = null;
             IsModified = true;
 
             return true;
@@ -2062,6 +2063,8 @@ namespace Mivatia.AnalyzIRFileSDK
             }
 
             _file.SetName(fileName);
+            // The new file has to be written even when nothing was changed.
+            this.IsModified = true;
             return this.SaveThermalFile(_file);
         }
 
@@ -2151,9 +2154,10 @@ namespace Mivatia.AnalyzIRFileSDK
             try
             {
                 // The frame is indexed [X, Y]. Any out-of-range point or table index is caught and
-                // reported as 0, so callers cannot tell zero apart from an invalid point.
+                // reported as 0, so callers cannot tell zero apart from an invalid point. Local
+                // parameters get their own table, as for markers.
                 ushort num = integerValues[point.X, point.Y];
-                temperature = this.LUT[num];
+                temperature = (thermalParams.LocalParams ? LUTHelper.GetLUT(_file, thermalParams) : this.LUT)[num];
             }
             catch
             {
@@ -2165,12 +2169,43 @@ namespace Mivatia.AnalyzIRFileSDK
 
         public float[] GetValues(Rectangle value)
         {
-            return new float[] { };
+            LocalThermalParams thermalParams = new LocalThermalParams();
+            thermalParams.LocalParams = false;
+
+            return this.GetValues(value, thermalParams);
         }
 
+        /// <summary>
+        /// Temperatures of the rectangle row by row (index y * Width + x), read as GetValueAt
+        /// reads a point: points outside the frame give 0.
+        /// </summary>
         public float[] GetValues(Rectangle rectangle, LocalThermalParams thermalParams)
         {
-            return new float[] { };
+            if (_file == null || rectangle.Width <= 0 || rectangle.Height <= 0)
+            {
+                return new float[] { };
+            }
+
+            ushort[,] integerValues;
+            DateTime time;
+            _file.GetFrame(out integerValues, out time);
+
+            float[] lut = thermalParams.LocalParams ? LUTHelper.GetLUT(_file, thermalParams) : this.LUT;
+            float[] temperatures = new float[rectangle.Width * rectangle.Height];
+            for (int y = 0; y < rectangle.Height; ++y)
+            {
+                for (int x = 0; x < rectangle.Width; ++x)
+                {
+                    int px = rectangle.X + x;
+                    int py = rectangle.Y + y;
+                    if (integerValues != null && px >= 0 && py >= 0 && px < integerValues.GetLength(0) && py < integerValues.GetLength(1))
+                    {
+                        temperatures[y * rectangle.Width + x] = lut[integerValues[px, py]];
+                    }
+                }
+            }
+
+            return temperatures;
         }
 
         public void Rotate(RotateType rotation)
@@ -2281,6 +2316,16 @@ namespace Mivatia.AnalyzIRFileSDK
             }
 
             _file.RemoveMarker(name);
+            // Deltas measuring the removed marker go with it; HandleMarkerRemovedEvent then drops
+            // them from Deltas.
+            foreach (MivatiaMarker mk in _file.GetMarkerList())
+            {
+                MivatiaDeltaMarker deltaMarker = mk as MivatiaDeltaMarker;
+                if (deltaMarker != null && (deltaMarker.Marker1Name == name || deltaMarker.Marker2Name == name))
+                {
+                    _file.RemoveMarker(deltaMarker.Name);
+                }
+            }
             TempManager.MarkerRemoved(name);
             this._markerChanged = true;
             this.IsModified = true;
@@ -2784,8 +2829,8 @@ namespace Mivatia.AnalyzIRFileSDK
                 {
                     continue;
                 }
-                this.Deltas.RemoveAt(i);
-                this.DoDeltaRemoved(delta);
+                // RemoveAt raises DeltaRemoved; the next delta moves into slot i.
+                this.Deltas.RemoveAt(i--);
             }
 
             this.DoMarkerRemoved(marker);
@@ -2806,8 +2851,11 @@ namespace Mivatia.AnalyzIRFileSDK
                 DeltaParams deltaParams = delta.DeltaParams;
                 if (string.Equals(deltaParams.SrcName, oldName) || string.Equals(deltaParams.DestName, oldName))
                 {
-                    (delta as Delta).Sync();
-                    this.DoDeltaChanged(delta);
+                    // The delta follows the renamed marker; the setter writes the file, syncs and
+                    // raises DeltaChanged.
+                    deltaParams.SrcName = string.Equals(deltaParams.SrcName, oldName) ? marker.Name : deltaParams.SrcName;
+                    deltaParams.DestName = string.Equals(deltaParams.DestName, oldName) ? marker.Name : deltaParams.DestName;
+                    delta.DeltaParams = deltaParams;
                 }
             }
 
@@ -2968,6 +3016,7 @@ namespace Mivatia.AnalyzIRFileSDK
 
                 // 创建 Delta 对象
                 Delta delta = new Delta(this, ow.Name, deltaParams);
+                delta.Sync();
 
                 deltaCollection.Add(delta);
             }
@@ -3167,8 +3216,9 @@ namespace Mivatia.AnalyzIRFileSDK
             // before any marker is synced.
             TempManager.InitObjects(_file, markerInfo, LUT);
 
-            // 需重新计算 global 参数
-            TempManager.Get(Markers[0].Name).UpdateNumbers(_file, LUT);
+            // 需重新计算 global 参数 (a 90 or 270 degree turn swaps the whole-frame rectangle)
+            TempManager.AddGlobalMarker(new MivatiaRectangleMarker(Markers[0].Name, false, _file.Emissivity,
+                new Rectangle(0, 0, _file.Width, _file.Height)), _file, LUT);
             
             (this.Markers[0] as AnalyzeIRImageSDK.Marker).Sync();
 
@@ -3476,11 +3526,10 @@ namespace Mivatia.AnalyzIRFileSDK
 
             // 指定温度
             float wt = 0;
-            // The fixed-temperature name is stored as an empty SrcName, and the fixed value is
+            // A fixed-temperature side keeps the name FIXED_TEMP_NAME, and the fixed value is
             // taken from the delta's Temperature field.
             if (del.Marker1Name == FIXED_TEMP_NAME)
             {
-                deltaParams.SrcName = string.Empty;
                 wt = del.Temperature;
             }
             else
@@ -3529,7 +3578,6 @@ namespace Mivatia.AnalyzIRFileSDK
             wt = 0;
             if (del.Marker2Name == FIXED_TEMP_NAME)
             {
-                deltaParams.DestName = string.Empty;
                 wt = del.Temperature;
             }
             else
@@ -3723,7 +3771,7 @@ namespace Mivatia.AnalyzIRFileSDK
                     MivatiaDeltaMarker norvavanDeltaMarker = new MivatiaDeltaMarker(delta.Name, MivatiaDeltaMarkerType.Marker,
                         delta.DeltaParams.SrcName, srcType,
                         delta.DeltaParams.DestName, destType,
-                        delta.Value, deltaMarker.Point);
+                        GetDeltaChunkTemperature(delta), deltaMarker.Point);
 
                     norvavanMarkerList.Add(norvavanDeltaMarker);
                 }
@@ -3742,6 +3790,21 @@ namespace Mivatia.AnalyzIRFileSDK
             this.IsModified = false;
 
             return true;
+        }
+
+        /// <summary>
+        /// The delta chunk's Temperature is read back as the fixed ("TRef") side's temperature, so
+        /// that side's value is stored there; a delta between two markers stores its value.
+        /// </summary>
+        private static float GetDeltaChunkTemperature(IDelta delta)
+        {
+            DeltaParams deltaParams = delta.DeltaParams;
+            if (deltaParams.SrcName == FIXED_TEMP_NAME)
+            {
+                return deltaParams.SrcTemp;
+            }
+
+            return deltaParams.DestName == FIXED_TEMP_NAME ? deltaParams.DestTemp : delta.Value;
         }
 
         private static MivatiaTemperatureType ToTemperatureType(ValueType valueType)
@@ -3842,10 +3905,9 @@ namespace Mivatia.AnalyzIRFileSDK
 
             ushort IntValue = values[w, h];
             var floatValue = lut[IntValue];
-            var temperature = new Temperature(floatValue, TemperatureUnit.Celsiur);
-            // The range check is inclusive at both ends. A pixel exactly at Min or Max stays
-            // opaque.
-            if (temperature.CurrentValue <= maxTemp && temperature.CurrentValue >= minTemp)
+            // The range check is inclusive at both ends, in kelvin like the thresholds. A pixel
+            // exactly at Min or Max stays opaque.
+            if (floatValue <= maxTemp && floatValue >= minTemp)
             {
                 returnValue = false;
             }
@@ -3866,6 +3928,7 @@ namespace Mivatia.AnalyzIRFileSDK
                 {
                     IRFileSDK.MarkerChunk norvavanChunk = null;
                     norvavanChunk = this._file.GetInfoChunk()[i];
+                    norvavanChunk.IndependentEmissivity = marker.ThermalParams.LocalParams;
                     switch (marker.Type)
                     {
                         case MarkerType.Spot:
@@ -3909,23 +3972,23 @@ namespace Mivatia.AnalyzIRFileSDK
             switch (marker.Type)
             {
                 case MarkerType.Spot:
-                    chunk = new IRFileSDK.SpotMarkerChunk(marker.Name, false, marker.ThermalParams.Emissivity, (marker as MarkerSpot).Point);
+                    chunk = new IRFileSDK.SpotMarkerChunk(marker.Name, marker.ThermalParams.LocalParams, marker.ThermalParams.Emissivity, (marker as MarkerSpot).Point);
                     break;
 
                 case MarkerType.Rectangle:
-                    chunk = new IRFileSDK.RectangleMarkerChunk(marker.Name, false, marker.ThermalParams.Emissivity, (marker as MarkerRectangle).Rectangle);
+                    chunk = new IRFileSDK.RectangleMarkerChunk(marker.Name, marker.ThermalParams.LocalParams, marker.ThermalParams.Emissivity, (marker as MarkerRectangle).Rectangle);
                     break;
 
                 case MarkerType.Ellipse:
-                    chunk = new IRFileSDK.EllipseMarkerChunk(marker.Name, false, marker.ThermalParams.Emissivity, (marker as MarkerEllipse).Rectangle);
+                    chunk = new IRFileSDK.EllipseMarkerChunk(marker.Name, marker.ThermalParams.LocalParams, marker.ThermalParams.Emissivity, (marker as MarkerEllipse).Rectangle);
                     break;
 
                 case MarkerType.Polyline:
-                    chunk = new IRFileSDK.PolylineMarkerChunk(marker.Name, false, marker.ThermalParams.Emissivity, (marker as MarkerPolyline).Points);
+                    chunk = new IRFileSDK.PolylineMarkerChunk(marker.Name, marker.ThermalParams.LocalParams, marker.ThermalParams.Emissivity, (marker as MarkerPolyline).Points);
                     break;
 
                 case MarkerType.Polygon:
-                    chunk = new IRFileSDK.PolygonMarkerChunk(marker.Name, false, marker.ThermalParams.Emissivity, (marker as MarkerPolygon).Points);
+                    chunk = new IRFileSDK.PolygonMarkerChunk(marker.Name, marker.ThermalParams.LocalParams, marker.ThermalParams.Emissivity, (marker as MarkerPolygon).Points);
                     break;
             }
 
@@ -3961,7 +4024,7 @@ namespace Mivatia.AnalyzIRFileSDK
                             deltaChunk.Marker1TemperatureType = MivatiaTemperatureType.None;
                             break;
                     }
-                    deltaChunk.Temperature = marker.Value;
+                    deltaChunk.Temperature = GetDeltaChunkTemperature(marker);
                     deltaChunk.Marker2Name = marker.DeltaParams.DestName;
                     switch (marker.DeltaParams.DestValueType)
                     {
@@ -4023,7 +4086,7 @@ namespace Mivatia.AnalyzIRFileSDK
                     temperatureType = MivatiaTemperatureType.Min;
                     break;
             }
-            float measuredValue = marker.Value;
+            float measuredValue = GetDeltaChunkTemperature(marker);
 
             IRFileSDK.DeltaMarkerChunk item = new IRFileSDK.DeltaMarkerChunk(name, type, marker1Name, valueType, marker2Name, temperatureType, measuredValue, new Point());
             this._file.GetInfoChunk().Add(item);

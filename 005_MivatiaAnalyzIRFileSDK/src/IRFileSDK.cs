@@ -12,8 +12,6 @@ namespace Mivatia.AnalyzIRFileSDK
     using System.IO.Compression;
     using System.Security.Cryptography.X509Certificates;
 
-    using Teltario.IRFileSDK;
-
     public abstract class IRFileSDK : LogicChunk, IDisposable
     {
         public const string IRF04CC = "IRF0";
@@ -1040,6 +1038,9 @@ namespace Mivatia.AnalyzIRFileSDK
         {
             ELUTChunk.LUT = lut.Clone() as float[];
             ELUTChunk.RadiationType = radiationType;
+            // IRS files keep the type in the header too, and UpdateLUT reads it from there.
+            RadiationType = radiationType;
+            UpdateLUT();
         }
 
         public List<MivatiaMarker> GetMarkerList()
@@ -1336,6 +1337,8 @@ namespace Mivatia.AnalyzIRFileSDK
         public void SetName(string fileName)
         {
             Name = fileName;
+            // The file under the new name has not been written yet.
+            Modified = true;
         }
 
         public int GetRadiationType()
@@ -2936,7 +2939,10 @@ namespace Mivatia.AnalyzIRFileSDK
             {
                 ToID = DW_ELUT;
 
-                if (Owner.FileMode == FileMode.Create || Owner.UpgradeFileVersion == true)
+                // A changed LUT of an opened file is written in place when its layout is the
+                // current one.
+                if (Owner.FileMode == FileMode.Create || Owner.UpgradeFileVersion == true
+                    || (!IsSynchronized && FromVersion == VERSION))
                 {
                     ToVersion = VERSION;
                     ToSize = 4*LUT_SIZE +4;

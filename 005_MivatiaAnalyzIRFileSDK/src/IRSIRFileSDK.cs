@@ -63,12 +63,24 @@ namespace Mivatia.AnalyzIRFileSDK
                 this.Writer.BaseStream == null ||
                 this.Writer.BaseStream.CanWrite == false)
             {
-                // OpenOrCreate keeps the existing bytes, so writes overwrite in place and never
-                // truncate a longer file.
+                // OpenOrCreate keeps the existing bytes, so writes overwrite in place; Flush cuts
+                // off what lies after the RIFF end.
                 this.Writer = new IRBinaryWriter(File.Open(this.Name, FileMode.OpenOrCreate,
                         FileAccess.ReadWrite), this);
             }
             return this.Writer;
+        }
+
+        /// <summary>
+        /// The file ends where the RIFF chunk ends, so a longer old file leaves no bytes behind.
+        /// </summary>
+        public override void Flush()
+        {
+            lock (this.FileLock)
+            {
+                base.Flush();
+                this.GetWriter().BaseStream.SetLength(this.ToOffset + BinaryChunk.GetHeaderSize(this.ToVersion) + this.ToSize);
+            }
         }
         #endregion
     }

@@ -425,15 +425,15 @@ namespace Mivatia.AnalyzIRFileSDK
             }
 
             /// <summary>
-            /// Writes all segments back to back to Name after the order check. OpenOrCreate does
-            /// not truncate, so a longer existing file keeps its trailing bytes.
+            /// Writes all segments back to back to Name after the order check, replacing any
+            /// existing file.
             /// </summary>
             public void Flush()
             {
                 ConsistencyValidation();
 
                 using (BinaryWriter writer = new BinaryWriter(
-                                                new FileStream(Name, FileMode.OpenOrCreate, FileAccess.Write)))
+                                                new FileStream(Name, FileMode.Create, FileAccess.Write)))
                 {
                     for (int i = 0; i < Segments.Count; i++)
                     {

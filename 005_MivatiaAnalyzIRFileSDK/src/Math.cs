@@ -178,5 +178,57 @@ namespace Mivatia.AnalyzIRFileSDK
             return System.Math.Abs(x - y) < Epsilon;
         }
 
+        // This class hides System.Math in the whole namespace, so the System.Math members that
+        // the files call are passed through here.
+        public static int Abs(int value)
+        {
+            return System.Math.Abs(value);
+        }
+
+        public static float Abs(float value)
+        {
+            return System.Math.Abs(value);
+        }
+
+        public static double Abs(double value)
+        {
+            return System.Math.Abs(value);
+        }
+
+        public static long Min(long val1, long val2)
+        {
+            return System.Math.Min(val1, val2);
+        }
+
+        public static double Round(double a)
+        {
+            return System.Math.Round(a);
+        }
+
+        public static double Pow(double x, double y)
+        {
+            return System.Math.Pow(x, y);
+        }
+
+        public static double Sqrt(double d)
+        {
+            return System.Math.Sqrt(d);
+        }
+
+        public static double Floor(double d)
+        {
+            return System.Math.Floor(d);
+        }
+
+        public static double Ceiling(double a)
+        {
+            return System.Math.Ceiling(a);
+        }
+
+        public static double Log10(double d)
+        {
+            return System.Math.Log10(d);
+        }
+
     }
 }

@@ -1,4 +1,5 @@
 using System.Drawing;
+using Teltario.ThermalImageFile;
 
 namespace Mivatia.AnalyzIRFileSDK
 {

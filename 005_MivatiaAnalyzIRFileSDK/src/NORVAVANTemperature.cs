@@ -262,9 +262,9 @@ namespace Mivatia.AnalyzIRFileSDK
 
         public static bool operator ==(NORVAVANTemperature t1, NORVAVANTemperature t2)
         {
-            // Math.Equals here is object.Equals on boxed floats. The test is exact with no
-            // tolerance, and two NaN values compare equal, unlike the float == operator. A value
-            // converted through another unit can be off by one rounding step and compare unequal.
+            // Math.Equals here is the Math.cs compare with an absolute tolerance of 1e-6, so near
+            // 300 K it is exact in practice, and NaN compares unequal. A value converted through
+            // another unit can be off by one rounding step and compare unequal.
             return Math.Equals(t1.Kelvin, t2.Kelvin);
         }
 

@@ -1205,7 +1205,7 @@ namespace Mivatia.AnalyzIRFileSDK
                 x = (int)Math.Round(realX);
                 y = (int)Math.Round(realY);
                 // Each rounded position is checked against the frame before the array is read.
-                if (x > 0 && x < cameraWidth && y > 0 && y < cameraHeight)
+                if (x >= 0 && x < cameraWidth && y >= 0 && y < cameraHeight)
                 {
                     if (_Values != null)
                     {
@@ -1306,7 +1306,7 @@ namespace Mivatia.AnalyzIRFileSDK
             {
                 x = (int)Math.Round(realX);
                 y = (int)Math.Round(realY);
-                if (x > 0 && x < cameraWidth && y > 0 && y < cameraHeight)
+                if (x >= 0 && x < cameraWidth && y >= 0 && y < cameraHeight)
                 {
                     if (_Values != null && !(_Values[x, y] == 0 && ignoreZero))
                     {

@@ -205,9 +205,10 @@ namespace Mivatia.AnalyzIRFileSDK
                 {
                     var tc = _items[oldName];
                     _items.Remove(oldName);
-                    // Add throws if newName is already used; the object's Owner keeps its own
-                    // name.
+                    // Add throws if newName is already used. The object's Owner takes the new name
+                    // too, since the other methods look objects up by Owner.Name.
                     _items.Add(newName, tc);
+                    tc.Owner.Name = newName;
                 }
             }
         }
@@ -249,6 +250,9 @@ namespace Mivatia.AnalyzIRFileSDK
                 tData.SrcValueType = Teltario.ThermalImageFile.ValueType.VT_MIN;
                 srcTemp = MarkerTO.Min;
             }
+            // A fixed-temperature side takes the temperature stored in the delta.
+            if (deltaMarker.Marker1Name == MivatiaCommons.FIXED_TEMP_NAME)
+                srcTemp = deltaMarker.Temperature;
             tData.SrcTemp = srcTemp;
 
             tData.DestName = deltaMarker.Marker2Name;
@@ -270,6 +274,8 @@ namespace Mivatia.AnalyzIRFileSDK
                 tData.DestValueType = Teltario.ThermalImageFile.ValueType.VT_MIN;
                 destTemp = Marker2TO.Min;
             }
+            if (deltaMarker.Marker2Name == MivatiaCommons.FIXED_TEMP_NAME)
+                destTemp = deltaMarker.Temperature;
             tData.DestTemp = destTemp;
 
             return tData;

@@ -28,7 +28,7 @@ namespace Mivatia.AnalyzIRFileSDK
 			{
 				return _Name;
 			}
-			private set
+			internal set
 			{
 				_Name = value;
 			}

@@ -1,0 +1,395 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using Mivatia.AnalyzIRFileSDK;
+using Xunit;
+
+namespace Tests.AnalyzIRFileSDK
+{
+    /// <summary>
+    /// The radiometric JPG and IRS files through IRFileSDK, JPGIRFileSDK and IRSIRFileSDK.
+    /// </summary>
+    public class FileFormatTests : IDisposable
+    {
+        private const int W = 4;
+        private const int H = 3;
+        private static readonly DateTime Shot = new DateTime(2022, 3, 4, 5, 6, 7, 890);
+        private readonly List<string> files = new List<string>();
+
+        public void Dispose()
+        {
+            foreach (string file in files)
+            {
+                File.Delete(file);
+            }
+        }
+
+        private string TempFile(string format)
+        {
+            string file = Path.Combine(Path.GetTempPath(), "irfile-" + Guid.NewGuid().ToString("N") + "." + format);
+            files.Add(file);
+            return file;
+        }
+
+        private static IRFileSDK NewFile(string format)
+        {
+            if (format == "jpg")
+            {
+                return new JPGIRFileSDK(MivatiaFileCreateMode.LUT);
+            }
+            return new IRSIRFileSDK(MivatiaFileCreateMode.LUT);
+        }
+
+        /// <summary>
+        /// Factory LUT: kelvin = 200 + count / 100.
+        /// </summary>
+        private static float[] FactoryLut(float offset)
+        {
+            float[] lut = new float[IRFileSDK.LUT_SIZE];
+            for (int i = 0; i < lut.Length; i++)
+            {
+                lut[i] = offset + i / 100.0f;
+            }
+            return lut;
+        }
+
+        private static ushort[,] Counts(int width, int height, int seed)
+        {
+            ushort[,] counts = new ushort[width, height];
+            for (int x = 0; x < width; x++)
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    counts[x, y] = (ushort)(seed + 1000 * x + 100 * y);
+                }
+            }
+            return counts;
+        }
+
+        private static byte[] Png(Color color)
+        {
+            using (Bitmap bitmap = new Bitmap(8, 6))
+            using (MemoryStream stream = new MemoryStream())
+            {
+                using (Graphics g = Graphics.FromImage(bitmap))
+                {
+                    g.Clear(color);
+                }
+                bitmap.Save(stream, ImageFormat.Png);
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Creates a W x H file with the given frames (seeds), markers, a visual image and no loss
+        /// on the way (distance 0), so that kelvin = factory LUT at emissivity 1.
+        /// </summary>
+        private string Create(string format, int radiationType, params int[] seeds)
+        {
+            string path = TempFile(format);
+            using (IRFileSDK file = NewFile(format))
+            {
+                Assert.True(file.Open(path, FileMode.Create));
+                Write(file, format, radiationType, seeds);
+                file.Flush();
+            }
+            return path;
+        }
+
+        private static void Write(IRFileSDK file, string format, int radiationType, int[] seeds)
+        {
+            file.Width = W;
+            file.Height = H;
+            file.CameraName = "Cam-1";
+            file.SeriesNo = "SN-42";
+            file.Distance = 0;
+            file.SetFactoryLUT(FactoryLut(200), radiationType);
+            for (int i = 0; i < seeds.Length; i++)
+            {
+                file.AddFrame(Counts(W, H, seeds[i]), Shot.AddSeconds(i));
+            }
+            file.SetMarkerList(new List<MivatiaMarker>
+            {
+                new MivatiaSpotMarker("S1", true, 0.9f, new Point(1, 2)),
+                new MivatiaRectangleMarker("R1", false, 1.0f, new Rectangle(0, 1, 2, 2)),
+                new MivatiaPolygonMarker("P1", false, 1.0f, new[] { new Point(0, 0), new Point(3, 0), new Point(3, 2) }),
+                new MivatiaDeltaMarker("D1", MivatiaDeltaMarkerType.Marker, "S1", MivatiaTemperatureType.Max, "R1", MivatiaTemperatureType.Min, 300.5f, new Point(2, 1)),
+            });
+            file.SetDCImage(new MemoryStream(Png(Color.Green)));
+            if (format == "jpg")
+            {
+                (file as JPGIRFileSDK).CoverImage = new Bitmap(new MemoryStream(Png(Color.Blue)));
+            }
+        }
+
+        private static IRFileSDK OpenFile(string format, string path)
+        {
+            IRFileSDK file = NewFile(format);
+            Assert.True(file.Open(path, FileMode.Open));
+            return file;
+        }
+
+        private static float Kelvin(IRFileSDK file, int x, int y)
+        {
+            float[,] values;
+            DateTime time;
+            Assert.True(file.GetFrame(out values, out time));
+            return values[x, y];
+        }
+
+        [Theory]
+        [InlineData("jpg")]
+        [InlineData("irs")]
+        public void RoundTripKeepsHeaderFramesLutMarkersAndVisualImage(string format)
+        {
+            string path = Create(format, 0, 10, 20);
+
+            using (IRFileSDK file = OpenFile(format, path))
+            {
+                Assert.Equal("Cam-1", file.CameraName);
+                Assert.Equal("SN-42", file.SeriesNo);
+                Assert.Equal(W, file.Width);
+                Assert.Equal(H, file.Height);
+                Assert.Equal(2, file.FrameCount);
+                Assert.Equal(FactoryLut(200), file.GetFactoryLUT());
+
+                ushort[,] counts;
+                DateTime time;
+                Assert.True(file.GetFrame(1, out counts, out time));
+                Assert.Equal(Counts(W, H, 20), counts);
+                Assert.Equal(Shot.AddSeconds(1), time);
+
+                file.FrameIndex = 1;
+                // Count 20 + 1000 * 3 + 100 * 2 = 3220 -> 200 + 32.2 K.
+                Assert.Equal(232.2f, Kelvin(file, 3, 2), 3);
+
+                List<MivatiaMarker> markers = file.GetMarkerList();
+                Assert.Equal(new[] { "S1", "R1", "P1", "D1" }, markers.ConvertAll(m => m.Name).ToArray());
+                MivatiaSpotMarker spot = (MivatiaSpotMarker)markers[0];
+                Assert.Equal(new Point(1, 2), spot.Point);
+                Assert.True(spot.IndependentEmissivity);
+                Assert.Equal(0.9f, spot.Emissivity);
+                Assert.Equal(new Rectangle(0, 1, 2, 2), ((MivatiaRectangleMarker)markers[1]).Rectangle);
+                Assert.Equal(new Point(3, 2), ((MivatiaPolygonMarker)markers[2]).Points[2]);
+                MivatiaDeltaMarker delta = (MivatiaDeltaMarker)markers[3];
+                Assert.Equal("R1", delta.Marker2Name);
+                Assert.Equal(300.5f, delta.Temperature);
+
+                using (MemoryStream dc = new MemoryStream())
+                {
+                    file.GetDCImage().CopyTo(dc);
+                    Assert.Equal(Png(Color.Green), dc.ToArray());
+                }
+            }
+        }
+
+        /// <summary>
+        /// With no loss on the way, emissivity e and reflected temperature Tr, the object
+        /// temperature of a pixel whose black-body temperature is Tb is, by Stefan-Boltzmann,
+        /// ((Tb^4 - (1 - e) Tr^4) / e)^(1/4). The band (SH) law, chosen by the radiation type,
+        /// gives another correction in the same direction.
+        /// </summary>
+        [Theory]
+        [InlineData("jpg", 0)]
+        [InlineData("irs", 1)]
+        public void KelvinFollowsChangedEmissivity(string format, int radiationType)
+        {
+            string path = Create(format, radiationType, 10000);
+            double tr = 293.15;
+
+            using (IRFileSDK file = OpenFile(format, path))
+            {
+                float hot = Kelvin(file, 3, 2);     // count 13200 -> 332 K
+                float cold = Kelvin(file, 0, 0);    // count 10000 -> 300 K
+                Assert.Equal(332.0f, hot, 3);
+
+                file.Emissivity = 0.5f;
+                double sbHot = Math.Pow((Math.Pow(332.0, 4) - 0.5 * Math.Pow(tr, 4)) / 0.5, 0.25);
+                double sbCold = Math.Pow((Math.Pow(300.0, 4) - 0.5 * Math.Pow(tr, 4)) / 0.5, 0.25);
+                if (radiationType == 0)
+                {
+                    Assert.Equal(sbHot, Kelvin(file, 3, 2), 2);
+                    Assert.Equal(sbCold, Kelvin(file, 0, 0), 2);
+                }
+                else
+                {
+                    Assert.True(Kelvin(file, 3, 2) > hot + 1 && Math.Abs(Kelvin(file, 3, 2) - sbHot) > 0.5);
+                    Assert.True(Kelvin(file, 0, 0) > cold + 1);
+                }
+                file.Flush();
+            }
+
+            using (IRFileSDK file = OpenFile(format, path))
+            {
+                Assert.Equal(0.5f, file.Emissivity);
+                Assert.True(Kelvin(file, 3, 2) > 340);
+            }
+        }
+
+        /// <summary>
+        /// CalculateToFactoryLUT (used for camera tables) is the inverse of
+        /// CalculateFromFactoryLUT (used for the files).
+        /// </summary>
+        [Theory]
+        [InlineData(0.95f, 300.0f, 290.0f, 10.0f, 0.6f, 1.0f, 293.15f)]
+        [InlineData(0.7f, 280.0f, 310.0f, 100.0f, 0.9f, 0.8f, 305.0f)]
+        public void RadiationToFactoryIsUndoneByFromFactory(float e, float refl, float atm, float distance, float humidity, float optics, float opticsTemp)
+        {
+            float[] lut = FactoryLut(250);
+            Radiation.CalculateToFactoryLUT_SB(e, refl, atm, distance, humidity, optics, opticsTemp, lut, 0, 20000);
+            Assert.NotEqual(FactoryLut(250)[5000], lut[5000]);
+            Radiation.CalculateFromFactoryLUT_SB(e, refl, atm, distance, humidity, optics, opticsTemp, lut, 0, 20000);
+            for (int i = 0; i <= 20000; i += 2500)
+            {
+                Assert.Equal(FactoryLut(250)[i], lut[i], 2);
+            }
+        }
+
+        [Fact]
+        public void PaletteLoadsFromResources()
+        {
+            Assert.Equal(16, NORVAVANPalettes.PaletteNames.Count);
+            NORVAVANPalette rainbow = NORVAVANPalettes.GetPalette("rainbow");
+            Assert.Equal("Rainbow", rainbow.Name);
+            Assert.Equal(256, rainbow.NoOfColors);
+            Assert.Equal(Color.FromArgb(0, 0, 255).ToArgb(), rainbow.Colors[0].ToArgb());
+            Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), rainbow.Colors[255].ToArgb());
+            Bitmap bar = (Bitmap)NORVAVANPalettes.GetPalette("Grey10").ToImage(4, 20);
+            Assert.Equal(20, bar.Height);
+            Assert.Equal(Color.White.ToArgb(), bar.GetPixel(0, 0).ToArgb());
+            Assert.Equal(Color.Black.ToArgb(), bar.GetPixel(3, 19).ToArgb());
+            Assert.Equal("Grey10", NORVAVANPalettes.GetPalette((byte)5).Name);
+            Assert.Equal("Iron", NORVAVANPalettes.GetPalette("no such palette").Name);
+        }
+
+        [Theory]
+        [InlineData("jpg", "plain")]
+        [InlineData("irs", "plain")]
+        [InlineData("jpg", "cut")]
+        [InlineData("irs", "cut")]
+        public void OpenRejectsNonIRAndCutOffFiles(string format, string kind)
+        {
+            string path;
+            if (kind == "plain")
+            {
+                path = TempFile(format);
+                using (Bitmap bitmap = new Bitmap(8, 8))
+                {
+                    bitmap.Save(path, ImageFormat.Jpeg);
+                }
+            }
+            else
+            {
+                path = Create(format, 0, 10, 20);
+                byte[] bytes = File.ReadAllBytes(path);
+                File.WriteAllBytes(path, new ArraySegment<byte>(bytes, 0, bytes.Length * 3 / 4).ToArray());
+            }
+
+            using (IRFileSDK file = NewFile(format))
+            {
+                Assert.False(file.Open(path, FileMode.Open));
+            }
+        }
+
+        [Theory]
+        [InlineData("jpg")]
+        [InlineData("irs")]
+        public void CreatingOverALongerFileLeavesNoOldBytes(string format)
+        {
+            string path = Create(format, 0, 10, 20, 30);
+            long longer = new FileInfo(path).Length;
+            using (IRFileSDK file = NewFile(format))
+            {
+                Assert.True(file.Open(path, FileMode.Create));
+                Write(file, format, 0, new[] { 40 });
+                file.Flush();
+            }
+
+            byte[] bytes = File.ReadAllBytes(path);
+            Assert.True(bytes.Length < longer);
+            if (format == "jpg")
+            {
+                Assert.Equal(new byte[] { 0xFF, 0xD9 }, new ArraySegment<byte>(bytes, bytes.Length - 2, 2).ToArray());
+            }
+            else
+            {
+                // RIFF size (int64 at offset 8) + 16-byte header is the whole file.
+                Assert.Equal(bytes.Length, BitConverter.ToInt64(bytes, 8) + 16);
+            }
+            using (IRFileSDK file = OpenFile(format, path))
+            {
+                Assert.Equal(1, file.FrameCount);
+            }
+        }
+
+        [Fact]
+        public void SaveAsOfAnUnchangedJpgWritesTheNewFile()
+        {
+            string path = Create("jpg", 0, 10);
+            string copy = TempFile("jpg");
+            using (IRFileSDK file = OpenFile("jpg", path))
+            {
+                file.SetName(copy);
+                file.Flush();
+            }
+
+            using (IRFileSDK file = OpenFile("jpg", copy))
+            {
+                Assert.Equal(1, file.FrameCount);
+                Assert.Equal(4, file.GetMarkerList().Count);
+            }
+        }
+
+        [Theory]
+        [InlineData("jpg")]
+        [InlineData("irs")]
+        public void FactoryLutSetOnAnOpenedFileIsUsedAndSaved(string format)
+        {
+            string path = Create(format, 0, 10);
+            using (IRFileSDK file = OpenFile(format, path))
+            {
+                file.SetFactoryLUT(FactoryLut(250), 0);
+                Assert.Equal(250.1f, Kelvin(file, 0, 0), 3);
+                file.Flush();
+            }
+
+            using (IRFileSDK file = OpenFile(format, path))
+            {
+                Assert.Equal(FactoryLut(250), file.GetFactoryLUT());
+                Assert.Equal(250.1f, Kelvin(file, 0, 0), 3);
+            }
+        }
+
+        [Theory]
+        [InlineData("jpg")]
+        [InlineData("irs")]
+        public void RotateKeepsOneTurnedFrame(string format)
+        {
+            string path = Create(format, 0, 10, 20);
+            using (IRFileSDK file = OpenFile(format, path))
+            {
+                Assert.True(file.BeginRotate());
+                file.Width = H;
+                file.Height = W;
+                file.AddRotateFrame(false, Counts(H, W, 50), Shot);
+                file.EndRotate();
+                file.Flush();
+            }
+
+            using (IRFileSDK file = OpenFile(format, path))
+            {
+                ushort[,] counts;
+                DateTime time;
+                Assert.Equal(H, file.Width);
+                Assert.Equal(W, file.Height);
+                Assert.Equal(1, file.FrameCount);
+                Assert.True(file.GetFrame(0, out counts, out time));
+                Assert.Equal(Counts(H, W, 50), counts);
+                Assert.Equal(4, file.GetMarkerList().Count);
+            }
+        }
+    }
+}
