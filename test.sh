@@ -1,8 +1,7 @@
 #!/usr/bin/env bash
 # Builds the solution and runs all tests under Mono (in a virtual X display, for the WinForms tests).
-# No shadow copies: Mono must find the native stand-in libiphlpapi.so beside the assemblies.
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build Teltario.sln -nologo -v q
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: *//')
-xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/net48/Tests.dll -noshadow "$@"
+xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/net48/Tests.dll "$@"

@@ -1,5 +1,5 @@
 using System.Drawing.Design;
-using NORVAVAN.IRFile;
+using Mivatia.AnalyzIRFileSDK;
 
 namespace NORVAVAN.IRCamera
 {
@@ -10,7 +10,7 @@ namespace NORVAVAN.IRCamera
     {
         IR_Ethernet2 = 1,
         IR_USB2 = 2,
-        IR_Z_USB = 3
+        IR_Z_USB = 4
     }
     public enum StreamType { 
         MainStream,

@@ -3,7 +3,7 @@ namespace NORVAVAN.IRCamera
     using System;
     using System.IO;
     using System.Threading;
-    using NORVAVAN.IRFile;
+    using Mivatia.AnalyzIRFileSDK;
 
     /// <summary>
     /// Replays recorded thermal-image files as a camera; focus, calibration, mirroring and lens
@@ -11,7 +11,7 @@ namespace NORVAVAN.IRCamera
     /// </summary>
     public class NORVAVANFileRIRCamera : OWBRIRCamera
     {
-        private OWBIRFile _File;
+        private IRFileSDK _File;
         private float _FrameRate;
         private int _TemperatureRangeIndex;
         private DateTime _LastGetFrameTime;
@@ -42,7 +42,7 @@ namespace NORVAVAN.IRCamera
             }
         }
 
-        public OWBIRFile File
+        public IRFileSDK File
         {
             get
             {
@@ -166,7 +166,7 @@ namespace NORVAVAN.IRCamera
                 // the login fails.
                 if (this.File == null && ext.Equals(IRS_EXTENSION, StringComparison.OrdinalIgnoreCase))
                 {
-                    OWBIRSIRFile File = new OWBIRSIRFile();
+                    IRSIRFileSDK File = new IRSIRFileSDK(MivatiaFileCreateMode.LUT);
                     if (File.Open(this.ConnectString, FileMode.Open))
                     {
                         this.File = File;
@@ -175,7 +175,7 @@ namespace NORVAVAN.IRCamera
 
                 if (this.File == null && ext.Equals(JPG_EXTENSION, StringComparison.OrdinalIgnoreCase))
                 {
-                    OWBJPGIRFile File = new OWBJPGIRFile();
+                    JPGIRFileSDK File = new JPGIRFileSDK(MivatiaFileCreateMode.LUT);
                     if (File.Open(this.ConnectString, FileMode.Open))
                     {
                         this.File = File;
@@ -188,7 +188,7 @@ namespace NORVAVAN.IRCamera
                 }
 
                 this.CameraModel = this.File.CameraName;
-                this.CameraSeriesNo = this.File.CameraSeriesNo;
+                this.CameraSeriesNo = this.File.SeriesNo;
                 this.Width = this.File.Width;
                 this.Height = this.File.Height;
 
@@ -290,7 +290,7 @@ namespace NORVAVAN.IRCamera
                 }
 
                 DateTime frametime = DateTime.MinValue;
-                if (this.File.GetFrame(ref values, ref frametime))
+                if (this.File.GetFrame(out values, out frametime))
                 {
                     // Advancing modulo FrameCount loops playback back to the first frame after the
                     // last one, so a single-image file returns the same frame every call.

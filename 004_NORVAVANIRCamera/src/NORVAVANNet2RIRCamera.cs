@@ -8,7 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 
-using NORVAVAN.IRFile;
+using Mivatia.AnalyzIRFileSDK;
 using NORVAVAN.FACamera;
 
 using NORVAVAN.NetSDK;
@@ -352,12 +352,14 @@ namespace NORVAVAN.IRCamera
                     if (TemperatureRangeIndexInner != value)
                     {
                         NORVAVANNetSDK.SensorJConfig_Selected_T_Range pPara = new NORVAVANNetSDK.SensorJConfig_Selected_T_Range();
-                        // Sends the 1-based value. The LUT is refreshed only after the camera
-                        // accepts the change.
-                        pPara.Selected_T_Range = value + 1;
+                        // value is a position in the current lens's list; the camera takes the
+                        // range's 1-based index in the full list (its Tag). The LUT is refreshed
+                        // only after the camera accepts the change.
+                        pPara.Selected_T_Range = (Int32)TemperatureRanges[value].Tag + 1;
 
                         if (NORVAVANNetSDK.PutSensorJConfig(Server, UserName, Password, pPara) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                         {
+                            FullTemperatureRangeIndex = (Int32)TemperatureRanges[value].Tag;
                             TemperatureRangeIndexInner = value;
                             UpdateFactoryLUT();
                         }
@@ -892,7 +894,7 @@ namespace NORVAVAN.IRCamera
 
                         NORVAVANNetSDK.SensorT_Range[] pValueSensorT_Range1s = null;
                         ret = NORVAVANNetSDK.GetSensorT_Range(Server, UserName, Password, out pValueSensorT_Range1s);
-                        if (Sealed && (ret != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK || pValueSensorLen1s == null))
+                        if (Sealed && (ret != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK || pValueSensorT_Range1s == null))
                         {
                             ErrorCode = ret;
                             return false;
@@ -951,6 +953,7 @@ namespace NORVAVAN.IRCamera
                                             ErrorCode = ret;
                                             return false;
                                         }
+                                        pValueSensorJConfig = value;
                                     }
 
                                     LensIndexInner = pValueSensorJConfig.Selected_Lens - 1;
@@ -2491,7 +2494,7 @@ namespace NORVAVAN.IRCamera
                 // The LUT list is 1-based. Its position i is the index used by PutSensorLUTTable.
                 for (Int32 i = 1; i < configs.Length; i++)
                 {
-                    if (configs[i].Lens - 1 == LensIndex && configs[i].T_Range - 1 == TemperatureRangeIndex)
+                    if (configs[i].Lens - 1 == LensIndex && configs[i].T_Range - 1 == FullTemperatureRangeIndex)
                     {
                         lutIndex = i;
                         found = true;
@@ -2511,7 +2514,7 @@ namespace NORVAVAN.IRCamera
 
                 NORVAVANNetSDK.SensorJConfig pPara3 = new NORVAVANNetSDK.SensorJConfig();
                 pPara3.Selected_Lens = LensIndex + 1;
-                pPara3.Selected_T_Range = TemperatureRangeIndex + 1;
+                pPara3.Selected_T_Range = FullTemperatureRangeIndex + 1;
                 if (NORVAVANNetSDK.PutSensorLUTTable(Server, UserName, Password, lutIndex, pPara2) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
                     NORVAVANNetSDK.PutSensorJConfig(Server, UserName, Password, pPara3) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                     return false;

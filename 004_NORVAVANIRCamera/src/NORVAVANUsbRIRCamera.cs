@@ -282,7 +282,7 @@ namespace NORVAVAN.IRCamera
         /// <summary>
         /// Builds the LUT_SIZE-entry table that maps each raw reading to a temperature in kelvin.
         /// It is rebuilt whenever the measuring range or lens changes, because the device returns a
-        /// different table for each. If the device call fails, or both arrays come back empty, the
+        /// different table for each. If the device call fails, or either array comes back empty, the
         /// existing LUT is kept.
         /// </summary>
         public override void UpdateFactoryLUT()
@@ -294,7 +294,7 @@ namespace NORVAVAN.IRCamera
                 ushort emissivity = 0;
                 if (Camera.GetADTempTable(ref tableLimit, ref emissivity, ref tableValues))
                 {
-                    if (tableLimit.Length == 0 && tableValues.Length == 0) { return; }
+                    if (tableLimit.Length == 0 || tableValues.Length == 0) { return; }
                     float[] table = new float[LUT_SIZE];
                     int firstLimit = tableLimit[0];
                     int lastLimit = tableLimit[0];
@@ -318,12 +318,12 @@ namespace NORVAVAN.IRCamera
                         // the one kept.
                         for (int j = begin; j <= end; j++) { table[j] = temp1 + (temp2 - temp1) * (j - begin) / (end - begin); }
                     }
+                    // Emissivity arrives as a percentage, so 95 becomes 0.95.
+                    Planck.CalculateToFactoryLUT(emissivity / 100.0F, 293.15F, 293.15F, 1.0F, 0.5F, 1.0F, 293.15F, table, firstLimit, lastLimit);
                     // Readings below the first limit or above the last used limit are clamped to
                     // the edge temperature, so the table has no zero-kelvin gaps.
                     for (int i = 0; i < firstLimit; i++) { table[i] = table[firstLimit]; }
                     for (int i = lastLimit + 1; i < LUT_SIZE; i++) { table[i] = table[lastLimit]; }
-                    // Emissivity arrives as a percentage, so 95 becomes 0.95.
-                    Planck.CalculateToFactoryLUT(emissivity / 100.0F, 293.15F, 293.15F, 1.0F, 0.5F, 1.0F, 293.15F, table, firstLimit, lastLimit);
                     LUT = table;
                 }
             }

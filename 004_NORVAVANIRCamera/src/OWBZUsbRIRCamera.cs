@@ -123,14 +123,14 @@ namespace NORVAVAN.IRCamera
                     if (TemperatureRangeIndexInner != value)
                     {
                         OWBZUsbSDK.SensorJConfig_Selected_T_Range config = new OWBZUsbSDK.SensorJConfig_Selected_T_Range();
-                        // The device numbers ranges from 1. The value passed in is a device-wide
-                        // index here, while UpdateTemperatureRanges treats
-                        // TemperatureRangeIndexInner as a position within the current lens.
-                        config.Selected_T_Range = value + 1;
+                        // value is a position in the current lens's range list; the device takes
+                        // the range's index in the full list (its Tag), numbered from 1.
+                        config.Selected_T_Range = (int)TemperatureRanges[value].Tag + 1;
                         // The cached value changes only when the device accepts the change with
                         // 200. Otherwise the old value stays in effect.
                         if (OWBZUsbSDK.PutSensorJConfig(HRest, config) == 200)
                         {
+                            FullTemperatureRangeIndex = (int)TemperatureRanges[value].Tag;
                             TemperatureRangeIndexInner = value;
                             UpdateFactoryLUT();
                         }
@@ -664,9 +664,7 @@ namespace NORVAVAN.IRCamera
                             // 获取温度范围列表。
                             OWBZUsbSDK.SensorT_Range[] sensorT_RangeArray = null;
                             ret = OWBZUsbSDK.GetSensorT_Range(HRest, ref sensorT_RangeArray);
-                            // This checks sensorLensArray, not the range list. A failed range read
-                            // while sealed continues to the ret check below.
-                            if (Sealed && (ret != 200 || sensorLensArray == null)) // 封装状态下出错返回
+                            if (Sealed && (ret != 200 || sensorT_RangeArray == null)) // 封装状态下出错返回
                             {
                                 ErrorCode = ret;
                                 return false;
@@ -2182,7 +2180,7 @@ namespace NORVAVAN.IRCamera
                     // Looks for the table entry matching the current lens and range. lutIndex is
                     // its position in the device list, which is 1-based because entry 0 is
                     // skipped.
-                    if (sensorLUTs[i].Lens - 1 == LensIndex && sensorLUTs[i].T_Range - 1 == TemperatureRangeIndex)
+                    if (sensorLUTs[i].Lens - 1 == LensIndex && sensorLUTs[i].T_Range - 1 == FullTemperatureRangeIndex)
                     {
                         lutIndex = i;
                         found = true;
@@ -2204,7 +2202,7 @@ namespace NORVAVAN.IRCamera
 
                 OWBZUsbSDK.SensorJConfig jConfig = new OWBZUsbSDK.SensorJConfig();
                 jConfig.Selected_Lens = LensIndex + 1;
-                jConfig.Selected_T_Range = TemperatureRangeIndex + 1;
+                jConfig.Selected_T_Range = FullTemperatureRangeIndex + 1;
 
                 // The LUT table is written first and the selection re-applied after it. If either
                 // step fails, the core tag is not written.
