@@ -1334,7 +1334,7 @@ namespace Mivatia.AnalyzIRFileSDK
             return InfoChunk;
         }
 
-        public void SetName(string fileName)
+        public virtual void SetName(string fileName)
         {
             Name = fileName;
             // The file under the new name has not been written yet.

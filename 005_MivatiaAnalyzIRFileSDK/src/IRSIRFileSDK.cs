@@ -72,6 +72,32 @@ namespace Mivatia.AnalyzIRFileSDK
         }
 
         /// <summary>
+        /// Chunks are written in place and only where they changed, so the file under the new name
+        /// starts as a copy of the current one, and the open reader or writer is let go.
+        /// </summary>
+        public override void SetName(string fileName)
+        {
+            lock (this.FileLock)
+            {
+                if (this.Reader != null)
+                {
+                    this.Reader.Close();
+                    this.Reader = null;
+                }
+                if (this.Writer != null)
+                {
+                    this.Writer.Close();
+                    this.Writer = null;
+                }
+                if (File.Exists(this.Name) && Path.GetFullPath(this.Name) != Path.GetFullPath(fileName))
+                {
+                    File.Copy(this.Name, fileName, true);
+                }
+                base.SetName(fileName);
+            }
+        }
+
+        /// <summary>
         /// The file ends where the RIFF chunk ends, so a longer old file leaves no bytes behind.
         /// </summary>
         public override void Flush()

@@ -346,6 +346,32 @@ namespace Tests.AnalyzIRFileSDK
         [Theory]
         [InlineData("jpg")]
         [InlineData("irs")]
+        public void SaveAsWritesTheChangeToTheNewFileOnly(string format)
+        {
+            string path = Create(format, 0, 10, 20);
+            string copy = TempFile(format);
+            using (IRFileSDK file = OpenFile(format, path))
+            {
+                file.Emissivity = 0.5f;
+                file.SetName(copy);
+                file.Flush();
+            }
+
+            using (IRFileSDK file = OpenFile(format, copy))
+            {
+                Assert.Equal(0.5f, file.Emissivity);
+                Assert.Equal(2, file.FrameCount);
+                Assert.Equal(4, file.GetMarkerList().Count);
+            }
+            using (IRFileSDK file = OpenFile(format, path))
+            {
+                Assert.Equal(1.0f, file.Emissivity);
+            }
+        }
+
+        [Theory]
+        [InlineData("jpg")]
+        [InlineData("irs")]
         public void FactoryLutSetOnAnOpenedFileIsUsedAndSaved(string format)
         {
             string path = Create(format, 0, 10);
