@@ -7,7 +7,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using System.Text;
 using System.Threading;
 
 namespace NORVAVAN.NetSDK
@@ -57,7 +56,6 @@ namespace NORVAVAN.NetSDK
         private class Detector
         {
             public String LocalIPv4;
-            public Int32 TimeoutMs;
             public Int32 IntervalMs;
             public detectsdk_cb_device_online Online;
             public IntPtr OnlineUserData;
@@ -81,14 +79,6 @@ namespace NORVAVAN.NetSDK
             }
         }
 
-        private static Byte[] Field(String text, Int32 size)
-        {
-            Byte[] field = new Byte[size];
-            Byte[] bytes = Encoding.UTF8.GetBytes(text ?? String.Empty);
-            Array.Copy(bytes, field, Math.Min(size - 1, bytes.Length));
-            return field;
-        }
-
         /// <summary>
         /// What an announcement of the simulated camera carries.
         /// </summary>
@@ -97,13 +87,13 @@ namespace NORVAVAN.NetSDK
             detectsdk_st_node_info node = new detectsdk_st_node_info();
             node.node_boot_id = camera.BootID;
             node.node_uuid = camera.NodeUUID;
-            node.node_addr = Field(camera.Address.IP, ADDR_SIZE);
-            node.node_static_addr = Field(camera.StaticIP, ADDR_SIZE);
-            node.node_netmask = Field(camera.StaticNetmask, ADDR_SIZE);
-            node.node_sn = Field(camera.SeriesNo, TEXT_SIZE);
-            node.node_model = Field(camera.Model, TEXT_SIZE);
-            node.node_version = Field(camera.NodeVersion, TEXT_SIZE);
-            node.node_prefix = camera.Address.Prefix;
+            node.node_addr = SimulatedSensorCore.Text(SimulatedCamera.IP, ADDR_SIZE);
+            node.node_static_addr = SimulatedSensorCore.Text(camera.StaticIP, ADDR_SIZE);
+            node.node_netmask = SimulatedSensorCore.Text(camera.StaticNetmask, ADDR_SIZE);
+            node.node_sn = SimulatedSensorCore.Text(camera.SeriesNo, TEXT_SIZE);
+            node.node_model = SimulatedSensorCore.Text(camera.Model, TEXT_SIZE);
+            node.node_version = SimulatedSensorCore.Text(camera.NodeVersion, TEXT_SIZE);
+            node.node_prefix = SimulatedCamera.PREFIX;
             node.node_status = NODE_STATUS_VERSION_CHECKED;
             return node;
         }
@@ -123,42 +113,25 @@ namespace NORVAVAN.NetSDK
             if (NORVAVANNetSDK.IsThisMachine(detector.LocalIPv4))
                 heard.Add(Announce(SimulatedCamera.Net));
 
-            List<detectsdk_st_node_info> appeared = new List<detectsdk_st_node_info>();
-            List<detectsdk_st_node_info> vanished = new List<detectsdk_st_node_info>();
-            detectsdk_cb_device_online online;
-            IntPtr onlineUserData;
-            detectsdk_cb_device_offline offline;
-            IntPtr offlineUserData;
+            List<detectsdk_st_node_info> appeared;
+            List<detectsdk_st_node_info> vanished;
             lock (detector)
             {
-                foreach (detectsdk_st_node_info node in heard)
-                {
-                    if (!detector.Nodes.Exists(n => SameNode(n, node)))
-                        appeared.Add(node);
-                }
-                foreach (detectsdk_st_node_info node in detector.Nodes)
-                {
-                    if (!heard.Exists(n => SameNode(n, node)))
-                        vanished.Add(node);
-                }
+                appeared = heard.FindAll(h => !detector.Nodes.Exists(n => SameNode(n, h)));
+                vanished = detector.Nodes.FindAll(n => !heard.Exists(h => SameNode(h, n)));
                 detector.Nodes.Clear();
                 detector.Nodes.AddRange(heard);
-                online = detector.Online;
-                onlineUserData = detector.OnlineUserData;
-                offline = detector.Offline;
-                offlineUserData = detector.OfflineUserData;
             }
-            for (Int32 i = 0; i < vanished.Count; i++)
+            foreach (detectsdk_st_node_info node in vanished)
             {
-                detectsdk_st_node_info node = vanished[i];
-                if (offline != null)
-                    offline(ref node, offlineUserData);
+                detectsdk_st_node_info n = node;
+                if (detector.Offline != null)
+                    detector.Offline(ref n, detector.OfflineUserData);
             }
-            for (Int32 i = 0; i < appeared.Count; i++)
+            foreach (detectsdk_st_node_info node in appeared)
             {
-                detectsdk_st_node_info node = appeared[i];
-                if (online != null)
-                    online(ref node, onlineUserData);
+                detectsdk_st_node_info n = node;
+                detector.Online(ref n, detector.OnlineUserData);
             }
         }
 
@@ -175,17 +148,17 @@ namespace NORVAVAN.NetSDK
         }
 
         /// <summary>
-        /// Creates a detector on the local adapter with address localIPv4.
+        /// Creates a detector on the local adapter with address localIPv4. The simulated camera
+        /// answers at once, so the reply timeout is not waited for.
         /// </summary>
         public static Int32 detectsdk_create_detector(String localIPv4, Int32 timeoutMs, out IntPtr h)
         {
             h = IntPtr.Zero;
             System.Net.IPAddress address;
-            if (localIPv4 == null || !System.Net.IPAddress.TryParse(localIPv4, out address) || timeoutMs < 0)
+            if (!System.Net.IPAddress.TryParse(localIPv4, out address))
                 return DETECTSDK_ERROR;
             Detector detector = new Detector();
             detector.LocalIPv4 = localIPv4;
-            detector.TimeoutMs = timeoutMs;
             lock (Detectors)
             {
                 h = new IntPtr(++LastHandle);
@@ -198,10 +171,7 @@ namespace NORVAVAN.NetSDK
         /// </summary>
         public static Int32 detectsdk_create_detector(String localIPv4, UInt32 timeoutMs, ref IntPtr h)
         {
-            IntPtr handle;
-            Int32 ret = detectsdk_create_detector(localIPv4, (Int32)Math.Min(timeoutMs, (UInt32)Int32.MaxValue), out handle);
-            h = handle;
-            return ret;
+            return detectsdk_create_detector(localIPv4, (Int32)timeoutMs, out h);
         }
         /// <summary>
         /// Starts detecting: the first look is taken at once (its nodes are reported online before
@@ -212,8 +182,6 @@ namespace NORVAVAN.NetSDK
             Detector detector = Find(h);
             if (detector == null)
                 return DETECTSDK_INVALID_HANDLE;
-            if (intervalMs <= 0 || detector.Running)
-                return DETECTSDK_ERROR;
             lock (detector)
             {
                 detector.IntervalMs = intervalMs;
@@ -252,11 +220,6 @@ namespace NORVAVAN.NetSDK
             {
                 count = 0;
                 return DETECTSDK_INVALID_HANDLE;
-            }
-            if (buffer == IntPtr.Zero || count < 0)
-            {
-                count = 0;
-                return DETECTSDK_ERROR;
             }
             Int32 size = Marshal.SizeOf(typeof(detectsdk_st_node_info));
             lock (detector)

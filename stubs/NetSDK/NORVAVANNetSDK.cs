@@ -264,10 +264,6 @@ namespace NORVAVAN.NetSDK
         }
         #endregion
 
-        protected NORVAVANNetSDK()
-        {
-        }
-
         #region Addressing.
         /// <summary>
         /// The simulated camera answers for a server ("host" or "host:port") that is this machine.
@@ -298,13 +294,8 @@ namespace NORVAVAN.NetSDK
                 IPAddress[] own = Dns.GetHostAddresses(Dns.GetHostName());
                 foreach (IPAddress a in addresses)
                 {
-                    if (IPAddress.IsLoopback(a))
+                    if (IPAddress.IsLoopback(a) || Array.IndexOf(own, a) >= 0)
                         return true;
-                    foreach (IPAddress o in own)
-                    {
-                        if (a.Equals(o))
-                            return true;
-                    }
                 }
             }
             catch (SocketException)
@@ -320,26 +311,29 @@ namespace NORVAVAN.NetSDK
             SimulatedCamera camera = At(server);
             return camera == null ? WELTEZA_DSSP_NO_REPLY : call(camera);
         }
+        /// <summary>
+        /// A GET that the camera always answers (200) with the value get reads from it.
+        /// </summary>
+        private static Int32 Get<T>(String server, Func<SimulatedCamera, T> get, out T pValue)
+        {
+            SimulatedCamera camera = At(server);
+            pValue = camera == null ? default(T) : get(camera);
+            return camera == null ? WELTEZA_DSSP_NO_REPLY : WELTEZA_DSSP_HTTP_OK;
+        }
         #endregion
 
         #region GET.
         public static Int32 GetAdminBootID(String server, String userName, String password, out String pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetAdminBootID(out pValue);
+            return Get(server, c => Convert.ToBase64String(c.BootID), out pValue);
         }
         public static Int32 GetAdminInfo(String server, String userName, String password, out AdminInfo pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetAdminInfo(out pValue);
+            return Get(server, c => c.GetAdminInfo(), out pValue);
         }
         public static Int32 GetAdminClip(String server, String userName, String password, out AdminClip pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetAdminClip(out pValue);
+            return Get(server, c => c.GetAdminClip(), out pValue);
         }
         public static Int32 GetAdminClip_V31(String server, String userName, String password, out AdminClip pValue)
         {
@@ -347,90 +341,59 @@ namespace NORVAVAN.NetSDK
         }
         public static Int32 GetAdminIFacesEth0(String server, String userName, String password, out AdminIFacesEth0 pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetAdminIFacesEth0(out pValue);
+            return Get(server, c => c.GetAdminIFacesEth0(), out pValue);
         }
         public static Int32 GetAdminJConfig(String server, String userName, String password, out AdminJConfig_GET pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetAdminJConfig(out pValue);
+            return Get(server, c => c.GetAdminJConfig(), out pValue);
         }
         public static Int32 GetAdminMaxFPS(String server, String userName, String password, out Int32 pValue)
         {
-            pValue = 0;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetLimit(SimulatedCamera.Limit.FPS, out pValue);
+            return Get(server, c => c.Max(SimulatedCamera.Limit.FPS), out pValue);
         }
         public static Int32 GetAdminMaxPointNum(String server, String userName, String password, out Int32 pValue)
         {
-            pValue = 0;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetLimit(SimulatedCamera.Limit.Point, out pValue);
+            return Get(server, c => c.Max(SimulatedCamera.Limit.Point), out pValue);
         }
         public static Int32 GetAdminMaxPolicyNum(String server, String userName, String password, out Int32 pValue)
         {
-            pValue = 0;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetLimit(SimulatedCamera.Limit.Policy, out pValue);
+            return Get(server, c => c.Max(SimulatedCamera.Limit.Policy), out pValue);
         }
         public static Int32 GetAdminMaxPriNum(String server, String userName, String password, out Int32 pValue)
         {
-            pValue = 0;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetLimit(SimulatedCamera.Limit.Pri, out pValue);
+            return Get(server, c => c.Max(SimulatedCamera.Limit.Pri), out pValue);
         }
         public static Int32 GetAdminMaxRawNum(String server, String userName, String password, out Int32 pValue)
         {
-            pValue = 0;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetLimit(SimulatedCamera.Limit.Raw, out pValue);
+            return Get(server, c => c.Max(SimulatedCamera.Limit.Raw), out pValue);
         }
         public static Int32 GetAdminMaxRegionNum(String server, String userName, String password, out Int32 pValue)
         {
-            pValue = 0;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetLimit(SimulatedCamera.Limit.Region, out pValue);
+            return Get(server, c => c.Max(SimulatedCamera.Limit.Region), out pValue);
         }
         public static Int32 GetAdminMaxSubNum(String server, String userName, String password, out Int32 pValue)
         {
-            pValue = 0;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetLimit(SimulatedCamera.Limit.Sub, out pValue);
+            return Get(server, c => c.Max(SimulatedCamera.Limit.Sub), out pValue);
         }
         public static Int32 GetAdminMotor(String server, String userName, String password, out Int32 pValue)
         {
-            pValue = 0;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetLimit(SimulatedCamera.Limit.Motor, out pValue);
+            return Get(server, c => c.Max(SimulatedCamera.Limit.Motor), out pValue);
         }
         public static Int32 GetAdminRecipe(String server, String userName, String password, out AdminRecipe pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetAdminRecipe(out pValue);
+            return Get(server, c => c.GetAdminRecipe(), out pValue);
         }
         public static Int32 GetAdminRecipe(String server, String userName, String password, out String pValue)
         {
-            pValue = null;
-            AdminRecipe recipe;
-            Int32 ret = GetAdminRecipe(server, userName, password, out recipe);
-            if (ret == WELTEZA_DSSP_HTTP_OK)
-                pValue = recipe.Name;
-            return ret;
+            return Get(server, c => c.GetAdminRecipe().Name, out pValue);
         }
         public static Int32 GetAdminSealed(String server, String userName, String password, out Boolean pValue)
         {
-            pValue = true;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetAdminSealed(out pValue);
+            return Get(server, c => c.GetAdminSealed(), out pValue);
         }
         public static Int32 GetISPBadPoints(String server, String userName, String password, out ISPBadPoints[] pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetISPBadPoints(out pValue);
+            return Get(server, c => c.GetISPBadPoints(), out pValue);
         }
         public static Int32 GetISPInstrumentMaxPointNum(String server, String userName, String password, out Int32 pValue)
         {
@@ -446,15 +409,11 @@ namespace NORVAVAN.NetSDK
         }
         public static Int32 GetPeriPTZFocusOLDC(String server, String userName, String password, out PeriPTZFocusOLDC pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetPeriPTZFocusOLDC(out pValue);
+            return Get(server, c => c.GetPeriPTZFocusOLDC(), out pValue);
         }
         public static Int32 GetSensorCaliMode(String server, String userName, String password, out String pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetSensorCaliMode(out pValue);
+            return Get(server, c => c.GetSensorCaliMode(), out pValue);
         }
         public static Int32 GetSensorCurrentLUTIndex(String server, String userName, String password, out Int32 pValue)
         {
@@ -464,15 +423,11 @@ namespace NORVAVAN.NetSDK
         }
         public static Int32 GetSensorDimension(String server, String userName, String password, out SensorDimension pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetSensorDimension(out pValue);
+            return Get(server, c => c.GetSensorDimension(), out pValue);
         }
         public static Int32 GetSensorJConfig(String server, String userName, String password, out SensorJConfig pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetSensorJConfig(out pValue);
+            return Get(server, c => c.GetSensorJConfig(), out pValue);
         }
         public static Int32 GetSensorLUTTable(String server, String userName, String password, Int32 index, out SensorLUTItem[] pValue)
         {
@@ -482,63 +437,39 @@ namespace NORVAVAN.NetSDK
         }
         public static Int32 GetSensorLUTs(String server, String userName, String password, out SensorLUT[] pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetSensorLUTs(out pValue);
+            return Get(server, c => c.GetSensorLUTs(), out pValue);
         }
         public static Int32 GetSensorLens(String server, String userName, String password, out SensorLens[] pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetSensorLens(out pValue);
+            return Get(server, c => c.GetSensorLens(), out pValue);
         }
         public static Int32 GetSensorMirror(String server, String userName, String password, out SensorMirror pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetSensorMirror(out pValue);
+            return Get(server, c => c.GetSensorMirror(), out pValue);
         }
         public static Int32 GetSensorT_Range(String server, String userName, String password, out SensorT_Range[] pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetSensorT_Range(out pValue);
+            return Get(server, c => c.GetSensorT_Range(), out pValue);
         }
         public static Int32 GetStreamVideoPri(String server, String userName, String password, out StreamVideoPri pValue)
         {
-            pValue = null;
-            Int32 value;
-            Int32 ret = GetAdminMaxPriNum(server, userName, password, out value);
-            if (ret == WELTEZA_DSSP_HTTP_OK)
-                pValue = new StreamVideoPri { Max_Connection_Num = value };
-            return ret;
+            return Get(server, c => new StreamVideoPri { Max_Connection_Num = c.Max(SimulatedCamera.Limit.Pri) }, out pValue);
         }
         public static Int32 GetStreamVideoRaw(String server, String userName, String password, out StreamVideoRaw pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetStreamVideoRaw(out pValue);
+            return Get(server, c => c.GetStreamVideoRaw(), out pValue);
         }
         public static Int32 GetStreamVideoSub(String server, String userName, String password, out StreamVideoSub pValue)
         {
-            pValue = null;
-            Int32 value;
-            Int32 ret = GetAdminMaxSubNum(server, userName, password, out value);
-            if (ret == WELTEZA_DSSP_HTTP_OK)
-                pValue = new StreamVideoSub { Max_Connection_Num = value };
-            return ret;
+            return Get(server, c => new StreamVideoSub { Max_Connection_Num = c.Max(SimulatedCamera.Limit.Sub) }, out pValue);
         }
         public static Int32 GetWDStatus(String server, String userName, String password, out WDStatus pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetWDStatus(out pValue);
+            return Get(server, c => c.GetWDStatus(), out pValue);
         }
         public static Int32 GetWDWMRStr(String server, String userName, String password, out String pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.GetWDWMRStr(out pValue);
+            return Get(server, c => c.GetWDWMRStr(), out pValue);
         }
         #endregion
 
@@ -577,9 +508,7 @@ namespace NORVAVAN.NetSDK
         }
         public static Int32 PostFile(String server, String userName, String password, Stream pPara, out FileCache pValue)
         {
-            pValue = null;
-            SimulatedCamera camera = At(server);
-            return camera == null ? WELTEZA_DSSP_NO_REPLY : camera.PostFile(pPara, out pValue);
+            return Get(server, c => c.PostFile(pPara), out pValue);
         }
         public static Int32 PostISPPTZAF(String server, String userName, String password)
         {
@@ -635,11 +564,11 @@ namespace NORVAVAN.NetSDK
         }
         public static Int32 PutAdminJConfig(String server, String userName, String password, AdminJConfig_PUT pPara)
         {
-            return Send(server, c => c.PutAdminJConfig(pPara == null || pPara.MS == null ? null : new MS_Link_Port[] { pPara.MS }));
+            return Send(server, c => c.PutAdminJConfig(new MS_Link_Port[] { pPara.MS }));
         }
         public static Int32 PutAdminJConfig(String server, String userName, String password, AdminJConfig_PUT_V31 pPara)
         {
-            return Send(server, c => c.PutAdminJConfig(pPara == null ? null : pPara.MS));
+            return Send(server, c => c.PutAdminJConfig(pPara.MS));
         }
         public static Int32 PutISPBadpoints(String server, String userName, String password, ISPBadPoints[] pPara)
         {
@@ -655,15 +584,15 @@ namespace NORVAVAN.NetSDK
         }
         public static Int32 PutSensorJConfig(String server, String userName, String password, SensorJConfig pPara)
         {
-            return Send(server, c => pPara == null ? WELTEZA_DSSP_HTTP_BAD_REQUEST : c.PutSensorJConfig(pPara.Selected_Lens, pPara.Selected_T_Range));
+            return Send(server, c => c.PutSensorJConfig(pPara.Selected_Lens, pPara.Selected_T_Range));
         }
         public static Int32 PutSensorJConfig(String server, String userName, String password, SensorJConfig_Selected_Lens pPara)
         {
-            return Send(server, c => pPara == null ? WELTEZA_DSSP_HTTP_BAD_REQUEST : c.PutSensorJConfig(pPara.Selected_Lens, null));
+            return Send(server, c => c.PutSensorJConfig(pPara.Selected_Lens, null));
         }
         public static Int32 PutSensorJConfig(String server, String userName, String password, SensorJConfig_Selected_T_Range pPara)
         {
-            return Send(server, c => pPara == null ? WELTEZA_DSSP_HTTP_BAD_REQUEST : c.PutSensorJConfig(null, pPara.Selected_T_Range));
+            return Send(server, c => c.PutSensorJConfig(null, pPara.Selected_T_Range));
         }
         public static Int32 PutSensorLUTTable(String server, String userName, String password, Int32 index, SensorLUTItem[] pPara)
         {

@@ -30,7 +30,12 @@ namespace NORVAVAN.NetSDK
         public static readonly SimulatedCamera ZUsb = new SimulatedCamera("SIM-ZUSB-256", "SIMZ", 256, 192, 25, "zusb-fw", new Int32[] { 1, 0, 1, 0 }, 0xfe);
 
         #region Fixed properties.
-        public readonly IPAddressText Address = new IPAddressText("127.0.0.1", "255.0.0.0", 8);
+        /// <summary>
+        /// The address both cameras answer at, its netmask and prefix length.
+        /// </summary>
+        public const String IP = "127.0.0.1";
+        private const String NETMASK = "255.0.0.0";
+        public const Int32 PREFIX = 8;
         private readonly String Model0;
         private readonly String SeriesPrefix;
         public readonly Int32 Width;
@@ -62,7 +67,7 @@ namespace NORVAVAN.NetSDK
         private NORVAVANNetSDK.PeriPTZFocusOLDC OLDC;
         private NORVAVANNetSDK.MS_Link_Port[] MS;
         private NORVAVANNetSDK.AdminIFacesEth0 Eth0;
-        private List<NORVAVANNetSDK.ISPBadPoints> ISPBadPoints;
+        private NORVAVANNetSDK.ISPBadPoints[] ISPBadPoints;
         private Boolean Rootified;
         public Boolean HDMI;
         private readonly Dictionary<String, Byte[]> Files = new Dictionary<String, Byte[]>();
@@ -74,19 +79,6 @@ namespace NORVAVAN.NetSDK
         private DateTime BootTime;
         private Int32 BootCount;
         #endregion
-
-        public class IPAddressText
-        {
-            public readonly String IP;
-            public readonly String Netmask;
-            public readonly Int32 Prefix;
-            public IPAddressText(String ip, String netmask, Int32 prefix)
-            {
-                IP = ip;
-                Netmask = netmask;
-                Prefix = prefix;
-            }
-        }
 
         private SimulatedCamera(String model, String seriesPrefix, Int32 width, Int32 height, Int32 maxFPS, String firmwareName, Int32[] firmwareVersion, Int32 firmwareNameRegister)
         {
@@ -100,6 +92,17 @@ namespace NORVAVAN.NetSDK
             FirmwareNameRegister = firmwareNameRegister;
             Factory();
             Boot();
+        }
+
+        /// <summary>
+        /// A copy of a data object (its fields), as a reply or a stored request carries it.
+        /// </summary>
+        private static T Copy<T>(T value) where T : new()
+        {
+            T copy = new T();
+            foreach (System.Reflection.FieldInfo field in typeof(T).GetFields())
+                field.SetValue(copy, field.GetValue(value));
+            return copy;
         }
 
         #region Life cycle.
@@ -140,7 +143,7 @@ namespace NORVAVAN.NetSDK
             Info.Seal_Date = "2024-03-02";
             Info.Sensor = "VOX-" + Width + "x" + Height;
             Info.Sensor_SN = SeriesPrefix + "S0001";
-            Info.Update_Counter = 0;
+            Info.Device_FW = new NORVAVANNetSDK.DeviceFW { Name = FirmwareName, Version = FirmwareVersion };
             Sealed = true;
             Limits[Limit.FPS] = MaxFPS0;
             Limits[Limit.Point] = 32;
@@ -162,14 +165,13 @@ namespace NORVAVAN.NetSDK
             OLDC = new NORVAVANNetSDK.PeriPTZFocusOLDC { CHN = 1, Culling = 0, Fine = 8, Full = 64 };
             MS = new NORVAVANNetSDK.MS_Link_Port[] { new NORVAVANNetSDK.MS_Link_Port { Link = "", Port = 0 } };
             Eth0 = new NORVAVANNetSDK.AdminIFacesEth0();
-            Eth0.DHCP = false;
-            Eth0.IP = Address.IP;
-            Eth0.Netmask = Address.Netmask;
+            Eth0.IP = IP;
+            Eth0.Netmask = NETMASK;
             Eth0.Gateway = new String[0];
             Eth0.DNS = new String[0];
             Eth0.MAC = "00:00:00:00:00:00";
             Eth0.IPv6 = "::1";
-            ISPBadPoints = new List<NORVAVANNetSDK.ISPBadPoints>();
+            ISPBadPoints = new NORVAVANNetSDK.ISPBadPoints[0];
             Rootified = false;
             Core = new SimulatedSensorCore("CORE-" + Model0, SeriesPrefix + "C0001", "ZXJX640", "1.1.3.0", FirmwareNameRegister);
             Core.SetLensTags(new Int32[] { 3, 2 });
@@ -248,121 +250,71 @@ namespace NORVAVAN.NetSDK
         #endregion
 
         #region Admin.
-        public Int32 GetAdminBootID(out String value)
-        {
-            value = Convert.ToBase64String(BootID);
-            return OK;
-        }
-        public Int32 GetAdminInfo(out NORVAVANNetSDK.AdminInfo value)
+        public NORVAVANNetSDK.AdminInfo GetAdminInfo()
         {
             lock (this)
-            {
-                value = new NORVAVANNetSDK.AdminInfo();
-                foreach (System.Reflection.FieldInfo field in typeof(NORVAVANNetSDK.AdminInfo).GetFields())
-                    field.SetValue(value, field.GetValue(Info));
-                value.Device_FW = new NORVAVANNetSDK.DeviceFW { Name = FirmwareName, Version = (Int32[])FirmwareVersion.Clone() };
-                return OK;
-            }
+                return Copy(Info);
         }
-        public Int32 GetAdminClip(out NORVAVANNetSDK.AdminClip value)
+        public NORVAVANNetSDK.AdminClip GetAdminClip()
         {
             lock (this)
-            {
-                value = new NORVAVANNetSDK.AdminClip { W = ClipW, H = ClipH };
-                return OK;
-            }
+                return new NORVAVANNetSDK.AdminClip { W = ClipW, H = ClipH };
         }
-        public Int32 GetAdminIFacesEth0(out NORVAVANNetSDK.AdminIFacesEth0 value)
+        public NORVAVANNetSDK.AdminIFacesEth0 GetAdminIFacesEth0()
         {
             lock (this)
-            {
-                value = new NORVAVANNetSDK.AdminIFacesEth0();
-                value.DHCP = Eth0.DHCP;
-                value.IP = Eth0.IP;
-                value.Netmask = Eth0.Netmask;
-                value.Gateway = (String[])Eth0.Gateway.Clone();
-                value.DNS = (String[])Eth0.DNS.Clone();
-                value.MAC = Eth0.MAC;
-                value.IPv6 = Eth0.IPv6;
-                return OK;
-            }
+                return Copy(Eth0);
         }
         public Int32 PutAdminIFacesEth0(NORVAVANNetSDK.AdminIFacesEth0__IPV6__MAC value)
         {
             lock (this)
             {
                 System.Net.IPAddress address;
-                if (value == null || !value.DHCP && (!System.Net.IPAddress.TryParse(value.IP, out address) || !System.Net.IPAddress.TryParse(value.Netmask, out address)))
+                if (!value.DHCP && (!System.Net.IPAddress.TryParse(value.IP, out address) || !System.Net.IPAddress.TryParse(value.Netmask, out address)))
                     return BAD_REQUEST;
                 Eth0.DHCP = value.DHCP;
                 if (value.IP != null)
                     Eth0.IP = value.IP;
                 if (value.Netmask != null)
                     Eth0.Netmask = value.Netmask;
-                Eth0.Gateway = value.Gateway == null ? new String[0] : (String[])value.Gateway.Clone();
-                Eth0.DNS = value.DNS == null ? new String[0] : (String[])value.DNS.Clone();
+                Eth0.Gateway = value.Gateway ?? new String[0];
+                Eth0.DNS = value.DNS ?? new String[0];
                 return OK;
             }
         }
-        public Int32 GetAdminJConfig(out NORVAVANNetSDK.AdminJConfig_GET value)
+        public NORVAVANNetSDK.AdminJConfig_GET GetAdminJConfig()
         {
             lock (this)
-            {
-                value = new NORVAVANNetSDK.AdminJConfig_GET();
-                value.MS = new NORVAVANNetSDK.MS_Link_Port[MS.Length];
-                for (Int32 i = 0; i < MS.Length; i++)
-                    value.MS[i] = new NORVAVANNetSDK.MS_Link_Port { Link = MS[i].Link, Port = MS[i].Port };
-                return OK;
-            }
+                return new NORVAVANNetSDK.AdminJConfig_GET { MS = Array.ConvertAll(MS, Copy) };
         }
         public Int32 PutAdminJConfig(NORVAVANNetSDK.MS_Link_Port[] value)
         {
             lock (this)
             {
-                if (value == null)
-                    return BAD_REQUEST;
-                List<NORVAVANNetSDK.MS_Link_Port> ms = new List<NORVAVANNetSDK.MS_Link_Port>();
-                foreach (NORVAVANNetSDK.MS_Link_Port item in value)
-                {
-                    if (item == null)
-                        return BAD_REQUEST;
-                    ms.Add(new NORVAVANNetSDK.MS_Link_Port { Link = item.Link, Port = item.Port });
-                }
-                MS = ms.ToArray();
+                MS = Array.ConvertAll(value, Copy);
                 return OK;
             }
         }
-        public Int32 GetLimit(Limit limit, out Int32 value)
+        public Int32 Max(Limit limit)
         {
             lock (this)
-            {
-                value = Limits[limit];
-                return OK;
-            }
+                return Limits[limit];
         }
-        public Int32 GetAdminRecipe(out NORVAVANNetSDK.AdminRecipe value)
+        public NORVAVANNetSDK.AdminRecipe GetAdminRecipe()
         {
             lock (this)
-            {
-                value = new NORVAVANNetSDK.AdminRecipe();
-                value.Name = Recipe;
-                value.Version = new Int32[] { 1, 0, 0, RecipeFile == null ? 0 : Files[RecipeFile].Length };
-                return OK;
-            }
+                return new NORVAVANNetSDK.AdminRecipe { Name = Recipe, Version = new Int32[] { 1, 0, 0, RecipeFile == null ? 0 : Files[RecipeFile].Length } };
         }
-        public Int32 GetAdminSealed(out Boolean value)
+        public Boolean GetAdminSealed()
         {
             lock (this)
-            {
-                value = Sealed;
-                return OK;
-            }
+                return Sealed;
         }
         public Int32 PostAdminSeal(NORVAVANNetSDK.AdminSeal value)
         {
             lock (this)
             {
-                if (value == null || String.IsNullOrEmpty(value.Seal_Date))
+                if (String.IsNullOrEmpty(value.Seal_Date))
                     return BAD_REQUEST;
                 Sealed = true;
                 Info.Seal_Date = value.Seal_Date;
@@ -381,7 +333,7 @@ namespace NORVAVAN.NetSDK
         {
             lock (this)
             {
-                if (value == null || value.Device_ID == null)
+                if (value.Device_ID == null)
                     return BAD_REQUEST;
                 Info.Device_ID = value.Device_ID;
                 if (value.Create_Date != null)
@@ -415,7 +367,7 @@ namespace NORVAVAN.NetSDK
         {
             lock (this)
             {
-                if (value == null || value.Max_FPS <= 0 || value.Recipe_File != null && !Files.ContainsKey(value.Recipe_File))
+                if (value.Max_FPS <= 0 || value.Recipe_File != null && !Files.ContainsKey(value.Recipe_File))
                     return BAD_REQUEST;
                 SetIdentity(value.Device_SN0, value.Device_SN1, value.Device_Model, value.Device_Version, value.Hardware, value.Hardware_Version,
                     value.Sensor, value.Sensor_SN, value.Device_Tag0, value.Device_Tag1, value.Device_Tag2, value.Max_FPS, value.Modify_Date);
@@ -428,7 +380,7 @@ namespace NORVAVAN.NetSDK
         {
             lock (this)
             {
-                if (value == null || value.Max_FPS <= 0 || value.Sensor_Clip == null)
+                if (value.Max_FPS <= 0 || value.Sensor_Clip == null)
                     return BAD_REQUEST;
                 SetIdentity(value.Device_SN0, value.Device_SN1, value.Device_Model, value.Device_Version, value.Hardware, value.Hardware_Version,
                     value.Sensor, value.Sensor_SN, value.Device_Tag0, value.Device_Tag1, value.Device_Tag2, value.Max_FPS, value.Modify_Date);
@@ -450,7 +402,7 @@ namespace NORVAVAN.NetSDK
         {
             lock (this)
             {
-                if (value == null || value.Max_Raw_Num < 0)
+                if (value.Max_Raw_Num < 0)
                     return BAD_REQUEST;
                 Limits[Limit.Raw] = value.Max_Raw_Num;
                 return OK;
@@ -474,7 +426,7 @@ namespace NORVAVAN.NetSDK
         {
             lock (this)
             {
-                if (value == null || ReadAll(value).Length == 0)
+                if (ReadAll(value).Length == 0)
                     return BAD_REQUEST;
                 Info.Update_Counter++;
                 Boot();
@@ -504,34 +456,24 @@ namespace NORVAVAN.NetSDK
             stream.CopyTo(memory);
             return memory.ToArray();
         }
-        public Int32 PostFile(Stream value, out NORVAVANNetSDK.FileCache path)
+        public NORVAVANNetSDK.FileCache PostFile(Stream value)
         {
             lock (this)
             {
-                path = null;
-                if (value == null)
-                    return BAD_REQUEST;
                 String name = "/tmp/cache/file" + (Files.Count + 1);
                 Files[name] = ReadAll(value);
-                path = new NORVAVANNetSDK.FileCache { Path = name };
-                return OK;
+                return new NORVAVANNetSDK.FileCache { Path = name };
             }
         }
-        public Int32 GetWDStatus(out NORVAVANNetSDK.WDStatus value)
+        public NORVAVANNetSDK.WDStatus GetWDStatus()
         {
             lock (this)
-            {
-                value = new NORVAVANNetSDK.WDStatus { Boot_Count = BootCount, Uptime = (Int64)(DateTime.Now - BootTime).TotalSeconds };
-                return OK;
-            }
+                return new NORVAVANNetSDK.WDStatus { Boot_Count = BootCount, Uptime = (Int64)(DateTime.Now - BootTime).TotalSeconds };
         }
-        public Int32 GetWDWMRStr(out String value)
+        public String GetWDWMRStr()
         {
             lock (this)
-            {
-                value = "boot=" + BootCount + ";root=" + (Rootified ? 1 : 0);
-                return OK;
-            }
+                return "boot=" + BootCount + ";root=" + (Rootified ? 1 : 0);
         }
         #endregion
 
@@ -555,21 +497,16 @@ namespace NORVAVAN.NetSDK
                 return BAD_REQUEST;
             }
         }
-        public Int32 GetPeriPTZFocusOLDC(out NORVAVANNetSDK.PeriPTZFocusOLDC value)
+        public NORVAVANNetSDK.PeriPTZFocusOLDC GetPeriPTZFocusOLDC()
         {
             lock (this)
-            {
-                value = new NORVAVANNetSDK.PeriPTZFocusOLDC { CHN = OLDC.CHN, Culling = OLDC.Culling, Fine = OLDC.Fine, Full = OLDC.Full };
-                return OK;
-            }
+                return Copy(OLDC);
         }
         public Int32 PutPeriPTZFocusOLDC(NORVAVANNetSDK.PeriPTZFocusOLDC value)
         {
             lock (this)
             {
-                if (value == null)
-                    return BAD_REQUEST;
-                OLDC = new NORVAVANNetSDK.PeriPTZFocusOLDC { CHN = value.CHN, Culling = value.Culling, Fine = value.Fine, Full = value.Full };
+                OLDC = Copy(value);
                 return OK;
             }
         }
@@ -581,13 +518,10 @@ namespace NORVAVAN.NetSDK
                 return OK;
             }
         }
-        public Int32 GetSensorCaliMode(out String value)
+        public String GetSensorCaliMode()
         {
             lock (this)
-            {
-                value = CaliMode;
-                return OK;
-            }
+                return CaliMode;
         }
         public Int32 PutSensorCaliMode(String value)
         {
@@ -599,30 +533,21 @@ namespace NORVAVAN.NetSDK
                 return OK;
             }
         }
-        public Int32 GetISPBadPoints(out NORVAVANNetSDK.ISPBadPoints[] value)
+        public NORVAVANNetSDK.ISPBadPoints[] GetISPBadPoints()
         {
             lock (this)
-            {
-                value = new NORVAVANNetSDK.ISPBadPoints[ISPBadPoints.Count];
-                for (Int32 i = 0; i < value.Length; i++)
-                    value[i] = new NORVAVANNetSDK.ISPBadPoints { X = ISPBadPoints[i].X, Y = ISPBadPoints[i].Y };
-                return OK;
-            }
+                return Array.ConvertAll(ISPBadPoints, Copy);
         }
         public Int32 PutISPBadPoints(NORVAVANNetSDK.ISPBadPoints[] value)
         {
             lock (this)
             {
-                if (value == null)
-                    return BAD_REQUEST;
-                List<NORVAVANNetSDK.ISPBadPoints> points = new List<NORVAVANNetSDK.ISPBadPoints>();
                 foreach (NORVAVANNetSDK.ISPBadPoints p in value)
                 {
-                    if (p == null || p.X < 0 || p.X >= Width || p.Y < 0 || p.Y >= Height)
+                    if (p.X < 0 || p.X >= Width || p.Y < 0 || p.Y >= Height)
                         return BAD_REQUEST;
-                    points.Add(new NORVAVANNetSDK.ISPBadPoints { X = p.X, Y = p.Y });
                 }
-                ISPBadPoints = points;
+                ISPBadPoints = Array.ConvertAll(value, Copy);
                 return OK;
             }
         }
@@ -645,8 +570,6 @@ namespace NORVAVAN.NetSDK
             lock (this)
             {
                 value = null;
-                if (command == null)
-                    return BAD_REQUEST;
                 Byte[] cmd0 = FromHex(command.CMD0);
                 Byte[] cmd1 = FromHex(command.CMD1);
                 Byte[] data = FromHex(command.Data);
@@ -661,58 +584,51 @@ namespace NORVAVAN.NetSDK
         #endregion
 
         #region Sensor.
-        public Int32 GetSensorDimension(out NORVAVANNetSDK.SensorDimension value)
+        public NORVAVANNetSDK.SensorDimension GetSensorDimension()
         {
-            value = new NORVAVANNetSDK.SensorDimension { W = Width, H = Height };
-            return OK;
+            return new NORVAVANNetSDK.SensorDimension { W = Width, H = Height };
         }
-        public Int32 GetSensorLens(out NORVAVANNetSDK.SensorLens[] value)
+        /// <summary>
+        /// A 1-based list as the drivers read it: slot 0 unused, then one item per entry.
+        /// </summary>
+        private static T[] OneBased<S, T>(List<S> list, Converter<S, T> convert)
+        {
+            T[] value = new T[list.Count + 1];
+            list.ConvertAll(convert).CopyTo(value, 1);
+            return value;
+        }
+        public NORVAVANNetSDK.SensorLens[] GetSensorLens()
         {
             lock (this)
-            {
-                value = new NORVAVANNetSDK.SensorLens[Lenses.Count + 1];
-                for (Int32 i = 0; i < Lenses.Count; i++)
-                    value[i + 1] = new NORVAVANNetSDK.SensorLens { Model = Lenses[i] };
-                return OK;
-            }
+                return OneBased(Lenses, l => new NORVAVANNetSDK.SensorLens { Model = l });
         }
         public Int32 PutSensorLens(NORVAVANNetSDK.SensorLens[] value)
         {
             lock (this)
             {
-                if (value == null || value.Length < 2)
+                if (value.Length < 2)
                     return BAD_REQUEST;
-                List<String> lenses = new List<String>();
+                Lenses = new List<String>();
                 for (Int32 i = 1; i < value.Length; i++)
-                {
-                    if (value[i] == null)
-                        return BAD_REQUEST;
-                    lenses.Add(value[i].Model);
-                }
-                Lenses = lenses;
+                    Lenses.Add(value[i].Model);
                 return OK;
             }
         }
-        public Int32 GetSensorT_Range(out NORVAVANNetSDK.SensorT_Range[] value)
+        public NORVAVANNetSDK.SensorT_Range[] GetSensorT_Range()
         {
             lock (this)
-            {
-                value = new NORVAVANNetSDK.SensorT_Range[Ranges.Count + 1];
-                for (Int32 i = 0; i < Ranges.Count; i++)
-                    value[i + 1] = new NORVAVANNetSDK.SensorT_Range { Low = Ranges[i][0], High = Ranges[i][1] };
-                return OK;
-            }
+                return OneBased(Ranges, r => new NORVAVANNetSDK.SensorT_Range { Low = r[0], High = r[1] });
         }
         public Int32 PutSensorT_Range(NORVAVANNetSDK.SensorT_Range[] value)
         {
             lock (this)
             {
-                if (value == null || value.Length < 2)
+                if (value.Length < 2)
                     return BAD_REQUEST;
                 List<Single[]> ranges = new List<Single[]>();
                 for (Int32 i = 1; i < value.Length; i++)
                 {
-                    if (value[i] == null || !(value[i].Low < value[i].High))
+                    if (!(value[i].Low < value[i].High))
                         return BAD_REQUEST;
                     ranges.Add(new Single[] { value[i].Low, value[i].High });
                 }
@@ -721,26 +637,21 @@ namespace NORVAVAN.NetSDK
                 return OK;
             }
         }
-        public Int32 GetSensorLUTs(out NORVAVANNetSDK.SensorLUT[] value)
+        public NORVAVANNetSDK.SensorLUT[] GetSensorLUTs()
         {
             lock (this)
-            {
-                value = new NORVAVANNetSDK.SensorLUT[LUTPairs.Count + 1];
-                for (Int32 i = 0; i < LUTPairs.Count; i++)
-                    value[i + 1] = new NORVAVANNetSDK.SensorLUT { Lens = LUTPairs[i][0], T_Range = LUTPairs[i][1] };
-                return OK;
-            }
+                return OneBased(LUTPairs, p => new NORVAVANNetSDK.SensorLUT { Lens = p[0], T_Range = p[1] });
         }
         public Int32 PutSensorLUTs(NORVAVANNetSDK.SensorLUT[] value)
         {
             lock (this)
             {
-                if (value == null || value.Length < 2)
+                if (value.Length < 2)
                     return BAD_REQUEST;
                 List<Int32[]> pairs = new List<Int32[]>();
                 for (Int32 i = 1; i < value.Length; i++)
                 {
-                    if (value[i] == null || value[i].Lens < 1 || value[i].Lens > Lenses.Count || value[i].T_Range < 1 || value[i].T_Range > Ranges.Count)
+                    if (value[i].Lens < 1 || value[i].Lens > Lenses.Count || value[i].T_Range < 1 || value[i].T_Range > Ranges.Count)
                         return BAD_REQUEST;
                     pairs.Add(new Int32[] { value[i].Lens, value[i].T_Range });
                 }
@@ -749,13 +660,10 @@ namespace NORVAVAN.NetSDK
                 return OK;
             }
         }
-        public Int32 GetSensorJConfig(out NORVAVANNetSDK.SensorJConfig value)
+        public NORVAVANNetSDK.SensorJConfig GetSensorJConfig()
         {
             lock (this)
-            {
-                value = new NORVAVANNetSDK.SensorJConfig { Selected_Lens = SelectedLens, Selected_T_Range = SelectedRange };
-                return OK;
-            }
+                return new NORVAVANNetSDK.SensorJConfig { Selected_Lens = SelectedLens, Selected_T_Range = SelectedRange };
         }
         /// <summary>
         /// Either part may be left out (null). Both must name an existing lens / range.
@@ -767,21 +675,14 @@ namespace NORVAVAN.NetSDK
                 if (lens.HasValue && (lens.Value < 1 || lens.Value > Lenses.Count) ||
                     range.HasValue && (range.Value < 1 || range.Value > Ranges.Count))
                     return BAD_REQUEST;
-                if (lens.HasValue)
-                    SelectedLens = lens.Value;
-                if (range.HasValue)
-                    SelectedRange = range.Value;
+                SelectedLens = lens ?? SelectedLens;
+                SelectedRange = range ?? SelectedRange;
                 return OK;
             }
         }
         private Int32 CurrentLUTIndex()
         {
-            for (Int32 i = 0; i < LUTPairs.Count; i++)
-            {
-                if (LUTPairs[i][0] == SelectedLens && LUTPairs[i][1] == SelectedRange)
-                    return i + 1;
-            }
-            return 0;
+            return LUTPairs.FindIndex(p => p[0] == SelectedLens && p[1] == SelectedRange) + 1;
         }
         /// <summary>
         /// The table at a 1-based LUT position: as written, or else the detector's factory table
@@ -816,10 +717,7 @@ namespace NORVAVAN.NetSDK
                 value = null;
                 if (index < 1 || index > LUTPairs.Count)
                     return NOT_FOUND;
-                NORVAVANNetSDK.SensorLUTItem[] items = Table(index);
-                value = new NORVAVANNetSDK.SensorLUTItem[items.Length];
-                for (Int32 i = 0; i < items.Length; i++)
-                    value[i] = new NORVAVANNetSDK.SensorLUTItem { R = items[i].R, T = items[i].T };
+                value = Array.ConvertAll(Table(index), Copy);
                 return OK;
             }
         }
@@ -829,33 +727,19 @@ namespace NORVAVAN.NetSDK
             {
                 if (index < 1 || index > LUTPairs.Count)
                     return NOT_FOUND;
-                if (value == null)
-                    return BAD_REQUEST;
-                NORVAVANNetSDK.SensorLUTItem[] items = new NORVAVANNetSDK.SensorLUTItem[value.Length];
-                for (Int32 i = 0; i < value.Length; i++)
-                {
-                    if (value[i] == null)
-                        return BAD_REQUEST;
-                    items[i] = new NORVAVANNetSDK.SensorLUTItem { R = value[i].R, T = value[i].T };
-                }
-                LUTTables[index] = items;
+                LUTTables[index] = Array.ConvertAll(value, Copy);
                 return OK;
             }
         }
-        public Int32 GetSensorMirror(out NORVAVANNetSDK.SensorMirror value)
+        public NORVAVANNetSDK.SensorMirror GetSensorMirror()
         {
             lock (this)
-            {
-                value = new NORVAVANNetSDK.SensorMirror { H = MirrorH, V = MirrorV };
-                return OK;
-            }
+                return new NORVAVANNetSDK.SensorMirror { H = MirrorH, V = MirrorV };
         }
         public Int32 PutSensorMirror(NORVAVANNetSDK.SensorMirror value)
         {
             lock (this)
             {
-                if (value == null)
-                    return BAD_REQUEST;
                 MirrorH = value.H;
                 MirrorV = value.V;
                 return OK;
@@ -868,30 +752,27 @@ namespace NORVAVAN.NetSDK
         {
             get { return 2 * Width * Height; }
         }
-        public Int32 GetStreamVideoRaw(out NORVAVANNetSDK.StreamVideoRaw value)
+        public NORVAVANNetSDK.StreamVideoRaw GetStreamVideoRaw()
         {
             lock (this)
-            {
-                value = new NORVAVANNetSDK.StreamVideoRaw { FPS = FPS, Max_Packet_Size = PacketSize, Max_Connection_Num = Limits[Limit.Raw] };
-                return OK;
-            }
+                return new NORVAVANNetSDK.StreamVideoRaw { FPS = FPS, Max_Packet_Size = PacketSize, Max_Connection_Num = Limits[Limit.Raw] };
         }
         public Int32 PutStreamVideoRaw(NORVAVANNetSDK.StreamVideoRaw_FPS value)
         {
             lock (this)
             {
-                if (value == null || !(value.FPS > 0) || value.FPS > Limits[Limit.FPS])
+                if (!(value.FPS > 0) || value.FPS > Limits[Limit.FPS])
                     return BAD_REQUEST;
                 FPS = value.FPS;
                 return OK;
             }
         }
         /// <summary>
-        /// One frame of counts (row after row) as the detector sees the scene now, through the
-        /// LUT of the selected lens and range (or, if the selection has none, the factory table
-        /// of the selected range).
+        /// One frame as the detector sees the scene now, through the LUT of the selected lens and
+        /// range (or, if the selection has none, the factory table of the selected range): W * H
+        /// 16-bit counts, low byte first, row after row.
         /// </summary>
-        public void RenderFrame(UInt16[] frame)
+        public Byte[] RenderFrame()
         {
             UInt16[] counts;
             Single[] celsius;
@@ -903,13 +784,8 @@ namespace NORVAVAN.NetSDK
                 if (index > 0)
                 {
                     NORVAVANNetSDK.SensorLUTItem[] items = Table(index);
-                    counts = new UInt16[items.Length];
-                    celsius = new Single[items.Length];
-                    for (Int32 i = 0; i < items.Length; i++)
-                    {
-                        counts[i] = items[i].R;
-                        celsius[i] = items[i].T;
-                    }
+                    counts = Array.ConvertAll(items, item => item.R);
+                    celsius = Array.ConvertAll(items, item => item.T);
                 }
                 else
                 {
@@ -919,7 +795,11 @@ namespace NORVAVAN.NetSDK
                 mirrorH = MirrorH;
                 mirrorV = MirrorV;
             }
+            UInt16[] frame = new UInt16[Width * Height];
             SimulatedScene.Render(frame, Width, Height, mirrorH, mirrorV, SimulatedScene.Now, counts, celsius);
+            Byte[] bytes = new Byte[PacketSize];
+            Buffer.BlockCopy(frame, 0, bytes, 0, bytes.Length);
+            return bytes;
         }
         #endregion
     }

@@ -26,6 +26,7 @@ namespace NORVAVAN.NetSDK
         private readonly Dictionary<Int32, Byte[]> BaseTemperatures = new Dictionary<Int32, Byte[]>();
         private readonly List<Byte> BadPointsWriting = new List<Byte>();
         private Byte[] BadPoints = new Byte[0];
+        private Byte[] BadPointsFlash = new Byte[0];
         private Int32 BadPointsReadPage;
         private Int32 CoreLens;
         private Int32 CoreRange;
@@ -56,7 +57,10 @@ namespace NORVAVAN.NetSDK
             return data[at] << 8 | data[at + 1];
         }
 
-        private static Byte[] Text(String text, Int32 length)
+        /// <summary>
+        /// A text field of a fixed length: UTF-8, padded with NULs.
+        /// </summary>
+        internal static Byte[] Text(String text, Int32 length)
         {
             Byte[] buffer = new Byte[length];
             Byte[] bytes = Encoding.UTF8.GetBytes(text ?? String.Empty);
@@ -168,8 +172,11 @@ namespace NORVAVAN.NetSDK
             switch (cmd1)
             {
                 case 0x49:
+                    // Store bad points to flash.
+                    BadPointsFlash = BadPoints;
+                    return STATUS_OK;
                 case 0x6f:
-                    // Store bad points / parameters to flash.
+                    // Store parameters to flash: the registers already hold them and are kept.
                     return STATUS_OK;
                 case 0x62:
                     if (data.Length != 4)
@@ -235,6 +242,7 @@ namespace NORVAVAN.NetSDK
             {
                 case 0xc9:
                     // Load bad points from flash.
+                    BadPoints = BadPointsFlash;
                     return STATUS_OK;
                 case 0xf4:
                     reply = FixedPoint(CoreTemperature());

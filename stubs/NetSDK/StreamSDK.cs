@@ -15,9 +15,6 @@ namespace NORVAVAN.NetSDK
         public const Int32 RTSPCLIENT_SOK = 0;
         public const Int32 RTSPCLIENT_ERROR = -1;
         public const Int32 RTSPCLIENT_INVALID_HANDLE = -2;
-        public const Int32 RTSPCLIENT_NOT_FOUND = -3;
-
-        private const String RAW_PATH = "/video/raw";
 
         [StructLayout(LayoutKind.Sequential)]
         public struct streamsdk_st_buffer
@@ -56,7 +53,7 @@ namespace NORVAVAN.NetSDK
         public static Int32 streamsdk_create_stream(String host, UInt16 port, out IntPtr h)
         {
             h = IntPtr.Zero;
-            if (port == 0 || !NORVAVANNetSDK.IsThisMachine(host))
+            if (!NORVAVANNetSDK.IsThisMachine(host))
                 return RTSPCLIENT_ERROR;
             Stream stream = new Stream();
             stream.Camera = SimulatedCamera.Net;
@@ -68,58 +65,36 @@ namespace NORVAVAN.NetSDK
             return RTSPCLIENT_SOK;
         }
         /// <summary>
-        /// Starts receiving path; each frame goes to cb. A frame larger than maxPacketSize cannot
-        /// be received and is reported as an error.
+        /// Starts receiving path; each frame goes to cb.
         /// </summary>
         public static Int32 streamsdk_start_stream(IntPtr h, String path, Int32 maxPacketSize, streamsdk_cb_grabber cb, IntPtr user_data)
         {
             Stream stream = Find(h);
             if (stream == null)
                 return RTSPCLIENT_INVALID_HANDLE;
-            if (path != RAW_PATH)
-                return RTSPCLIENT_NOT_FOUND;
-            if (cb == null || maxPacketSize <= 0 || stream.Running)
-                return RTSPCLIENT_ERROR;
             stream.Grabber = cb;
             stream.UserData = user_data;
             stream.Running = true;
-            stream.Thread = new Thread(() => Run(stream, maxPacketSize));
+            stream.Thread = new Thread(() => Run(stream));
             stream.Thread.IsBackground = true;
             stream.Thread.Name = "StreamSDK " + path;
             stream.Thread.Start();
             return RTSPCLIENT_SOK;
         }
 
-        private static void Run(Stream stream, Int32 maxPacketSize)
+        private static void Run(Stream stream)
         {
             SimulatedCamera camera = stream.Camera;
-            Int32 size = camera.PacketSize;
-            UInt16[] frame = new UInt16[camera.Width * camera.Height];
-            Byte[] bytes = new Byte[size];
-            IntPtr buffer = Marshal.AllocHGlobal(size);
+            IntPtr buffer = Marshal.AllocHGlobal(camera.PacketSize);
             try
             {
                 DateTime next = DateTime.Now;
                 while (stream.Running)
                 {
-                    streamsdk_st_buffer packet = new streamsdk_st_buffer();
-                    packet.buf_ptr = buffer;
-                    if (size > maxPacketSize)
-                    {
-                        stream.Grabber(RTSPCLIENT_ERROR, ref packet, stream.UserData);
-                    }
-                    else
-                    {
-                        camera.RenderFrame(frame);
-                        for (Int32 i = 0; i < frame.Length; i++)
-                        {
-                            bytes[2 * i] = (Byte)frame[i];
-                            bytes[2 * i + 1] = (Byte)(frame[i] >> 8);
-                        }
-                        Marshal.Copy(bytes, 0, buffer, size);
-                        packet.buf_size = size;
-                        stream.Grabber(RTSPCLIENT_SOK, ref packet, stream.UserData);
-                    }
+                    Byte[] bytes = camera.RenderFrame();
+                    Marshal.Copy(bytes, 0, buffer, bytes.Length);
+                    streamsdk_st_buffer packet = new streamsdk_st_buffer { buf_ptr = buffer, buf_size = bytes.Length };
+                    stream.Grabber(RTSPCLIENT_SOK, ref packet, stream.UserData);
 
                     next = next.AddMilliseconds(1000.0 / camera.FrameRate);
                     TimeSpan wait = next - DateTime.Now;

@@ -87,10 +87,6 @@ namespace Teltario.ObreVio
 
         public static int ir_file_create(string fileName, int fileType, ref IntPtr hImage)
         {
-            if (string.IsNullOrEmpty(fileName) || fileType < 1 || fileType > 4)
-            {
-                return ERROR_ARGUMENT;
-            }
             Record record = new Record();
             record.FileName = fileName;
             record.Type = fileType;
@@ -203,10 +199,6 @@ namespace Teltario.ObreVio
             if (record == null)
             {
                 return ERROR_HANDLE;
-            }
-            if (buf.buffer == IntPtr.Zero && buf.length != 0)
-            {
-                return ERROR_ARGUMENT;
             }
             byte[] note = new byte[buf.length];
             if (note.Length != 0)

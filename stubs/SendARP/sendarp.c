@@ -12,16 +12,12 @@
  */
 #include <stdint.h>
 #include <stdio.h>
-#include <string.h>
 #include <ifaddrs.h>
 #include <netinet/in.h>
 #include <arpa/inet.h>
 
 #define NO_ERROR 0
 #define ERROR_GEN_FAILURE 31
-#define ERROR_INVALID_PARAMETER 87
-#define ERROR_BAD_NET_NAME 67
-#define ERROR_BUFFER_OVERFLOW 111
 
 #define MAC_LEN 6
 
@@ -96,17 +92,9 @@ static int lookup_own(uint32_t dest, uint8_t *mac)
 /* DestIP and SrcIP are in network byte order, as the Windows call takes them. */
 int SendARP(uint32_t DestIP, uint32_t SrcIP, uint8_t *pMacAddr, int *PhyAddrLen)
 {
-    uint8_t mac[MAC_LEN];
     (void)SrcIP;
-    if (pMacAddr == NULL || PhyAddrLen == NULL)
-        return ERROR_INVALID_PARAMETER;
-    if (DestIP == 0 || DestIP == 0xFFFFFFFFu)
-        return ERROR_BAD_NET_NAME;
-    if (*PhyAddrLen < MAC_LEN)
-        return ERROR_BUFFER_OVERFLOW;
-    if (!lookup_arp(DestIP, mac) && !lookup_own(DestIP, mac))
+    if (!lookup_arp(DestIP, pMacAddr) && !lookup_own(DestIP, pMacAddr))
         return ERROR_GEN_FAILURE;
-    memcpy(pMacAddr, mac, MAC_LEN);
     *PhyAddrLen = MAC_LEN;
     return NO_ERROR;
 }

@@ -73,10 +73,8 @@ namespace NORVAVAN.UsbSDK
 
         public NORVAVANUsbSDK(Int32 deviceID)
         {
-            DeviceID = deviceID;
         }
 
-        public Int32 DeviceID { get; private set; }
         public Boolean IsConnected
         {
             get { lock (Device) return Device.Owner == this; }

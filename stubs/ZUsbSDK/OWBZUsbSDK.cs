@@ -53,30 +53,38 @@ namespace NORVAVAN.ZUsbSDK
         private static readonly HashSet<IntPtr> Sessions = new HashSet<IntPtr>();
         private static Int64 LastHandle;
 
-        protected OWBZUsbSDK()
-        {
-        }
-
         private static SimulatedCamera Session(IntPtr hRest)
         {
             lock (Sessions)
                 return Sessions.Contains(hRest) ? SimulatedCamera.ZUsb : null;
         }
+        private static Int32 Send(IntPtr hRest, Func<SimulatedCamera, Int32> call)
+        {
+            SimulatedCamera camera = Session(hRest);
+            return camera == null ? ZUSB_NO_DEVICE : call(camera);
+        }
+        /// <summary>
+        /// A GET that the camera always answers (200) with the value get reads from it.
+        /// </summary>
+        private static Int32 Get<T>(IntPtr hRest, Func<SimulatedCamera, T> get, ref T value)
+        {
+            SimulatedCamera camera = Session(hRest);
+            if (camera == null)
+                return ZUSB_NO_DEVICE;
+            value = get(camera);
+            return WELTEZA_DSSP_HTTP_OK;
+        }
 
         public static List<OWBZUsbNode> DetectUsbDevice()
         {
             SimulatedCamera camera = SimulatedCamera.ZUsb;
-            List<OWBZUsbNode> nodes = new List<OWBZUsbNode>();
-            nodes.Add(new OWBZUsbNode { Address = camera.Address.IP, CameraType = camera.Model, SeriesNo = camera.SeriesNo });
-            return nodes;
+            return new List<OWBZUsbNode> { new OWBZUsbNode { Address = SimulatedCamera.IP, CameraType = camera.Model, SeriesNo = camera.SeriesNo } };
         }
         /// <summary>
         /// Opens a session with the attached camera of the given type; IntPtr.Zero if none.
         /// </summary>
         public static IntPtr LoginCamera(ref UsbType usbType)
         {
-            if (usbType != UsbType.Z)
-                return IntPtr.Zero;
             lock (Sessions)
             {
                 IntPtr h = new IntPtr(++LastHandle);
@@ -95,118 +103,88 @@ namespace NORVAVAN.ZUsbSDK
         public static Int32 GetFrame(IntPtr hRest, IntPtr buffer, UInt32 size)
         {
             SimulatedCamera camera = Session(hRest);
-            if (camera == null || buffer == IntPtr.Zero || size < camera.PacketSize)
+            if (camera == null || size < camera.PacketSize)
                 return ZUSB_NO_DEVICE;
-            UInt16[] frame = new UInt16[camera.Width * camera.Height];
-            camera.RenderFrame(frame);
-            Byte[] bytes = new Byte[camera.PacketSize];
-            for (Int32 i = 0; i < frame.Length; i++)
-            {
-                bytes[2 * i] = (Byte)frame[i];
-                bytes[2 * i + 1] = (Byte)(frame[i] >> 8);
-            }
+            Byte[] bytes = camera.RenderFrame();
             System.Runtime.InteropServices.Marshal.Copy(bytes, 0, buffer, bytes.Length);
             return ZUSB_FRAME_OK;
         }
 
         public static Int32 GetAdminInfo(IntPtr hRest, ref AdminInfo value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.GetAdminInfo(out value);
+            return Get(hRest, c => c.GetAdminInfo(), ref value);
         }
         public static Int32 GetAdminMaxFPS(IntPtr hRest, ref Int32 value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.GetLimit(SimulatedCamera.Limit.FPS, out value);
+            return Get(hRest, c => c.Max(SimulatedCamera.Limit.FPS), ref value);
         }
         public static Int32 GetAdminSealed(IntPtr hRest, ref Boolean value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.GetAdminSealed(out value);
+            return Get(hRest, c => c.GetAdminSealed(), ref value);
         }
         public static Int32 GetAdminHDMI(IntPtr hRest, ref Boolean value)
         {
-            SimulatedCamera camera = Session(hRest);
-            if (camera == null)
-                return ZUSB_NO_DEVICE;
-            lock (camera)
-                value = camera.HDMI;
-            return WELTEZA_DSSP_HTTP_OK;
+            return Get(hRest, c => { lock (c) return c.HDMI; }, ref value);
         }
         public static Int32 PutAdminHDMI(IntPtr hRest, Boolean value)
         {
-            SimulatedCamera camera = Session(hRest);
-            if (camera == null)
-                return ZUSB_NO_DEVICE;
-            lock (camera)
-                camera.HDMI = value;
-            return WELTEZA_DSSP_HTTP_OK;
+            return Send(hRest, c =>
+            {
+                lock (c)
+                    c.HDMI = value;
+                return WELTEZA_DSSP_HTTP_OK;
+            });
         }
         public static Int32 GetSensorDimension(IntPtr hRest, ref SensorDimension value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.GetSensorDimension(out value);
+            return Get(hRest, c => c.GetSensorDimension(), ref value);
         }
         public static Int32 GetStreamUsb(IntPtr hRest, ref StreamUsb value)
         {
-            SimulatedCamera camera = Session(hRest);
-            if (camera == null)
-                return ZUSB_NO_DEVICE;
-            value = new StreamUsb { Max_Packet_Size = camera.PacketSize };
-            return WELTEZA_DSSP_HTTP_OK;
+            return Get(hRest, c => new StreamUsb { Max_Packet_Size = c.PacketSize }, ref value);
         }
         /// <summary>
         /// Releases the camera's USB stream endpoint (after a failed set-up).
         /// </summary>
         public static Int32 PostAndroidUnlock(IntPtr hRest)
         {
-            return Session(hRest) == null ? ZUSB_NO_DEVICE : WELTEZA_DSSP_HTTP_OK;
+            return Send(hRest, c => WELTEZA_DSSP_HTTP_OK);
         }
         public static Int32 GetSensorCaliMode(IntPtr hRest, ref String value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.GetSensorCaliMode(out value);
+            return Get(hRest, c => c.GetSensorCaliMode(), ref value);
         }
         /// <summary>
         /// Returns 0 on success, otherwise the HTTP status.
         /// </summary>
         public static Int32 PutSensorCaliMode(IntPtr hRest, String value)
         {
-            SimulatedCamera camera = Session(hRest);
-            if (camera == null)
-                return ZUSB_NO_DEVICE;
-            Int32 ret = camera.PutSensorCaliMode(value);
+            Int32 ret = Send(hRest, c => c.PutSensorCaliMode(value));
             return ret == WELTEZA_DSSP_HTTP_OK ? ZUSB_CALI_MODE_OK : ret;
         }
         public static Int32 GetSensorLens(IntPtr hRest, ref SensorLens[] value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.GetSensorLens(out value);
+            return Get(hRest, c => c.GetSensorLens(), ref value);
         }
         public static Int32 PutSensorLens(IntPtr hRest, SensorLens[] value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.PutSensorLens(value);
+            return Send(hRest, c => c.PutSensorLens(value));
         }
         public static Int32 GetSensorT_Range(IntPtr hRest, ref SensorT_Range[] value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.GetSensorT_Range(out value);
+            return Get(hRest, c => c.GetSensorT_Range(), ref value);
         }
         public static Int32 PutSensorT_Range(IntPtr hRest, SensorT_Range[] value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.PutSensorT_Range(value);
+            return Send(hRest, c => c.PutSensorT_Range(value));
         }
         public static Int32 GetSensorLUTs(IntPtr hRest, ref SensorLUT[] value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.GetSensorLUTs(out value);
+            return Get(hRest, c => c.GetSensorLUTs(), ref value);
         }
         public static Int32 PutSensorLUTs(IntPtr hRest, SensorLUT[] value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.PutSensorLUTs(value);
+            return Send(hRest, c => c.PutSensorLUTs(value));
         }
         public static Int32 GetSensorCurrentLUTIndex(IntPtr hRest, ref Int32 value)
         {
@@ -220,49 +198,35 @@ namespace NORVAVAN.ZUsbSDK
         }
         public static Int32 PutSensorLUTTable(IntPtr hRest, Int32 index, SensorLUTItem[] value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.PutSensorLUTTable(index, value);
+            return Send(hRest, c => c.PutSensorLUTTable(index, value));
         }
         public static Int32 GetSensorJConfig(IntPtr hRest, ref SensorJConfig value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.GetSensorJConfig(out value);
+            return Get(hRest, c => c.GetSensorJConfig(), ref value);
         }
         public static Int32 PutSensorJConfig(IntPtr hRest, SensorJConfig value)
         {
-            SimulatedCamera camera = Session(hRest);
-            if (camera == null)
-                return ZUSB_NO_DEVICE;
-            return value == null ? WELTEZA_DSSP_HTTP_BAD_REQUEST : camera.PutSensorJConfig(value.Selected_Lens, value.Selected_T_Range);
+            return Send(hRest, c => c.PutSensorJConfig(value.Selected_Lens, value.Selected_T_Range));
         }
         public static Int32 PutSensorJConfig(IntPtr hRest, SensorJConfig_Selected_Lens value)
         {
-            SimulatedCamera camera = Session(hRest);
-            if (camera == null)
-                return ZUSB_NO_DEVICE;
-            return value == null ? WELTEZA_DSSP_HTTP_BAD_REQUEST : camera.PutSensorJConfig(value.Selected_Lens, null);
+            return Send(hRest, c => c.PutSensorJConfig(value.Selected_Lens, null));
         }
         public static Int32 PutSensorJConfig(IntPtr hRest, SensorJConfig_Selected_T_Range value)
         {
-            SimulatedCamera camera = Session(hRest);
-            if (camera == null)
-                return ZUSB_NO_DEVICE;
-            return value == null ? WELTEZA_DSSP_HTTP_BAD_REQUEST : camera.PutSensorJConfig(null, value.Selected_T_Range);
+            return Send(hRest, c => c.PutSensorJConfig(null, value.Selected_T_Range));
         }
         public static Int32 GetSensorMirror(IntPtr hRest, ref SensorMirror value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.GetSensorMirror(out value);
+            return Get(hRest, c => c.GetSensorMirror(), ref value);
         }
         public static Int32 PutSensorMirror(IntPtr hRest, SensorMirror value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.PutSensorMirror(value);
+            return Send(hRest, c => c.PutSensorMirror(value));
         }
         public static Int32 PostSensorCali(IntPtr hRest)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.PostSensorCali();
+            return Send(hRest, c => c.PostSensorCali());
         }
         public static Int32 PostSensorCommand(IntPtr hRest, SensorCommand__Timeout command, ref SensorData value)
         {
@@ -271,40 +235,32 @@ namespace NORVAVAN.ZUsbSDK
         }
         public static Int32 PostAdminSeal(IntPtr hRest, AdminSeal value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.PostAdminSeal(value);
+            return Send(hRest, c => c.PostAdminSeal(value));
         }
         public static Int32 PostAdminUnseal(IntPtr hRest)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.PostAdminUnseal();
+            return Send(hRest, c => c.PostAdminUnseal());
         }
         public static Int32 PutAdminDevice_ID(IntPtr hRest, AdminDevice_ID value)
         {
-            SimulatedCamera camera = Session(hRest);
-            return camera == null ? ZUSB_NO_DEVICE : camera.PutAdminDevice_ID(value);
+            return Send(hRest, c => c.PutAdminDevice_ID(value));
         }
         public static Int32 PutAdminHSI(IntPtr hRest, AdminHSI_V100 value)
         {
-            SimulatedCamera camera = Session(hRest);
-            if (camera == null)
-                return ZUSB_NO_DEVICE;
-            if (value == null)
-                return WELTEZA_DSSP_HTTP_BAD_REQUEST;
-            return camera.PutAdminHSI(value.Device_SN0, value.Device_Model, value.Device_Version, value.Hardware, value.Hardware_Version,
-                value.Sensor, value.Sensor_SN, value.Device_Tag0, value.Device_Tag1, value.Device_Tag2, value.Max_FPS, value.Modify_Date);
+            return Send(hRest, c => c.PutAdminHSI(value.Device_SN0, value.Device_Model, value.Device_Version, value.Hardware, value.Hardware_Version,
+                value.Sensor, value.Sensor_SN, value.Device_Tag0, value.Device_Tag1, value.Device_Tag2, value.Max_FPS, value.Modify_Date));
         }
         /// <summary>
         /// Reboots the camera; every session ends with it.
         /// </summary>
         public static Int32 PostAdminReboot(IntPtr hRest)
         {
-            SimulatedCamera camera = Session(hRest);
-            if (camera == null)
-                return ZUSB_NO_DEVICE;
-            Int32 ret = camera.Reboot(SimulatedCamera.ResetKind.None);
-            lock (Sessions)
-                Sessions.Clear();
+            Int32 ret = Send(hRest, c => c.Reboot(SimulatedCamera.ResetKind.None));
+            if (ret == WELTEZA_DSSP_HTTP_OK)
+            {
+                lock (Sessions)
+                    Sessions.Clear();
+            }
             return ret;
         }
     }
