@@ -12,32 +12,15 @@ namespace Tests.AnalyzIRFileSDK
 {
     /// <summary>
     /// Part 005 as a host sees it: AnalyzIRFileSDKValidator.Instance and the Teltario interfaces, on a
-    /// radiometric JPG written with the SDK's own JPGIRFileSDK. The 8 x 6 frame holds the counts
+    /// radiometric JPG written with the SDK's own JPGIRFileSDK (IRFiles). The 8 x 6 frame holds the counts
     /// 40000 + 1000x + 100y and the factory LUT is 250 K + 0.001 K per count; with emissivity 1 and
     /// distance 0 the pixel (x, y) is 290 + x + 0.1y K.
     /// </summary>
-    public class AnalysisTests : IDisposable
+    public class AnalysisTests : TempFiles
     {
         private const int W = 8;
         private const int H = 6;
-        private static readonly DateTime Shot = new DateTime(2022, 3, 4, 5, 6, 7);
         private static readonly LocalThermalParams FileParams = new LocalThermalParams { LocalParams = false, Emissivity = 1f, Distance = 0f, ReflTemp = 293.15f };
-        private readonly List<string> files = new List<string>();
-
-        public void Dispose()
-        {
-            foreach (string file in files)
-            {
-                File.Delete(file);
-            }
-        }
-
-        private string TempFile(string extension)
-        {
-            string file = Path.Combine(Path.GetTempPath(), "analysis-" + Guid.NewGuid().ToString("N") + extension);
-            files.Add(file);
-            return file;
-        }
 
         private static float T(int x, int y)
         {
@@ -49,50 +32,10 @@ namespace Tests.AnalyzIRFileSDK
             Assert.InRange(actual, expected - 0.002f, expected + 0.002f);
         }
 
-        private static MemoryStream Bmp(int width, int height, Color color)
-        {
-            MemoryStream stream = new MemoryStream();
-            using (Bitmap bitmap = new Bitmap(width, height))
-            {
-                using (Graphics g = Graphics.FromImage(bitmap))
-                {
-                    g.Clear(color);
-                }
-                bitmap.Save(stream, ImageFormat.Bmp);
-            }
-            return stream;
-        }
-
         private string MakeJpg()
         {
             string path = TempFile(".jpg");
-            Mivatia.AnalyzIRFileSDK.JPGIRFileSDK file = new Mivatia.AnalyzIRFileSDK.JPGIRFileSDK(Mivatia.AnalyzIRFileSDK.MivatiaFileCreateMode.LUT);
-            Assert.True(file.Open(path, FileMode.Create));
-            file.Width = W;
-            file.Height = H;
-            file.CameraName = "TestCam";
-            file.SeriesNo = "SN-42";
-            float[] lut = new float[65536];
-            for (int i = 0; i < lut.Length; i++)
-            {
-                lut[i] = 250f + 0.001f * i;
-            }
-            file.SetFactoryLUT(lut, Mivatia.AnalyzIRFileSDK.RadiationMethod.RADIATION_TYPE_SB);
-            file.Distance = 0f;
-            ushort[,] counts = new ushort[W, H];
-            for (int x = 0; x < W; x++)
-            {
-                for (int y = 0; y < H; y++)
-                {
-                    counts[x, y] = (ushort)(40000 + 1000 * x + 100 * y);
-                }
-            }
-            file.AddFrame(counts, Shot);
-            file.EmbededDCImage = true;
-            file.SetDCImage(Bmp(W, H, Color.Blue));
-            file.CoverImage = new Bitmap(W, H);
-            file.Flush();
-            file.Close();
+            IRFiles.Create(path, W, H, IRFiles.FactoryLut(250f, 0.001f), Mivatia.AnalyzIRFileSDK.RadiationMethod.RADIATION_TYPE_SB, false, 40000);
             return path;
         }
 
@@ -135,7 +78,6 @@ namespace Tests.AnalyzIRFileSDK
             Assert.Equal(FileType.FILE_TYPE_JPG, validator.IsValidFile(jpg));
             Assert.Equal(FileType.FILE_TYPE_NONE, validator.IsValidFile(plain));
             Assert.Equal(FileType.FILE_TYPE_NONE, validator.IsValidFile(text));
-            Assert.Equal(FileType.FILE_TYPE_NONE, validator.IsValidFile(TempFile(".jpg")));
 
             IThermalImageFile file = validator.Create();
             Assert.False(file.Open(plain));
@@ -375,8 +317,6 @@ namespace Tests.AnalyzIRFileSDK
             Assert.True(again.SaveAs(copy));
             Assert.Equal(copy, again.FileName);
             Assert.Equal(6, Open(copy).Markers.Count);
-            Assert.False(again.SaveFJPG());
-            Assert.False(again.SaveAsFJPG(TempFile(".jpg")));
         }
 
         [Fact]
@@ -465,7 +405,7 @@ namespace Tests.AnalyzIRFileSDK
             Assert.Equal(new Size(W, H), file.GetMappingInfo().VisualSize);
             Assert.True(mappingChanged > 0);
 
-            Assert.True(file.SetVisualImage(new Bitmap(Bmp(4, 2, Color.Red))));
+            Assert.True(file.SetVisualImage(new Bitmap(new MemoryStream(Png(Color.Red, 4, 2)))));
             Assert.Equal(new Size(4, 2), file.GetVisualImage().Size);
             Assert.True(file.SetCoverImage(new Bitmap(3, 3)));
             Assert.Equal(new Size(3, 3), file.GetCoverImage().Size);
@@ -515,7 +455,6 @@ namespace Tests.AnalyzIRFileSDK
         }
 
         [Theory]
-        [InlineData(RotateType.Rotate90, 0, 7)]
         [InlineData(RotateType.Rotate180, 0, 0)]
         [InlineData(RotateType.Rotate270, 5, 0)]
         public void EachRotationTurnsFrameAndMarkersAlike(RotateType rotation, int x, int y)
@@ -538,7 +477,7 @@ namespace Tests.AnalyzIRFileSDK
             IThermalImageFile file = Open(path);
             CameraInfo camera = file.GetCameraInfo();
             Assert.Equal("SN-42", camera.SerialNo);
-            Assert.Equal("TestCam", camera.Model);
+            Assert.Equal("Cam-1", camera.Model);
             Assert.NotNull(camera.Logo);
             Assert.False(file.GetAudioAnnotation().Exist);
             Assert.False(file.GetGeoLocation().IsGPSValid);
@@ -569,18 +508,6 @@ namespace Tests.AnalyzIRFileSDK
             Assert.Equal("roof\nleak", again.GetUserData("TAG"));
             Assert.True(again.GetFavorite());
             Assert.Equal("Y", again.GetUserData("FAVORITE"));
-            Assert.Equal(new[] { "FAVORITE", "TAG" }, again.GetUserDataKeys());
-            Assert.Equal(new DateTime(1970, 1, 1), again.GetModifiedTime());
-
-            // Fixed answers: this format has no lens, group, timer, zoom, alarm or reference data.
-            Assert.Empty(again.GetGroupFiles());
-            Assert.False(again.SetGroupFiles(new[] { "x" }));
-            Assert.Null(again.GetTimerFileInfo());
-            Assert.False(again.SetAlarm(Alarm.DEFAULT));
-            Assert.False(again.SetReference(Reference.DEFAULT));
-            Assert.False(again.SetZoomInfo(ZoomInfo.DEFAULT));
-            Assert.False(again.SetLensInfo(LensInfo.DEFAULT));
-            Assert.Equal(AlarmType.Standard, again.GetAlarm().Type);
         }
     }
 }

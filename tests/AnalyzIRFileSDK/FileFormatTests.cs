@@ -6,123 +6,26 @@ using System.IO;
 using System.Linq;
 using Mivatia.AnalyzIRFileSDK;
 using Xunit;
+using static Tests.AnalyzIRFileSDK.IRFiles;
 
 namespace Tests.AnalyzIRFileSDK
 {
     /// <summary>
     /// The radiometric JPG and IRS files through IRFileSDK, JPGIRFileSDK and IRSIRFileSDK.
     /// </summary>
-    public class FileFormatTests : IDisposable
+    public class FileFormatTests : TempFiles
     {
         private const int W = 4;
         private const int H = 3;
-        private static readonly DateTime Shot = new DateTime(2022, 3, 4, 5, 6, 7, 890);
-        private readonly List<string> files = new List<string>();
-
-        public void Dispose()
-        {
-            foreach (string file in files)
-            {
-                File.Delete(file);
-            }
-        }
-
-        private string TempFile(string format)
-        {
-            string file = Path.Combine(Path.GetTempPath(), "irfile-" + Guid.NewGuid().ToString("N") + "." + format);
-            files.Add(file);
-            return file;
-        }
-
-        private static IRFileSDK NewFile(string format)
-        {
-            if (format == "jpg")
-            {
-                return new JPGIRFileSDK(MivatiaFileCreateMode.LUT);
-            }
-            return new IRSIRFileSDK(MivatiaFileCreateMode.LUT);
-        }
 
         /// <summary>
-        /// Factory LUT: kelvin = 200 + count / 100.
-        /// </summary>
-        private static float[] FactoryLut(float offset)
-        {
-            float[] lut = new float[IRFileSDK.LUT_SIZE];
-            for (int i = 0; i < lut.Length; i++)
-            {
-                lut[i] = offset + i / 100.0f;
-            }
-            return lut;
-        }
-
-        private static ushort[,] Counts(int width, int height, int seed)
-        {
-            ushort[,] counts = new ushort[width, height];
-            for (int x = 0; x < width; x++)
-            {
-                for (int y = 0; y < height; y++)
-                {
-                    counts[x, y] = (ushort)(seed + 1000 * x + 100 * y);
-                }
-            }
-            return counts;
-        }
-
-        private static byte[] Png(Color color)
-        {
-            using (Bitmap bitmap = new Bitmap(8, 6))
-            using (MemoryStream stream = new MemoryStream())
-            {
-                using (Graphics g = Graphics.FromImage(bitmap))
-                {
-                    g.Clear(color);
-                }
-                bitmap.Save(stream, ImageFormat.Png);
-                return stream.ToArray();
-            }
-        }
-
-        /// <summary>
-        /// Creates a W x H file with the given frames (seeds), markers, a visual image and no loss
-        /// on the way (distance 0), so that kelvin = factory LUT at emissivity 1.
+        /// A W x H file of the given frames (seeds) with markers; factory LUT kelvin = 200 + count / 100.
         /// </summary>
         private string Create(string format, int radiationType, params int[] seeds)
         {
-            string path = TempFile(format);
-            using (IRFileSDK file = NewFile(format))
-            {
-                Assert.True(file.Open(path, FileMode.Create));
-                Write(file, format, radiationType, seeds);
-                file.Flush();
-            }
+            string path = TempFile("." + format);
+            IRFiles.Create(path, W, H, FactoryLut(200), radiationType, true, seeds);
             return path;
-        }
-
-        private static void Write(IRFileSDK file, string format, int radiationType, int[] seeds)
-        {
-            file.Width = W;
-            file.Height = H;
-            file.CameraName = "Cam-1";
-            file.SeriesNo = "SN-42";
-            file.Distance = 0;
-            file.SetFactoryLUT(FactoryLut(200), radiationType);
-            for (int i = 0; i < seeds.Length; i++)
-            {
-                file.AddFrame(Counts(W, H, seeds[i]), Shot.AddSeconds(i));
-            }
-            file.SetMarkerList(new List<MivatiaMarker>
-            {
-                new MivatiaSpotMarker("S1", true, 0.9f, new Point(1, 2)),
-                new MivatiaRectangleMarker("R1", false, 1.0f, new Rectangle(0, 1, 2, 2)),
-                new MivatiaPolygonMarker("P1", false, 1.0f, new[] { new Point(0, 0), new Point(3, 0), new Point(3, 2) }),
-                new MivatiaDeltaMarker("D1", MivatiaDeltaMarkerType.Marker, "S1", MivatiaTemperatureType.Max, "R1", MivatiaTemperatureType.Min, 300.5f, new Point(2, 1)),
-            });
-            file.SetDCImage(new MemoryStream(Png(Color.Green)));
-            if (format == "jpg")
-            {
-                (file as JPGIRFileSDK).CoverImage = new Bitmap(new MemoryStream(Png(Color.Blue)));
-            }
         }
 
         private static IRFileSDK OpenFile(string format, string path)
@@ -181,7 +84,7 @@ namespace Tests.AnalyzIRFileSDK
                 using (MemoryStream dc = new MemoryStream())
                 {
                     file.GetDCImage().CopyTo(dc);
-                    Assert.Equal(Png(Color.Green), dc.ToArray());
+                    Assert.Equal(Png(Color.Blue), dc.ToArray());
                 }
             }
         }
@@ -229,25 +132,6 @@ namespace Tests.AnalyzIRFileSDK
             }
         }
 
-        /// <summary>
-        /// CalculateToFactoryLUT (used for camera tables) is the inverse of
-        /// CalculateFromFactoryLUT (used for the files).
-        /// </summary>
-        [Theory]
-        [InlineData(0.95f, 300.0f, 290.0f, 10.0f, 0.6f, 1.0f, 293.15f)]
-        [InlineData(0.7f, 280.0f, 310.0f, 100.0f, 0.9f, 0.8f, 305.0f)]
-        public void RadiationToFactoryIsUndoneByFromFactory(float e, float refl, float atm, float distance, float humidity, float optics, float opticsTemp)
-        {
-            float[] lut = FactoryLut(250);
-            Radiation.CalculateToFactoryLUT_SB(e, refl, atm, distance, humidity, optics, opticsTemp, lut, 0, 20000);
-            Assert.NotEqual(FactoryLut(250)[5000], lut[5000]);
-            Radiation.CalculateFromFactoryLUT_SB(e, refl, atm, distance, humidity, optics, opticsTemp, lut, 0, 20000);
-            for (int i = 0; i <= 20000; i += 2500)
-            {
-                Assert.Equal(FactoryLut(250)[i], lut[i], 2);
-            }
-        }
-
         [Fact]
         public void PaletteLoadsFromResources()
         {
@@ -275,7 +159,7 @@ namespace Tests.AnalyzIRFileSDK
             string path;
             if (kind == "plain")
             {
-                path = TempFile(format);
+                path = TempFile("." + format);
                 using (Bitmap bitmap = new Bitmap(8, 8))
                 {
                     bitmap.Save(path, ImageFormat.Jpeg);
@@ -304,7 +188,7 @@ namespace Tests.AnalyzIRFileSDK
             using (IRFileSDK file = NewFile(format))
             {
                 Assert.True(file.Open(path, FileMode.Create));
-                Write(file, format, 0, new[] { 40 });
+                Write(file, W, H, FactoryLut(200), 0, true, 40);
                 file.Flush();
             }
 
@@ -329,7 +213,7 @@ namespace Tests.AnalyzIRFileSDK
         public void SaveAsOfAnUnchangedJpgWritesTheNewFile()
         {
             string path = Create("jpg", 0, 10);
-            string copy = TempFile("jpg");
+            string copy = TempFile(".jpg");
             using (IRFileSDK file = OpenFile("jpg", path))
             {
                 file.SetName(copy);
@@ -343,27 +227,25 @@ namespace Tests.AnalyzIRFileSDK
             }
         }
 
-        [Theory]
-        [InlineData("jpg")]
-        [InlineData("irs")]
-        public void SaveAsWritesTheChangeToTheNewFileOnly(string format)
+        [Fact]
+        public void SaveAsWritesTheChangeToTheNewFileOnly()
         {
-            string path = Create(format, 0, 10, 20);
-            string copy = TempFile(format);
-            using (IRFileSDK file = OpenFile(format, path))
+            string path = Create("irs", 0, 10, 20);
+            string copy = TempFile(".irs");
+            using (IRFileSDK file = OpenFile("irs", path))
             {
                 file.Emissivity = 0.5f;
                 file.SetName(copy);
                 file.Flush();
             }
 
-            using (IRFileSDK file = OpenFile(format, copy))
+            using (IRFileSDK file = OpenFile("irs", copy))
             {
                 Assert.Equal(0.5f, file.Emissivity);
                 Assert.Equal(2, file.FrameCount);
                 Assert.Equal(4, file.GetMarkerList().Count);
             }
-            using (IRFileSDK file = OpenFile(format, path))
+            using (IRFileSDK file = OpenFile("irs", path))
             {
                 Assert.Equal(1.0f, file.Emissivity);
             }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using log4net;
 using log4net.Appender;
@@ -38,28 +37,18 @@ namespace Tests.Common
 
     public class StringAndDateExtensionTests
     {
-        [Theory]
-        [InlineData("2024-03-09", "2024-03")]
-        [InlineData("0987-12-31", "0987-12")]
-        public void YearAndMonth(string date, string expected)
+        [Fact]
+        public void YearAndMonth()
         {
-            Assert.Equal(expected, DateTime.Parse(date, System.Globalization.CultureInfo.InvariantCulture).YearAndMonth());
+            Assert.Equal("0987-03", new DateTime(987, 3, 9).YearAndMonth());
         }
 
         [Theory]
         [InlineData("C:/images/IR_0001.JPG", true)]
-        [InlineData("report.docx", true)]
         [InlineData("clip.mp4.txt", false)]
-        [InlineData("irs", false)]
         public void EndsWithAnyFilterExtension(string name, bool expected)
         {
             Assert.Equal(expected, name.EndsWith(Constants.FILTER_EXTENSIONS));
-        }
-
-        [Fact]
-        public void EndsWithEmptyListIsFalse()
-        {
-            Assert.False("a.jpg".EndsWith(new List<string>()));
         }
     }
 

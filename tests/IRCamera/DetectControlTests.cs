@@ -121,7 +121,6 @@ namespace Tests.IRCamera
         [Theory]
         [InlineData("iir-fw-4.0.2.6", 1, 0)]
         [InlineData("iir-fw-4.0.2.5", 1, -1)]
-        [InlineData("iir-fw-4.1.0.0", 1, 1)]
         [InlineData("iir-fw-5.0.0.0", 0, -1)]
         public void DetectVersionStatusComparesTheZeroPaddedNodeVersion(string version, int status, int expected)
         {

@@ -1,68 +1,34 @@
 using System;
-using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
+using System.Linq;
 using Mivatia.AnalyzIRFileSDK;
 using NORVAVAN.IRCamera;
+using Tests.AnalyzIRFileSDK;
 using Xunit;
 
 namespace Tests.IRCamera
 {
     /// <summary>
-    /// NORVAVANFileRIRCamera playing back a file written with part 005: 4 x 3 frames whose counts
-    /// are 1000 * frame + 10 * x + y, factory LUT 200 K + 0.01 K per count.
+    /// NORVAVANFileRIRCamera playing back a file written with part 005 (IRFiles): 4 x 3 frames whose
+    /// counts are 1000 * frame + 1000 * x + 100 * y, factory LUT 200 K + 0.01 K per count.
     /// </summary>
     [Collection("IRCamera")]
-    public class FileCameraTests : IDisposable
+    public class FileCameraTests : TempFiles
     {
         private const int W = 4;
         private const int H = 3;
-        private readonly List<string> files = new List<string>();
         private readonly NORVAVANFileRIRCamera camera = new NORVAVANFileRIRCamera(9);
 
-        public void Dispose()
+        public override void Dispose()
         {
             camera.Dispose();
-            foreach (string file in files)
-            {
-                File.Delete(file);
-            }
+            base.Dispose();
         }
 
         private string Write(string extension, int frames)
         {
-            string path = Path.Combine(Path.GetTempPath(), "ircamera-" + Guid.NewGuid().ToString("N") + extension);
-            files.Add(path);
-            IRFileSDK file = extension == ".JPG" ? (IRFileSDK)new JPGIRFileSDK(MivatiaFileCreateMode.LUT) : new IRSIRFileSDK(MivatiaFileCreateMode.LUT);
-            Assert.True(file.Open(path, FileMode.Create));
-            file.Width = W;
-            file.Height = H;
-            file.CameraName = "Recorder";
-            file.SeriesNo = "REC-1";
-            float[] lut = new float[65536];
-            for (int i = 0; i < lut.Length; i++)
-            {
-                lut[i] = 200f + 0.01f * i;
-            }
-            file.SetFactoryLUT(lut, RadiationMethod.RADIATION_TYPE_SB);
-            for (int f = 0; f < frames; f++)
-            {
-                ushort[,] counts = new ushort[W, H];
-                for (int x = 0; x < W; x++)
-                {
-                    for (int y = 0; y < H; y++)
-                    {
-                        counts[x, y] = (ushort)(1000 * f + 10 * x + y);
-                    }
-                }
-                file.AddFrame(counts, DateTime.Now);
-            }
-            if (file is JPGIRFileSDK)
-            {
-                ((JPGIRFileSDK)file).CoverImage = new Bitmap(W, H);
-            }
-            file.Flush();
-            file.Close();
+            string path = TempFile(extension);
+            IRFiles.Create(path, W, H, IRFiles.FactoryLut(200), RadiationMethod.RADIATION_TYPE_SB, false, Enumerable.Range(0, frames).Select(f => 1000 * f).ToArray());
             return path;
         }
 
@@ -76,8 +42,8 @@ namespace Tests.IRCamera
             {
                 Assert.True(camera.LoginCamera(path, 0, null, null));
                 Assert.True(camera.IsConnected);
-                Assert.Equal("Recorder", camera.CameraModel);
-                Assert.Equal("REC-1", camera.CameraSeriesNo);
+                Assert.Equal("Cam-1", camera.CameraModel);
+                Assert.Equal("SN-42", camera.CameraSeriesNo);
                 Assert.Equal(W, camera.Width);
                 Assert.Equal(H, camera.Height);
                 camera.FrameRate = 100;
@@ -88,7 +54,7 @@ namespace Tests.IRCamera
                     DateTime time;
                     Assert.True(camera.GetFrame(out values, out time));
                     int frame = i % frames;
-                    Assert.Equal(1000 * frame + 10 * 3 + 2, values[3, 2]);
+                    Assert.Equal(1000 * frame + 1000 * 3 + 100 * 2, values[3, 2]);
                     Assert.Equal(200f + 0.01f * values[3, 2], camera.LUT[values[3, 2]], 3);
                 }
 

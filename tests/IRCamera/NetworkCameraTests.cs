@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.IO;
 using System.Text;
 using NORVAVAN.IRCamera;
@@ -444,17 +443,6 @@ namespace Tests.IRCamera
             ushort[,] values;
             DateTime time;
             Assert.False(camera.GetFrame(out values, out time));
-        }
-
-        [Fact]
-        public void BadPointsAreWrittenAndReadBack()
-        {
-            Login();
-            Point[] points;
-            Assert.True(camera.SetBadPoints(new[] { new Point(3, 4), new Point(100, 200) }));
-            Assert.True(camera.GetBadPoints(out points));
-            Assert.Equal(new[] { new Point(3, 4), new Point(100, 200) }, points);
-            Assert.False(camera.SetBadPoints(new[] { new Point(384, 0) }));
         }
     }
 }

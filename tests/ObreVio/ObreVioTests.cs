@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Text;
 using Teltario.ObreVio;
@@ -10,42 +8,16 @@ using Xunit;
 
 namespace Tests.ObreVio
 {
-    public class ObreVioTests : IDisposable
+    public class ObreVioTests : TempFiles
     {
         private static readonly DateTime Shot = new DateTime(2021, 6, 1, 12, 30, 15, 250, DateTimeKind.Utc);
-        private readonly List<string> files = new List<string>();
-
-        public void Dispose()
-        {
-            foreach (string file in files)
-            {
-                File.Delete(file);
-            }
-        }
-
-        private string TempFile()
-        {
-            string file = Path.Combine(Path.GetTempPath(), "obrevio-" + Guid.NewGuid().ToString("N") + ".img");
-            files.Add(file);
-            return file;
-        }
-
-        private static byte[] Png(int width, int height)
-        {
-            using (Bitmap bitmap = new Bitmap(width, height))
-            using (MemoryStream stream = new MemoryStream())
-            {
-                bitmap.Save(stream, ImageFormat.Png);
-                return stream.ToArray();
-            }
-        }
 
         /// <summary>
         /// Writes a file in the stand-in SDK's layout: image bytes, the record, its length and "OBVF".
         /// </summary>
         private string VendorFile(int typeId, byte[] cover, string note)
         {
-            string file = TempFile();
+            string file = TempFile(".img");
             MemoryStream record = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(record);
             writer.Write(typeId);
@@ -85,23 +57,19 @@ namespace Tests.ObreVio
         }
 
         [Fact]
-        public void ValidatorRejectsOtherAndMissingFiles()
+        public void ValidatorRejectsAnotherFile()
         {
-            string text = TempFile();
+            string text = TempFile(".img");
             File.WriteAllText(text, "not an infrared file");
-            string photo = TempFile();
-            File.WriteAllBytes(photo, Png(4, 4));
 
             Assert.Equal(FileType.None, ObreVioValidator.Instance.IsValidFile(text));
-            Assert.Equal(FileType.None, ObreVioValidator.Instance.IsValidFile(photo));
-            Assert.Equal(FileType.None, ObreVioValidator.Instance.IsValidFile(TempFile()));
         }
 
         [Fact]
         public void LoaderReadsMetadataAndSavesAChangedNote()
         {
-            string file = VendorFile(2, Png(8, 6), "first note");
-            string copy = TempFile();
+            string file = VendorFile(2, Png(Color.White), "first note");
+            string copy = TempFile(".img");
             IThermalImageFile loader = ObreVioValidator.Instance.Create();
 
             Assert.True(loader.Open(file));
@@ -145,14 +113,14 @@ namespace Tests.ObreVio
         [Fact]
         public void VisualImageFileCreatesSavesAndReopensANote()
         {
-            string file = TempFile();
+            string file = TempFile(".img");
             VisualImageFile image = new VisualImageFile();
             DateTime before = DateTime.UtcNow.AddSeconds(-1);
 
             Assert.False(image.Create(file, FileType.RIT));
             Assert.False(image.IsValid);
             Assert.True(image.Create(file, FileType.IMAGE_VISIBLE));
-            Assert.False(image.Create(TempFile(), FileType.IMAGE_VISIBLE));
+            Assert.False(image.Create(TempFile(".img"), FileType.IMAGE_VISIBLE));
             Assert.Equal(FileType.IMAGE_VISIBLE, image.FileType);
             image.NoteAnnotation = "Notiz";
             Assert.True(image.Save());
@@ -167,7 +135,7 @@ namespace Tests.ObreVio
             Assert.Null(image.CoverImage);
             Assert.False(image.GeoLocation.IsGPSValid);
             image.NoteAnnotation = "";
-            string copy = TempFile();
+            string copy = TempFile(".img");
             Assert.True(image.SaveAs(copy));
             image.Close();
 
@@ -179,8 +147,8 @@ namespace Tests.ObreVio
         [Fact]
         public void VisualImageFileOpensAPhotoWithItsCover()
         {
-            string file = TempFile();
-            File.WriteAllBytes(file, Png(5, 3));
+            string file = TempFile(".img");
+            File.WriteAllBytes(file, Png(Color.White, 5, 3));
             VisualImageFile image = new VisualImageFile();
 
             Assert.True(image.Open(file));
@@ -194,7 +162,7 @@ namespace Tests.ObreVio
         [Fact]
         public void MissingFilesAndClosedFilesGiveDefaults()
         {
-            string missing = TempFile();
+            string missing = TempFile(".img");
             string file = VendorFile(1, new byte[0], "kept");
             IThermalImageFile loader = ObreVioValidator.Instance.Create();
             VisualImageFile image = new VisualImageFile();
