@@ -21,25 +21,6 @@ namespace NORVAVAN.IRCamera
         /// </summary>
         protected readonly object CameraLock = new object();
 
-        private static IntPtr _HMessage = IntPtr.Zero;
-        private int _ExternalID;
-        private string _ConnectString;
-        private bool _IsConnected;
-        private bool _PostDisconnectedMessage;
-        private int _ErrorCode;
-        private bool _Sealed;
-        private bool _RawStreamEnabled;
-        private bool _DemoKit;
-        private bool _IsFreezed;
-        private ushort[,] _Values;
-        private DateTime _Time;
-        private float[] _LUT;
-        private int _Width;
-        private int _Height;
-        private int _UpdateCounter;
-        private NORVAVANTemperatureRange[] _TemperatureRanges;
-        private string[] _Lens;
-
         protected OWBRIRCamera(int deviceID)
         {
             ExternalID = deviceID;
@@ -54,143 +35,71 @@ namespace NORVAVAN.IRCamera
         /// Window that gets message 1124 (wParam = ExternalID; lParam 1 = connected, 2 =
         /// disconnected). Zero posts nothing.
         /// </summary>
-        public static IntPtr HMessage
-        {
-            get { return _HMessage; }
-            set { _HMessage = value; }
-        }
+        public static IntPtr HMessage { get; set; }
 
         /// <summary>
         /// The host's id of this camera, sent as wParam of message 1124.
         /// </summary>
-        public int ExternalID
-        {
-            get { return _ExternalID; }
-            set { _ExternalID = value; }
-        }
+        public int ExternalID { get; set; }
 
-        public string ConnectString
-        {
-            get { return _ConnectString; }
-            protected set { _ConnectString = value; }
-        }
+        public string ConnectString { get; protected set; }
 
-        public bool IsConnected
-        {
-            get { return _IsConnected; }
-            protected set { _IsConnected = value; }
-        }
+        public bool IsConnected { get; protected set; }
 
         /// <summary>
         /// Set once a connect message was posted, so logout posts the disconnect message once.
         /// </summary>
-        protected bool PostDisconnectedMessage
-        {
-            get { return _PostDisconnectedMessage; }
-            set { _PostDisconnectedMessage = value; }
-        }
+        protected bool PostDisconnectedMessage { get; set; }
 
         /// <summary>
         /// Last failure: the device's HTTP status, or 1000/1001 when the stream fails.
         /// </summary>
-        public int ErrorCode
-        {
-            get { return _ErrorCode; }
-            protected set { _ErrorCode = value; }
-        }
+        public int ErrorCode { get; protected set; }
 
         /// <summary>
         /// Set before login: a sealed camera must deliver its lens, range and LUT tables.
         /// </summary>
-        public bool Sealed
-        {
-            get { return _Sealed; }
-            set { _Sealed = value; }
-        }
+        public bool Sealed { get; set; }
 
         /// <summary>
         /// Set before login: false logs in without sensor, LUT and stream.
         /// </summary>
-        public bool RawStreamEnabled
-        {
-            get { return _RawStreamEnabled; }
-            set { _RawStreamEnabled = value; }
-        }
+        public bool RawStreamEnabled { get; set; }
 
-        public bool DemoKit
-        {
-            get { return _DemoKit; }
-            protected set { _DemoKit = value; }
-        }
+        public bool DemoKit { get; protected set; }
 
         /// <summary>
         /// While true, GetFrame returns the last frame again (see Freeze/Unfreeze).
         /// </summary>
-        public bool IsFreezed
-        {
-            get { return _IsFreezed; }
-            protected set { _IsFreezed = value; }
-        }
+        public bool IsFreezed { get; protected set; }
 
         /// <summary>
         /// The last frame, AD values indexed [x, y].
         /// </summary>
-        public ushort[,] Values
-        {
-            get { return _Values; }
-            protected set { _Values = value; }
-        }
+        public ushort[,] Values { get; protected set; }
 
-        public DateTime Time
-        {
-            get { return _Time; }
-            protected set { _Time = value; }
-        }
+        public DateTime Time { get; protected set; }
 
         /// <summary>
         /// AD value to temperature in kelvin, LUT_SIZE entries.
         /// </summary>
-        public float[] LUT
-        {
-            get { return _LUT; }
-            protected set { _LUT = value; }
-        }
+        public float[] LUT { get; protected set; }
 
-        public int Width
-        {
-            get { return _Width; }
-            protected set { _Width = value; }
-        }
+        public int Width { get; protected set; }
 
-        public int Height
-        {
-            get { return _Height; }
-            protected set { _Height = value; }
-        }
+        public int Height { get; protected set; }
 
-        public int UpdateCounter
-        {
-            get { return _UpdateCounter; }
-            protected set { _UpdateCounter = value; }
-        }
+        public int UpdateCounter { get; protected set; }
 
         /// <summary>
         /// The ranges of the current lens; TemperatureRangeIndex points into it.
         /// </summary>
-        public NORVAVANTemperatureRange[] TemperatureRanges
-        {
-            get { return _TemperatureRanges; }
-            protected set { _TemperatureRanges = value; }
-        }
+        public NORVAVANTemperatureRange[] TemperatureRanges { get; protected set; }
 
         /// <summary>
         /// Lens names; LensIndex points into it.
         /// </summary>
-        public string[] Lens
-        {
-            get { return _Lens; }
-            protected set { _Lens = value; }
-        }
+        public string[] Lens { get; protected set; }
 
         public string CameraModel { get; protected set; }
         public string CameraSeriesNo { get; protected set; }

@@ -37,31 +37,17 @@ namespace NORVAVAN.IRCamera
     /// </summary>
     public class NORVAVANTemperatureRange
     {
-        private float _RangeMin;
-        private float _RangeMax;
-        private object _Tag;
-
         public NORVAVANTemperatureRange(float rangeMin, float rangeMax)
         {
-            _RangeMin = rangeMin;
-            _RangeMax = rangeMax;
+            RangeMin = rangeMin;
+            RangeMax = rangeMax;
         }
 
-        public float RangeMin
-        {
-            get { return _RangeMin; }
-        }
+        public float RangeMin { get; private set; }
 
-        public float RangeMax
-        {
-            get { return _RangeMax; }
-        }
+        public float RangeMax { get; private set; }
 
-        public object Tag
-        {
-            get { return _Tag; }
-            set { _Tag = value; }
-        }
+        public object Tag { get; set; }
 
         /// <summary>
         /// The first built-in range (-20..150 °C), index 0 of a one-range list. A new instance on
