@@ -134,7 +134,14 @@ namespace Example
                 if (args.Length == 3 || args.Length == 5)
                 {
                     using (Bitmap image = file.GetThermalImage())
+                    {
+                        if (image == null)
+                        {
+                            Console.Error.WriteLine(fileName + " has no thermal image to save");
+                            return 1;
+                        }
                         image.Save(args[args.Length - 1], ImageFormat.Png);
+                    }
                     Console.WriteLine("thermal image saved to " + args[args.Length - 1]);
                 }
             }

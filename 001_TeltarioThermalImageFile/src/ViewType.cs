@@ -1,9 +1,7 @@
 namespace Teltario.ThermalImageFile
 {
     /// <summary>
-    /// How the thermal image is shown over the visual one. The frame renderer spells the same
-    /// views differently and reads them from the file under the same conditions, so IRImage is
-    /// VisualOnly, PictureInPictureTransparency is Fusion and PictureInPictureThreshold is Isotherm.
+    /// How the thermal image is shown over the visual one.
     /// </summary>
     public enum ViewType
     {
@@ -18,9 +16,6 @@ namespace Teltario.ThermalImageFile
         /// <summary>
         /// Only thermal pixels between ViewInfo.Min and ViewInfo.Max over the visual image.
         /// </summary>
-        Isotherm = 3,
-        IRImage = VisualOnly,
-        PictureInPictureTransparency = Fusion,
-        PictureInPictureThreshold = Isotherm
+        Isotherm = 3
     }
 }

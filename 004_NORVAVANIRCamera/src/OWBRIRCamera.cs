@@ -69,7 +69,9 @@ namespace NORVAVAN.IRCamera
         public bool DemoKit { get; protected set; }
 
         /// <summary>
-        /// While true, GetFrame returns the last frame again (see Freeze/Unfreeze).
+        /// While true, the zUSB, USB2 and file drivers' GetFrame returns the held frame again; the
+        /// network driver drops frames, so its GetFrame answers false and Values stays held
+        /// (see Freeze/Unfreeze).
         /// </summary>
         public bool IsFreezed { get; protected set; }
 
