@@ -320,13 +320,13 @@ namespace Teltario.ObreVio
                     buf.length = (uint)note.Length;
                     buf.buffer = Marshal.AllocHGlobal((int)buf.length);
                     Marshal.Copy(note, 0, buf.buffer,(int)buf.length);
-                    // A successful write does not set IsModified; only Open, Save, SaveAs and
-                    // Close change that flag in this class.
+                    // A successful write sets IsModified; Open, Save, SaveAs and Close clear it.
                     int reVal = ObreVio.ir_file_set_note(HImage, ref buf);
                     if (reVal != 0)
                     {
                         throw new Exception(string.Format("invoke ir_file_set_note error code {0}.", reVal));
                     }
+                    IsModified = true;
                 }
                 finally
                 {

@@ -123,7 +123,9 @@ namespace Tests.ObreVio
             Assert.False(image.Create(TempFile(".img"), FileType.IMAGE_VISIBLE));
             Assert.Equal(FileType.IMAGE_VISIBLE, image.FileType);
             image.NoteAnnotation = "Notiz";
+            Assert.True(image.IsModified);
             Assert.True(image.Save());
+            Assert.False(image.IsModified);
             image.Close();
 
             Assert.True(image.Open(file));
