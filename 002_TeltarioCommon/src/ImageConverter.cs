@@ -82,9 +82,18 @@ namespace Teltario.Common
                 // method returns null.
                 BitmapData bitmapData = bitmap.LockBits(srcRectangle, ImageLockMode.ReadOnly, formatSource);
 
-                BitmapSource result = BitmapSource.Create(bitmapData.Width, bitmapData.Height, DEFAULT_DPI_X, DEFAULT_DPI_Y, formatTarget, null,
-                    bitmapData.Scan0, bitmapData.Stride * bitmapData.Height - srcRectangle.X * multiplyBy, bitmapData.Stride);
-                bitmap.UnlockBits(bitmapData);
+                // The last row is read only up to the rectangle's width: Scan0 may point into the
+                // bitmap's own rows, where a full last stride would run past its end.
+                BitmapSource result;
+                try
+                {
+                    result = BitmapSource.Create(bitmapData.Width, bitmapData.Height, DEFAULT_DPI_X, DEFAULT_DPI_Y, formatTarget, null,
+                        bitmapData.Scan0, bitmapData.Stride * (bitmapData.Height - 1) + bitmapData.Width * multiplyBy, bitmapData.Stride);
+                }
+                finally
+                {
+                    bitmap.UnlockBits(bitmapData);
+                }
 
                 return result;
             }

@@ -84,9 +84,9 @@ namespace Teltario.Common
                     double p2 = 0.0;
 
                     // A ConverterParameter from XAML arrives as a string and is parsed with the
-                    // current culture; value 100, parameter "2" and Divide give 50.
+                    // invariant culture, as XAML writes it; value 100, parameter "2" and Divide give 50.
                     if (value2 is string)
-                        p2 = double.Parse((string)value2);
+                        p2 = double.Parse((string)value2, CultureInfo.InvariantCulture);
                     else
                         p2 = (double)value2;
 
