@@ -11,21 +11,22 @@ namespace Mivatia.AnalyzIRFileSDK
         const string CELSIUR_UNIT_STR = "℃";
         const string KELVIN_UNIT_STR = "K";
         /// <summary>
-        /// The plain letter "F" is accepted, but Format writes "℉", so formatted Fahrenheit text
-        /// does not match this suffix.
+        /// Format writes "℉"; the plain letter "F" is accepted too. Both are one character.
         /// </summary>
-        const string FAHRENHEIT_UNIT_STR = "F";
+        const string FAHRENHEIT_UNIT_STR = "℉";
+        const string FAHRENHEIT_LETTER_STR = "F";
 
         internal static bool TryParse(string text, out Temperature value, out TemperatureUnit unit)
         {
             value = new Temperature();
             unit = TemperatureFormatInfo.CurrentInfo.Unit;
-            if (text.EndsWith(CELSIUR_UNIT_STR))
+            // Ordinal, because a culture compare may take "℉" for "℃".
+            if (text.EndsWith(CELSIUR_UNIT_STR, StringComparison.Ordinal))
             {
                 text = text.Substring(0, text.Length - CELSIUR_UNIT_STR.Length);
                 unit = TemperatureUnit.Celsiur;
             }
-            else if (text.EndsWith(FAHRENHEIT_UNIT_STR))
+            else if (text.EndsWith(FAHRENHEIT_UNIT_STR, StringComparison.Ordinal) || text.EndsWith(FAHRENHEIT_LETTER_STR))
             {
                 text = text.Substring(0, text.Length - FAHRENHEIT_UNIT_STR.Length);
                 unit = TemperatureUnit.Fahrenheit;

@@ -299,5 +299,20 @@ namespace Tests.AnalyzIRFileSDK
                 Assert.Equal(4, file.GetMarkerList().Count);
             }
         }
+
+        [Fact]
+        public void FahrenheitTextAsFormattedParsesBack()
+        {
+            Temperature temperature;
+            TemperatureUnit unit;
+            Assert.True(Temperature.TryParse("212.0 ℉", out temperature, out unit));
+            Assert.Equal(TemperatureUnit.Fahrenheit, unit);
+            Assert.Equal(373.15f, temperature.KelvinValue, 3);
+
+            TemperatureDifference difference;
+            Assert.True(TemperatureDifference.TryParse("18.0 ℉", out difference, out unit));
+            Assert.Equal(TemperatureUnit.Fahrenheit, unit);
+            Assert.Equal(10f, difference.KelvinDifference, 3);
+        }
     }
 }
