@@ -189,11 +189,11 @@ namespace Mivatia.AnalyzIRFileSDK.Palettes
 		}
 		public static bool operator ==(Palette t1, Palette t2)
 		{
-			return t1.Equals(t2);
+			return object.Equals(t1, t2);
 		}
 		public static bool operator !=(Palette t1, Palette t2)
 		{
-			return !(t1.Equals(t2));
+			return !object.Equals(t1, t2);
 		}
 	}
 }
