@@ -139,10 +139,12 @@ namespace Mivatia.AnalyzIRFileSDK
             {
                 Init();
 
-                // The file stream is closed only when parsing finishes, because disposing the
-                // reader also disposes the stream; if parsing throws, it stays open.
-                FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-                BuildFromStream(fileStream);
+                // Disposing the reader after the last line closes the stream; the using closes it
+                // when parsing throws.
+                using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+                {
+                    BuildFromStream(fileStream);
+                }
             }
             catch
             {

@@ -207,11 +207,12 @@ internal class PaletteFile
         try
         {
             Init();
-            // The stream is handed to BuildFromStream, which disposes it through its reader once
-            // every line has been read.
-            var fs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-
-            BuildFromStream(fs);            
+            // BuildFromStream disposes the stream through its reader once every line has been
+            // read; the using closes it when parsing throws.
+            using (var fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+            {
+                BuildFromStream(fs);
+            }
         }
         catch
         {
