@@ -34,7 +34,7 @@ namespace Mivatia.AnalyzIRFileSDK
 				min = (MAX_VALUE - MIN_SPAN);
 			this._min = min;
 			if (this._max < this._min + MIN_SPAN)
-				throw new System.InvalidProgramException();
+				throw new System.ArgumentException("max must be at least 0.1 above min");
 		}
 
 		/// <summary>
@@ -104,9 +104,9 @@ namespace Mivatia.AnalyzIRFileSDK
 
 		public override int GetHashCode()
 		{
-			// Floats that MathEx.Equals treats as equal but with different bits would hash
-			// differently.
-			return Enabled.GetHashCode() + Max.GetHashCode() + Min.GetHashCode();
+			// Max and Min are left out: floats that MathEx.Equals treats as equal may differ in
+			// their bits, and equal thresholds must hash the same.
+			return Enabled.GetHashCode();
 		}
 
 		public override bool Equals(object obj)
