@@ -48,9 +48,8 @@ namespace Mivatia.AnalyzIRFileSDK
         /// </summary>
         static NORVAVANTemperature()
         {
-            // Zero is built from 0 in Celsius, so its Kelvin is 273.15. default(NORVAVANTemperature)
-            // has Kelvin 0 instead.
-            Zero = new NORVAVANTemperature(0, TemperatureUnit.Celsiur);
+            // Zero is absolute zero, Kelvin 0, the same as default(NORVAVANTemperature).
+            Zero = new NORVAVANTemperature(0, TemperatureUnit.Kelvin);
             Unit = TemperatureUnit.Celsiur;
             // Unit and Decimal are static and writable. A change affects the formatting and
             // unit-less parsing of every instance in the process.
@@ -176,7 +175,7 @@ namespace Mivatia.AnalyzIRFileSDK
         /// <returns></returns>
         public static bool TryParse(string text, out NORVAVANTemperature value, TemperatureUnit unit)
         {
-            // On failure the out value is Zero (Kelvin 273.15), not default. A null text throws at
+            // On failure the out value is Zero (Kelvin 0). A null text throws at
             // EndsWith instead of returning false.
             value = Zero;
             // The suffix match here is case-sensitive, unlike ToTemperatureUnit. After the unit is
