@@ -643,9 +643,8 @@ namespace Mivatia.AnalyzIRFileSDK
                     {
                         continue;
                     }
-                    // Add throws if two names parse to the same number, for example "Sp1" and
-                    // "Sp01". Names therefore have to stay distinct once parsed.
-                    sortedDictionary.Add(index, index);
+                    // Two names may parse to the same number, for example "Sp1" and "Sp01".
+                    sortedDictionary[index] = index;
                 }
 
                 index = 1;
@@ -937,7 +936,7 @@ namespace Mivatia.AnalyzIRFileSDK
                     {
                         continue;
                     }
-                    sortedDictionary.Add(index, index);
+                    sortedDictionary[index] = index;
                 }
 
                 index = 1;
@@ -1430,13 +1429,21 @@ namespace Mivatia.AnalyzIRFileSDK
                     float min = viewInfo.Min;
                     // Isotherm view makes pixels outside [Min, Max] fully transparent. Only
                     // in-range thermal pixels then show over the clipped visual image.
-                    Bitmap thermalImageClone = SetAlpha((_thermalImageCache.Clone() as Bitmap), max, min);
-                    return new Bitmap(ImageHelper.MergeImage(ImageHelper.ClipImage(this.GetVisualImage().Clone() as Bitmap, pInP), thermalImageClone));
+                    using (Bitmap thermalClone = _thermalImageCache.Clone() as Bitmap)
+                    using (Bitmap thermalImageClone = SetAlpha(thermalClone, max, min))
+                    using (Image merged = ImageHelper.MergeImage(ImageHelper.ClipImage(this.GetVisualImage().Clone() as Bitmap, pInP), thermalImageClone))
+                    {
+                        return new Bitmap(merged);
+                    }
                 }
                 else if (_file.Transparency != 255)
                 {
                     RectangleF pInP = GetMappingInfo().MappingArea;
-                    return new Bitmap(ImageHelper.MergeImage(ImageHelper.ClipImage(this.GetVisualImage().Clone() as Bitmap, pInP), (_thermalImageCache.Clone() as Bitmap)));
+                    using (Bitmap thermalClone = _thermalImageCache.Clone() as Bitmap)
+                    using (Image merged = ImageHelper.MergeImage(ImageHelper.ClipImage(this.GetVisualImage().Clone() as Bitmap, pInP), thermalClone))
+                    {
+                        return new Bitmap(merged);
+                    }
                 }
                 else
                 {
@@ -1523,7 +1530,7 @@ namespace Mivatia.AnalyzIRFileSDK
             geoLocation.Latitude = _file.Latitude;
 
             // NORVAVAN 不存储高度和方向...
-            geoLocation.IsGPSValid = geoLocation.Longitude > 0 && geoLocation.Latitude > 0;
+            geoLocation.IsGPSValid = geoLocation.Longitude != 0 && geoLocation.Latitude != 0;
             geoLocation.Direction = 0;
             return geoLocation;
         }
@@ -1934,8 +1941,10 @@ namespace Mivatia.AnalyzIRFileSDK
                 var stream = _file.GetDCImage() as MemoryStream;
                 if (stream != null)
                 {
-                    Bitmap bmp = new Bitmap(stream);
-                    mappingInfo.VisualSize = new Size(bmp.Width, bmp.Height);
+                    using (Bitmap bmp = new Bitmap(stream))
+                    {
+                        mappingInfo.VisualSize = new Size(bmp.Width, bmp.Height);
+                    }
                 }
             }
 
@@ -3155,7 +3164,7 @@ namespace Mivatia.AnalyzIRFileSDK
             Image image = null;
             if (fileStream != null)
             {
-                // 此 Bitmap 而未释放，最终会出现非托管内存不足的问题
+                // 此 Bitmap 用完即释放，否则最终会出现非托管内存不足的问题
                 image = Bitmap.FromStream(fileStream);
             }
 
@@ -3183,6 +3192,7 @@ namespace Mivatia.AnalyzIRFileSDK
                 {
                     _file.SetDCImage(stream2);
                 }
+                image.Dispose();
             }
 
             // 相机原始数据需保持，否则叠加时会出问题
@@ -3383,7 +3393,7 @@ namespace Mivatia.AnalyzIRFileSDK
             Image image = null;
             if (fileStream != null)
             {
-                // 此 Bitmap 而未释放，最终会出现非托管内存不足的问题
+                // 此 Bitmap 用完即释放，否则最终会出现非托管内存不足的问题
                 image = Bitmap.FromStream(fileStream);
             }
 
@@ -3408,6 +3418,7 @@ namespace Mivatia.AnalyzIRFileSDK
                 {
                     _file.SetDCImage(stream2);
                 }
+                image.Dispose();
             }
 
             // 相机原始数据需保持，否则叠加时会出问题

@@ -168,7 +168,7 @@ namespace Mivatia.AnalyzIRFileSDK
 	{
 		public static readonly MarkerTemperaturePoint Empty = new MarkerTemperaturePoint(TemperaturePoint.Empty, TemperaturePoint.Empty, 0);
 
-		public MarkerTemperaturePoint(TemperaturePoint max, TemperaturePoint min, ushort avg) : this()
+		public MarkerTemperaturePoint(TemperaturePoint max, TemperaturePoint min, float avg) : this()
 		{
 			Max = max;
 			Min = min;

@@ -68,7 +68,7 @@ namespace Mivatia.AnalyzIRFileSDK
 		//获取画面上指定点的数据
 		public ushort this[int x, int y]
 		{
-			get { return Values[x, y]; }
+			get { return Values[y, x]; }
 		}
 
 		// 通过原始数据生成图片
@@ -80,6 +80,8 @@ namespace Mivatia.AnalyzIRFileSDK
 			// replaces any earlier cached image.
 			lock (FrameLock)
 			{
+				// The table the cached image was built with, before _lut takes the owner's.
+				float[] imageLut = _lut;
 				_lut = owner.GetLUT();
 				bool check = true;
 				int imageMode = owner.ImageMode;
@@ -122,7 +124,7 @@ namespace Mivatia.AnalyzIRFileSDK
 
 				// The lookup table is compared by reference, so this only hits the cache when
 				// GetLUT hands back the same array instance.
-				if (_image != null && _palette == palette && _lut == owner.GetLUT() && check)
+				if (_image != null && _palette == palette && imageLut == _lut && check)
 					return _image;
 
 				// The scale limits are rounded inward: the upper temperature maps to the lower
@@ -236,7 +238,9 @@ namespace Mivatia.AnalyzIRFileSDK
 			if (rect == Imagerect && ignoreZero && _isValid)
 			{
 				value = _frameMarkerADPoint;
-				return true;
+				// Zero pixels are ignored here, so only a frame without any counted pixel has an
+				// Avg of 0.
+				return value.Avg != 0;
 			}
 
 			value = MarkerADPoint.Empty;
@@ -272,8 +276,8 @@ namespace Mivatia.AnalyzIRFileSDK
 						value.Min = new ADPoint(j, i, Values[i, j]);
 				}
 
-			// When every pixel is zero, an empty result is still cached as valid, so the next
-			// whole-frame call returns true with an empty value.
+			// When every pixel is zero, an empty result is cached as valid, and its Avg of 0 makes
+			// the next whole-frame call return false as well.
 			if (count == 0)
 			{
 				if (!_isValid && rect == Imagerect && ignoreZero)
@@ -335,8 +339,7 @@ namespace Mivatia.AnalyzIRFileSDK
 			double rectHeightPower = Math.Pow((double)(halfRectHeight), 2);
 			double rectScale = rectWidthPower / rectHeightPower;
 			bool flag = true;
-			// At j=0 the top and bottom rows are the same row, so the centre row is counted twice
-			// in sum, count and the returned values.
+			// At j=0 the top and bottom rows are the same row, so only the top one is read.
 			for (int j = 0; j < halfRectHeight; j++)
 			{
 				double x = rectWidthPower - rectScale * Math.Pow((double)j, 2);
@@ -383,7 +386,7 @@ namespace Mivatia.AnalyzIRFileSDK
 						}
 					}
 				}
-				if (bottomPosition >= 0 && bottomPosition < height)
+				if (j > 0 && bottomPosition >= 0 && bottomPosition < height)
 				{
 					for (int i = leftPosition; i < rightPosition; i++)
 					{
@@ -604,8 +607,8 @@ namespace Mivatia.AnalyzIRFileSDK
 			int maxYT = horizonal;
 
 			// These bounds are worked out as a parameter range in which the line stays inside the
-			// frame. Near-zero increments leave that axis unbounded. The walk still starts from
-			// startPoint, so the per-pixel test below does the actual rejection.
+			// frame. Near-zero increments leave that axis unbounded. The walk starts at step minT,
+			// and the per-pixel test below still rejects what rounding puts outside.
 			if (xInc > float.Epsilon)
 			{
 				minXT = (int)Math.Ceiling(-startPoint.X / xInc);
@@ -640,15 +643,14 @@ namespace Mivatia.AnalyzIRFileSDK
 			if (maxT > maxYT)
 				maxT = maxYT;
 
-			xOfFrame = startPoint.X;
-			yOfFrame = startPoint.Y;
+			xOfFrame = startPoint.X + minT * xInc;
+			yOfFrame = startPoint.Y + minT * yInc;
 
 			for (int i = minT; i <= maxT; i++)
 			{
 				xOfPoint = (int)Math.Round(xOfFrame);
 				yOfPoint = (int)Math.Round(yOfFrame);
-				// Row 0 and column 0 are excluded by the strict > 0 tests.
-				if (xOfPoint > 0 && xOfPoint < width && yOfPoint > 0 && yOfPoint < height)
+				if (xOfPoint >= 0 && xOfPoint < width && yOfPoint >= 0 && yOfPoint < height)
 				{
 					// Each path through the loop advances the position exactly once, so continue
 					// must repeat the increment.
@@ -767,7 +769,7 @@ namespace Mivatia.AnalyzIRFileSDK
 				if (topPosition >= 0 && topPosition < height)
 					for (int i = leftPosition; i < rightPosition; i++)
 						valueList.Add(Values[topPosition, i]);
-				if (bottomPosition >= 0 && bottomPosition < height)
+				if (j > 0 && bottomPosition >= 0 && bottomPosition < height)
 					for (int i = leftPosition; i < rightPosition; i++)
 						valueList.Add(Values[bottomPosition, i]);
 			}
@@ -849,13 +851,13 @@ namespace Mivatia.AnalyzIRFileSDK
 				maxT = maxXT;
 			if (maxT > maxYT)
 				maxT = maxYT;
-			xOfFrame = startPoint.X;
-			yOfFrame = startPoint.Y;
+			xOfFrame = startPoint.X + minT * xInc;
+			yOfFrame = startPoint.Y + minT * yInc;
 			for (int i = minT; i <= maxT; i++)
 			{
 				xOfPoint = (int)Math.Round(xOfFrame);
 				yOfPoint = (int)Math.Round(yOfFrame);
-				if (xOfPoint > 0 && xOfPoint < width && yOfPoint > 0 && yOfPoint < height)
+				if (xOfPoint >= 0 && xOfPoint < width && yOfPoint >= 0 && yOfPoint < height)
 					valueList.Add(Values[yOfPoint, xOfPoint]);
 
 				xOfFrame += xInc;
@@ -873,11 +875,13 @@ namespace Mivatia.AnalyzIRFileSDK
 		{
 			List<Point> pointList = new List<Point>();
 			DrawingMath.VisiblePointInPolyngon(points, pointList);
+			Rectangle Imagerect = new Rectangle(0, 0, Values.GetLength(1), Values.GetLength(0));
 			valueList = new List<ushort>();
 			for (int i = 0; i < pointList.Count; i++)
 			{
 				Point pointTemp = pointList[i];
-				// Points here are not bounds-checked, unlike GetPointListAD.
+				// Points outside the frame are skipped, as in GetPointListAD.
+				if (!Imagerect.Contains(pointTemp)) continue;
 				valueList.Add(Values[pointTemp.Y, pointTemp.X]);
 			}
 			if (valueList.Count == 0)

@@ -57,13 +57,15 @@ namespace Mivatia.AnalyzIRFileSDK
 
         public void AddGlobalMarker(MivatiaMarker globalMarker, IRFileSDK file, float[] LUT)
         {
-            // This method does not take _fileLock, unlike the other methods that change _items.
-            if (_items.ContainsKey(globalMarker.Name))
-                _items.Remove(globalMarker.Name);
+            lock (_fileLock)
+            {
+                if (_items.ContainsKey(globalMarker.Name))
+                    _items.Remove(globalMarker.Name);
 
-            var to = new MivatiaMarkerTemperatureObject(globalMarker);
-            _items.Add(to.Owner.Name, to);
-            to.UpdateNumbers(file, LUT);
+                var to = new MivatiaMarkerTemperatureObject(globalMarker);
+                _items.Add(to.Owner.Name, to);
+                to.UpdateNumbers(file, LUT);
+            }
         }
 
         /// <summary>

@@ -174,10 +174,9 @@ namespace Mivatia.AnalyzIRFileSDK
                 srcValue = deltaParams.SrcTemp;
             } else
             {
-                // Delta sources are resolved against the owning file's marker collection, not this
-                // frame's _markers, so the values read here are whatever that collection holds
-                // rather than what Sync(Marker) computed for this frame.
-                IMarkerCollection markers = (Owner as ThermalImageFile).Markers;
+                // Delta sources are resolved against this frame's _markers, so the values read here
+                // are what Sync(Marker) computed for this frame.
+                IMarkerCollection markers = _markers;
                 IMarker srcMarker = markers[deltaParams.SrcName];
                 // A value type outside Max, Min and Average leaves srcValue at 0, so the delta
                 // then equals minus the destination value.
@@ -201,7 +200,7 @@ namespace Mivatia.AnalyzIRFileSDK
             }
             else
             {
-                IMarkerCollection markers = (Owner as ThermalImageFile).Markers;
+                IMarkerCollection markers = _markers;
                 IMarker destMarker = markers[deltaParams.DestName];
                 switch (deltaParams.DestValueType)
                 {

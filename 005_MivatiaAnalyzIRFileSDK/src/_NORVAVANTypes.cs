@@ -24,11 +24,7 @@ namespace Mivatia.AnalyzIRFileSDK
 	/// </summary>
 	public struct NORVAVANMarkerTemperaturePoint
 	{
-		/// <summary>
-		/// avg arrives as a ushort, so an Avg built through this constructor always holds a whole
-		/// number.
-		/// </summary>
-		public NORVAVANMarkerTemperaturePoint (NORVAVANTemperaturePoint max, NORVAVANTemperaturePoint min, ushort avg)
+		public NORVAVANMarkerTemperaturePoint (NORVAVANTemperaturePoint max, NORVAVANTemperaturePoint min, float avg)
 		{
 			Max = max;
 			Min = min;

@@ -509,5 +509,13 @@ namespace Tests.AnalyzIRFileSDK
             Assert.True(again.GetFavorite());
             Assert.Equal("Y", again.GetUserData("FAVORITE"));
         }
+
+        [Fact]
+        public void ALocationWestAndSouthIsValidGps()
+        {
+            IThermalImageFile file = Open(MakeJpg());
+            Assert.True(file.SetGeoLocation(new GeoLocation { Longitude = -43.25, Latitude = -22.5 }));
+            Assert.True(file.GetGeoLocation().IsGPSValid);
+        }
     }
 }
