@@ -614,9 +614,9 @@ namespace NORVAVAN.IRCamera
                         ret = OWBZUsbSDK.GetAdminMaxFPS(HRest, ref value);
                         if (ret != 200)
                         {
-                            // A failed read gives 1, so FrameRate becomes 1 fps. Only a zero or
-                            // negative value falls back to 30 fps.
-                            value = 1;
+                            // A failed read gives 0, so FrameRate falls back to 30 fps, as it does
+                            // for a zero or negative value.
+                            value = 0;
                         }
 
                         if (value > 0)
@@ -2082,7 +2082,7 @@ namespace NORVAVAN.IRCamera
 
                 OWBZUsbSDK.SensorLUTItem[] lut = null;
                 // The device numbers its tables from 1, so index 0 asks for table 1.
-                if (OWBZUsbSDK.GetSensorLUTTable(HRest, index + 1, ref lut) != 200)
+                if (OWBZUsbSDK.GetSensorLUTTable(HRest, index + 1, ref lut) != 200 || lut == null)
                 {
                     return false;
                 }
@@ -2800,11 +2800,14 @@ namespace NORVAVAN.IRCamera
                 process.StartInfo.RedirectStandardOutput = true;
                 process.StartInfo.CreateNoWindow = true;
                 process.Start();
+                // Standard error is read and dropped in the background, so a script that writes
+                // much to it does not block on a full pipe.
+                process.BeginErrorReadLine();
 
                 // 读取控制台输出。
                 System.IO.StreamReader sOut = process.StandardOutput;
-                // Each line of standard output is joined with CRLF. Standard error is redirected
-                // but never read. Any exception returns an empty string.
+                // Each line of standard output is joined with CRLF. Any exception returns an empty
+                // string.
                 string result = sOut.ReadLine() + "\r\n";
 
                 while (!sOut.EndOfStream)
@@ -2812,8 +2815,10 @@ namespace NORVAVAN.IRCamera
                     string str = sOut.ReadLine() + "\r\n";
                     result += str;
                 }
-                // The output is read to the end before waiting for the process to exit.
+                // The output is read to the end before waiting for the process to exit; then the
+                // process and its streams are released.
                 process.WaitForExit();
+                process.Dispose();
                 return result;
             }
             catch

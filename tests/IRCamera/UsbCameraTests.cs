@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Mivatia.AnalyzIRFileSDK;
 using NORVAVAN.IRCamera;
 using Xunit;
@@ -99,6 +100,10 @@ namespace Tests.IRCamera
             zusb.TemperatureRangeIndex = 0;
             Assert.Equal(350 + 273.15f, zusb.TemperatureRanges[0].RangeMax, 3);
             Assert.Equal(350 + 273.15f, zusb.LUT[ushort.MaxValue], 1);
+            // A factory LUT goes to the entry of the selected lens and range (lens 2, range 2).
+            Assert.True(zusb.SetFactoryLUT(new ushort[] { 1000, 11000 }, new[] { 0f, 100f }));
+            zusb.UpdateFactoryLUT();
+            Assert.Equal(50 + 273.15f, zusb.LUT[6000], 1);
             zusb.AutoCalibrate = false;
             zusb.VertMirror = true;
 
@@ -144,6 +149,14 @@ namespace Tests.IRCamera
             Assert.True(zusb.ResetCamera());
             Assert.False(zusb.IsConnected);
             LoginZUsb();
+        }
+
+        [Fact]
+        public async Task ZUsbScriptOutputComesBackWhileTheScriptWritesMuchToStandardError()
+        {
+            Task<string> run = Task.Run(() => OWBZUsbRIRCamera.ScriptsExecute("/bin/sh", "-c \"head -c 200000 /dev/zero >&2; echo done\""));
+            Assert.Same(run, await Task.WhenAny(run, Task.Delay(10000)));
+            Assert.Equal("done\r\n", await run);
         }
 
         [Fact]
