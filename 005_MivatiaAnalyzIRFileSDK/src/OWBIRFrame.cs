@@ -169,8 +169,6 @@ namespace Mivatia.AnalyzIRFileSDK
             // same cached settings and picture.
             lock (FrameLock)
             {
-                LUT = owner.LUT;
-
                 byte transparency = 255;
                 // The threshold is always Empty here, so the threshold band is never applied by
                 // this overload.
@@ -188,8 +186,9 @@ namespace Mivatia.AnalyzIRFileSDK
                 if (Image == null || Palette != palette || LUT != owner.LUT || Transparency != transparency || Threshold != threshold)
                 {
                     // ScaleMax is converted with TemperatureToMinAD and ScaleMin with
-                    // TemperatureToMaxAD. Both searches read the LUT field set just above, so that
-                    // field must already hold the owner's table at this point.
+                    // TemperatureToMaxAD. Both searches read the LUT field, so it takes the owner's
+                    // table here, after the check above has compared it with the cached one.
+                    LUT = owner.LUT;
                     ushort scaleMaxAD = TemperatureToMinAD(owner.ScaleMax);
                     ushort scaleMinAD = TemperatureToMaxAD(owner.ScaleMin);
 
@@ -206,8 +205,8 @@ namespace Mivatia.AnalyzIRFileSDK
                             thresholdMaxAD = TemperatureToMaxAD(threshold.Max);
                             thresholdMinAD = TemperatureToMinAD(threshold.Min);
                         }
-                        // The settings used for the cache check are recorded only when a picture
-                        // is actually built.
+                        // The other settings used for the cache check are recorded only when a
+                        // picture is actually built.
                         Palette = palette;
                         LUT = owner.LUT;
                         Transparency = transparency;
@@ -230,8 +229,6 @@ namespace Mivatia.AnalyzIRFileSDK
         {
             lock (FrameLock)
             {
-                LUT = ownerLUT;
-
                 byte iTransparency = 255;
                 NORVAVANIsothermItem iThreshold = NORVAVANIsothermItem.Empty;
                 if (imageMode == 3)
@@ -242,6 +239,7 @@ namespace Mivatia.AnalyzIRFileSDK
 
                 if (Image == null || Palette != palette || LUT != ownerLUT || Transparency != iTransparency || Threshold != iThreshold)
                 {
+                    LUT = ownerLUT;
                     ushort scaleMaxAD = TemperatureToMinAD(ownerScaleMax);
                     ushort scaleMinAD = TemperatureToMaxAD(ownerScaleMin);
 
@@ -277,8 +275,6 @@ namespace Mivatia.AnalyzIRFileSDK
         {
             lock (FrameLock)
             {
-                LUT = ownerLUT;
-
                 byte iTransparency = 255;
                 NORVAVANIsothermItem iThreshold = NORVAVANIsothermItem.Empty;
                 if (imageMode == 3)
@@ -289,6 +285,7 @@ namespace Mivatia.AnalyzIRFileSDK
 
                 if (Image == null || Palette != palette || LUT != ownerLUT || Transparency != iTransparency || Threshold != iThreshold)
                 {
+                    LUT = ownerLUT;
                     ushort scaleMaxAD = TemperatureToMinAD(ownerScaleMax);
                     ushort scaleMinAD = TemperatureToMaxAD(ownerScaleMin);
 
@@ -396,7 +393,8 @@ namespace Mivatia.AnalyzIRFileSDK
             if (rect == cameraRect && ignoreZero && IsValid)
             {
                 value = FrameMarkerADPoint;
-                return true;
+                // A counted pixel is never zero here, so a zero maximum is the cached empty frame.
+                return value.Max.Value != 0;
             }
 
             value = NORVAVANMarkerADPoint.Empty;
@@ -460,7 +458,7 @@ namespace Mivatia.AnalyzIRFileSDK
                 // An empty full frame is still marked as computed, with an Empty marker.
                 if (!IsValid && rect == cameraRect && ignoreZero)
                 {
-                    value = NORVAVANMarkerADPoint.Empty;
+                    value = FrameMarkerADPoint = NORVAVANMarkerADPoint.Empty;
                     IsValid = true;
                 }
                 return false;
@@ -675,7 +673,8 @@ namespace Mivatia.AnalyzIRFileSDK
 
                 int pX = (int)Math.Round(Math.Sqrt(tmpX));
                 // Each offset y1 samples two rows mirrored about the centre row, rect.Y + ry - y1
-                // and rect.Y + ry + y1. The end column is exclusive.
+                // and rect.Y + ry + y1; at y1 = 0 both are the centre row, read once. The end
+                // column is exclusive.
                 int areaStartX = rect.X + rx - pX;
                 int areaEndX = rect.X + rx + pX;
                 int areaStartY = rect.Y + ry - y1;
@@ -728,7 +727,7 @@ namespace Mivatia.AnalyzIRFileSDK
                     }
                 }
 
-                if (areaEndY >= 0 && areaEndY < cameraHeight)
+                if (y1 > 0 && areaEndY >= 0 && areaEndY < cameraHeight)
                 {
                     if (_Values != null)
                     {
@@ -833,7 +832,7 @@ namespace Mivatia.AnalyzIRFileSDK
                         }
                     }
                 }
-                if (areaEndY >= 0 && areaEndY < cameraHeight)
+                if (y1 > 0 && areaEndY >= 0 && areaEndY < cameraHeight)
                 {
                     if (_Values != null)
                     {
@@ -1198,8 +1197,8 @@ namespace Mivatia.AnalyzIRFileSDK
                 maxItemCount = maxYItem;
             }
 
-            realX = btmPoint.X;
-            realY = btmPoint.Y;
+            realX = btmPoint.X + minItemCount * xIncrement;
+            realY = btmPoint.Y + minItemCount * yIncrement;
             for (int i = minItemCount; i <= maxItemCount; i++)
             {
                 x = (int)Math.Round(realX);
@@ -1300,8 +1299,8 @@ namespace Mivatia.AnalyzIRFileSDK
             }
 
 
-            realX = btmPoint.X;
-            realY = btmPoint.Y;
+            realX = btmPoint.X + minItemCount * xIncrement;
+            realY = btmPoint.Y + minItemCount * yIncrement;
             for (int i = minItemCount; i <= maxItemCount; i++)
             {
                 x = (int)Math.Round(realX);

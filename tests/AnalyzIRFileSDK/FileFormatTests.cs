@@ -299,5 +299,51 @@ namespace Tests.AnalyzIRFileSDK
                 Assert.Equal(4, file.GetMarkerList().Count);
             }
         }
+
+        [Fact]
+        public void EllipseCountsTheCentreRowOnce()
+        {
+            // In a 4 x 3 rectangle the ellipse scan takes rows 1 and 2, all four columns.
+            OWBIRFrame frame = new OWBIRFrame(Counts(W, H, 10), Shot);
+            Rectangle rect = new Rectangle(0, 0, W, H);
+            NORVAVANMarkerADPoint value;
+            List<KeyValuePair<ushort, int>> histogram;
+
+            Assert.True(frame.GetEllipseAD(rect, false, out value));
+            // (8 * 10 + 1000 * 6 * 2 + 100 * 3 * 4) / 8 = 1660.
+            Assert.Equal(1660, value.Avg);
+            Assert.True(frame.GetEllipseHistogramAD(rect, false, out histogram));
+            Assert.Equal(8, histogram.Sum(kvp => kvp.Value));
+        }
+
+        [Fact]
+        public void SegmentStartingOutsideTheFrameSamplesToItsEnd()
+        {
+            OWBIRFrame frame = new OWBIRFrame(Counts(W, H, 10), Shot);
+            List<ushort> values;
+            OWBADPoint max;
+            OWBADPoint min;
+            float sum;
+            int count;
+
+            Assert.True(frame.GetPolylineAD(new Point(-2, 1), new Point(3, 1), false, out values));
+            Assert.Equal(new ushort[] { 110, 1110, 2110, 3110 }, values.ToArray());
+            Assert.True(frame.GetPolylineAD(new Point(-2, 1), new Point(3, 1), false, out max, out min, out sum, out count));
+            Assert.Equal(4, count);
+            Assert.Equal(new Point(3, 1), new Point(max.X, max.Y));
+        }
+
+        [Fact]
+        public void FrameImageFollowsTheOwnersChangedLut()
+        {
+            NORVAVANPalette palette = NORVAVANPalettes.GetPalette("Iron");
+            OWBIRFrame frame = new OWBIRFrame(Counts(W, H, 10), Shot);
+            Color before = ((Bitmap)frame.ToImage(0, 255, palette, FactoryLut(200), 240, 200, W, H)).GetPixel(0, 0);
+
+            Color after = ((Bitmap)frame.ToImage(0, 255, palette, FactoryLut(250), 240, 200, W, H)).GetPixel(0, 0);
+            Color fresh = ((Bitmap)new OWBIRFrame(Counts(W, H, 10), Shot).ToImage(0, 255, palette, FactoryLut(250), 240, 200, W, H)).GetPixel(0, 0);
+            Assert.NotEqual(before.ToArgb(), fresh.ToArgb());
+            Assert.Equal(fresh.ToArgb(), after.ToArgb());
+        }
     }
 }
