@@ -5177,7 +5177,8 @@ namespace Mivatia.AnalyzIRFileSDK
                 int size = 0;
                 for (int i = 0; i < chars.Length; i++)
                 {
-                    size += Convert.ToUInt16(chars[i]) > 255 ? 3 : 1;
+                    ushort c = Convert.ToUInt16(chars[i]);
+                    size += c < 128 ? 1 : (c < 2048 ? 2 : 3);
                 }
 
                 return size;
