@@ -81,8 +81,8 @@ namespace NORVAVAN.IRCamera
 
             #region Methods.
             /// <summary>
-            /// Restarting stops any running scan thread and joins it before clearing the list, so
-            /// two threads never share HDetectors.
+            /// Restarting stops any running scan thread and joins it before destroying its
+            /// detectors and clearing the list, so two threads never share HDetectors.
             /// </summary>
             public Boolean Start()
             {
@@ -94,6 +94,11 @@ namespace NORVAVAN.IRCamera
                     DetectorThread.Interrupt();
                     DetectorThread.Join();
                     DetectorThread = null;
+                }
+                for (Int32 i = 0; i < HDetectors.Count; i++)
+                {
+                    DetectSDK.detectsdk_stop_detector(HDetectors[i].H);
+                    DetectSDK.detectsdk_destroy_detector(HDetectors[i].H);
                 }
                 HDetectors.Clear();
 
@@ -113,8 +118,13 @@ namespace NORVAVAN.IRCamera
                     DetectorThread.Join();
                     DetectorThread = null;
                 }
-                // Only the list is cleared here. Native detectors that are still in it are not
-                // destroyed by Stop.
+                // The scan thread has ended, so the native detectors still in the list are
+                // stopped and destroyed here before the list is cleared.
+                for (Int32 i = 0; i < HDetectors.Count; i++)
+                {
+                    DetectSDK.detectsdk_stop_detector(HDetectors[i].H);
+                    DetectSDK.detectsdk_destroy_detector(HDetectors[i].H);
+                }
                 HDetectors.Clear();
 
                 return true;
@@ -1032,9 +1042,10 @@ namespace NORVAVAN.IRCamera
                         HStream = hStream;
                         if (StreamSDK.streamsdk_start_stream(HStream, "/video/raw", pValueStreamVideoRaw.Max_Packet_Size, GrabberCallback, IntPtr.Zero) != StreamSDK.RTSPCLIENT_SOK)
                         {
-                            // The handle was stored in HStream before the start attempt. After
-                            // this destroy it must not be used again.
+                            // The handle was stored in HStream before the start attempt. It is
+                            // cleared after the destroy so that LogoutCamera does not use it again.
                             StreamSDK.streamsdk_destroy_stream(HStream);
+                            HStream = IntPtr.Zero;
                             ErrorCode = 1001;
                             return false;
                         }
@@ -1889,7 +1900,7 @@ namespace NORVAVAN.IRCamera
                 if (succeeded)
                 {
                     // Layout: byte 0 is the lens count. Then, for each lens at a stride of 16,
-                    // there is a count byte of its ranges followed by a 16-byte ASCII tag.
+                    // there is a count byte of its ranges followed by a 15-byte ASCII tag.
                     Byte[] temp = new Byte[256];
                     Int32 index = 0;
                     temp[index] = (Byte)cameraInfo.Lens.Length;
@@ -1917,7 +1928,7 @@ namespace NORVAVAN.IRCamera
                         temp[index + 1] = 0;
                         temp[index + 2] = 0;
                         if (cameraInfo.Lens[i].Tag != null)
-                            Array.Copy(NORVAVANString.StringToBytes(cameraInfo.Lens[i].Tag, 16, Encoding.ASCII), 0, temp, index + 1, 16);
+                            Array.Copy(NORVAVANString.StringToBytes(cameraInfo.Lens[i].Tag, 15, Encoding.ASCII), 0, temp, index + 1, 15);
                         index += 16;
                     }
                     value1.CMD0 = "a0";
@@ -2396,12 +2407,15 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.GetSensorLUTTable(Server, UserName, Password, index + 1, out pValue) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                     return false;
 
-                vTable = new UInt16[pValue.Length];
-                tTable = new Single[pValue.Length];
-                for (Int32 i = 0; i < pValue.Length; i++)
+                if (pValue != null)
                 {
-                    vTable[i] = pValue[i].R;
-                    tTable[i] = pValue[i].T;
+                    vTable = new UInt16[pValue.Length];
+                    tTable = new Single[pValue.Length];
+                    for (Int32 i = 0; i < pValue.Length; i++)
+                    {
+                        vTable[i] = pValue[i].R;
+                        tTable[i] = pValue[i].T;
+                    }
                 }
 
                 return true;
@@ -3049,7 +3063,8 @@ namespace NORVAVAN.IRCamera
 
                 for (Int32 i = 0; i < Lens.Length; i++)
                 {
-                    if ((Byte)temp[index] != LensTemperatureRangesMap[i].Count)
+                    // A lens with no LUT entry has no ranges, as SetCameraInfo writes it.
+                    if ((Byte)temp[index] != (LensTemperatureRangesMap.ContainsKey(i) ? LensTemperatureRangesMap[i].Count : 0))
                         return false;
                     index += 16;
                 }
@@ -3058,11 +3073,11 @@ namespace NORVAVAN.IRCamera
             }
 
             Byte[] temp1;
-            // The tag for lens n starts at byte 1 + n * 16 + 1. For example, lens 0 starts at byte
-            // 2 and lens 1 at byte 18.
+            // The 15-byte tag for lens n starts at byte 1 + n * 16 + 1. For example, lens 0 starts
+            // at byte 2 and lens 1 at byte 18.
             index = 1 + lensIndex * 16;
-            temp1 = new Byte[16];
-            Array.Copy(LensBuffer, index + 1, temp1, 0, 16);
+            temp1 = new Byte[15];
+            Array.Copy(LensBuffer, index + 1, temp1, 0, 15);
             tag = NORVAVANString.BytesToString(temp1, Encoding.ASCII);
 
             return true;

@@ -401,6 +401,23 @@ namespace Tests.IRCamera
         }
 
         [Fact]
+        public void LensTagIsReadWhenALensHasNoLUT()
+        {
+            Login();
+            NORVAVANCameraInfo info = FactoryInfo();
+            // Only the first lens gets LUTs.
+            info.LensTemperatureRangeRelations = new[]
+            {
+                new NORVAVANLensTemperatureRangeRelation { LensIndex = 0, TemperatureRangeIndices = new[] { 0, 1, 2 } },
+            };
+            Assert.True(camera.SetCameraInfo(info));
+
+            string text;
+            Assert.True(camera.GetLensTag(0, out text));
+            Assert.Equal("TAG-A", text);
+        }
+
+        [Fact]
         public void MaintenanceFirmwareRestartResetAndRestore()
         {
             Login();
