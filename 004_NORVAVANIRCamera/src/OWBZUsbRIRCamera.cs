@@ -1463,7 +1463,7 @@ namespace NORVAVAN.IRCamera
                     // 镜头串码。
                     if (cameraInfo.Lens[i].Tag != null)
                     {
-                        Array.Copy(NORVAVANString.StringToBytes(cameraInfo.Lens[i].Tag, 16, Encoding.ASCII), 0, tag, index + 1, 16);
+                        Array.Copy(NORVAVANString.StringToBytes(cameraInfo.Lens[i].Tag, 15, Encoding.ASCII), 0, tag, index + 1, 15);
                     }
                     index += 16;
                 }
@@ -2082,17 +2082,20 @@ namespace NORVAVAN.IRCamera
 
                 OWBZUsbSDK.SensorLUTItem[] lut = null;
                 // The device numbers its tables from 1, so index 0 asks for table 1.
-                if (OWBZUsbSDK.GetSensorLUTTable(HRest, index + 1, ref lut) != 200 || lut == null)
+                if (OWBZUsbSDK.GetSensorLUTTable(HRest, index + 1, ref lut) != 200)
                 {
                     return false;
                 }
 
-                vTable = new UInt16[lut.Length];
-                tTable = new float[lut.Length];
-                for (int i = 0; i < lut.Length; i++)
+                if (lut != null)
                 {
-                    vTable[i] = lut[i].R;
-                    tTable[i] = lut[i].T;
+                    vTable = new UInt16[lut.Length];
+                    tTable = new float[lut.Length];
+                    for (int i = 0; i < lut.Length; i++)
+                    {
+                        vTable[i] = lut[i].R;
+                        tTable[i] = lut[i].T;
+                    }
                 }
 
                 return true;
@@ -2685,7 +2688,8 @@ namespace NORVAVAN.IRCamera
                 i ++;
                 for (int j = 0; j < Lens.Length; j++)
                 {
-                    if (buffer[i] != LensTemperatureRangesMap[j].Count)
+                    // A lens with no LUT entry has no ranges, as SetCameraInfo writes it.
+                    if (buffer[i] != (LensTemperatureRangesMap.ContainsKey(j) ? LensTemperatureRangesMap[j].Count : 0))
                     {
                         return false;
                     }
@@ -2694,11 +2698,11 @@ namespace NORVAVAN.IRCamera
                 LensBuffer = buffer;
             }
 
-            // Each lens block is 16 bytes after the lens-count byte, and the tag text starts one
-            // byte into the block.
+            // Each lens block is 16 bytes after the lens-count byte, and the 15-byte tag text
+            // starts one byte into the block.
             i = 1 + lensIndex * 16;
-            byte[] tag1 = new byte[16];
-            Array.Copy(LensBuffer, i + 1, tag1, 0, 16);
+            byte[] tag1 = new byte[15];
+            Array.Copy(LensBuffer, i + 1, tag1, 0, 15);
             tag = NORVAVANString.BytesToString(tag1, Encoding.ASCII);
 
             return true;
