@@ -25,7 +25,7 @@ namespace Teltario.ObreVio
         }
         #endregion
 
-        #region ShiftJine Field
+        #region Private Fields
 
         /// <summary>
         /// Byte values the native structs use for boolean fields.
@@ -146,13 +146,13 @@ namespace Teltario.ObreVio
                             reVal = ObreVio.ir_file_get_file_name(HImage, ref buf);
                             if (reVal == 0)
                             {
-                                Byte[] str = new Byte[(int)buf.length];
-                                Marshal.Copy(buf.buffer, str, 0, (int)buf.length);
+                                Byte[] name = new Byte[(int)buf.length];
+                                Marshal.Copy(buf.buffer, name, 0, (int)buf.length);
 
                                 // The file name is decoded with the system ANSI code page, while
                                 // the note uses UTF-8; changing either changes how non-ASCII text
                                 // round-trips.
-                                return StringConvertHelper.BytesToString(str, Encoding.Default);
+                                return StringConvertHelper.BytesToString(name, Encoding.Default);
                             }
                             else
                             {
@@ -204,9 +204,7 @@ namespace Teltario.ObreVio
                             // The stream is left open because the Bitmap built from a stream needs
                             // that stream for as long as the Bitmap lives; the caller owns the
                             // returned Bitmap and should dispose it.
-                            MemoryStream stream = new MemoryStream(imageByte);
-                            Bitmap bmp = new Bitmap(stream);
-                            return bmp;
+                            return new Bitmap(new MemoryStream(imageByte));
                         }
                         finally
                         {
@@ -354,14 +352,12 @@ namespace Teltario.ObreVio
                     int reVal = ObreVio.ir_file_get_shot_time(HImage, ref timeStamp);
                     if (reVal == 0)
                     {
-                        DateTime converTime = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                        DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                         // The native stamp counts milliseconds since the Unix epoch; one
                         // millisecond is 10,000 ticks of 100 ns. For example, 1,000 ms gives
                         // 10,000,000 ticks, one second after the epoch. The cast to Int64 wraps
                         // stamps above Int64.MaxValue to negatives.
-                        TimeSpan toConvert = new TimeSpan((Int64)timeStamp * 10000);
-
-                        return converTime + toConvert;
+                        return epoch + new TimeSpan((Int64)timeStamp * 10000);
                     }
                     else
                     {
