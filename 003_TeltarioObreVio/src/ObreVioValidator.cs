@@ -37,9 +37,9 @@ namespace Teltario.ObreVio
             int fileTypeId = 0;
             // A non-zero result means the peek failed, so the file is reported as None whatever
             // fileTypeId holds.
-            int IR_result = ObreVio.ir_file_peek_file_type(fileName, ref fileTypeId);
+            int peekResult = ObreVio.ir_file_peek_file_type(fileName, ref fileTypeId);
 
-            if (IR_result == 0)
+            if (peekResult == 0)
             {
                 // Only ids 1 to 4 map to a format; any other id the peek returns is treated as not
                 // a recognised file.
