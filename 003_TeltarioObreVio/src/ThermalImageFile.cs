@@ -325,7 +325,7 @@ namespace Teltario.ObreVio
             {
                 throw new Exception(string.Format("invoke ir_file_get_shot_time error code {0}.", reVal));
             }
-            return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc) + new TimeSpan((Int64)timeStamp * 10000);
+            return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc) + new TimeSpan((Int64)timeStamp * TimeSpan.TicksPerMillisecond);
         }
 
         /// <summary>

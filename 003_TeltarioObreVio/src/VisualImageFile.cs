@@ -357,7 +357,7 @@ namespace Teltario.ObreVio
                         // millisecond is 10,000 ticks of 100 ns. For example, 1,000 ms gives
                         // 10,000,000 ticks, one second after the epoch. The cast to Int64 wraps
                         // stamps above Int64.MaxValue to negatives.
-                        return epoch + new TimeSpan((Int64)timeStamp * 10000);
+                        return epoch + new TimeSpan((Int64)timeStamp * TimeSpan.TicksPerMillisecond);
                     }
                     else
                     {
