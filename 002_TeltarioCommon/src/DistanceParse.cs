@@ -22,11 +22,11 @@ namespace Teltario.Common
                 unit = DistanceUnit.Feet;
             }
 
-            float tDouble = 0;
+            float number = 0;
             // Trailing whitespace is accepted, so formatted output such as "1.5 m" parses back.
-            if (float.TryParse(text, out tDouble))
+            if (float.TryParse(text, out number))
             {
-                value = new Distance(tDouble, unit);
+                value = new Distance(number, unit);
                 return true;
             }
 

@@ -34,10 +34,10 @@ namespace Teltario.Common
             }
 
             // Parsing uses the current culture, so "1,5" and "1.5" can differ by machine.
-            Single f = 0f;
-            if (Single.TryParse(text, out f))
+            Single number = 0f;
+            if (Single.TryParse(text, out number))
             {
-                value = new TemperatureDifference(f, unit);
+                value = new TemperatureDifference(number, unit);
                 return true;
             }
             else

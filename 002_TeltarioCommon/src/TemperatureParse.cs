@@ -28,10 +28,10 @@ namespace Teltario.Common
                 text = text.Substring(0, text.Length - "K".Length);
                 unit = TemperatureUnit.Kelvin;
             }
-            Single f = 0f;
-            if (Single.TryParse(text, out f))
+            Single number = 0f;
+            if (Single.TryParse(text, out number))
             {
-                value = new Temperature(f, unit);
+                value = new Temperature(number, unit);
                 return true;
             }
             else
