@@ -12,10 +12,10 @@ namespace Teltario.Common
         /// Distances are stored in meters and shown in the requested unit; 10 m with Feet and "F1"
         /// gives "32.8 ft".
         /// </summary>
-        public static string Format(Distance distance, DistanceFormatInfo tfi)
+        public static string Format(Distance distance, DistanceFormatInfo formatInfo)
         {
-            float value = DistanceFormat.Convert(DistanceUnit.Meters, tfi.Unit, distance.MetersValue);
-            return FormatCustomized(value, tfi.DecimalFormat, tfi.Unit);
+            float value = DistanceFormat.Convert(DistanceUnit.Meters, formatInfo.Unit, distance.MetersValue);
+            return FormatCustomized(value, formatInfo.DecimalFormat, formatInfo.Unit);
         }
 
         /// <summary>
