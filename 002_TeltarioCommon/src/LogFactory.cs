@@ -7,8 +7,7 @@ namespace Teltario.Common
         public static LogHelper GetLogger(System.Type type)
         {
             // The logger is named after the type, so log4net configuration can filter per class.
-            ILog log = LogManager.GetLogger(type);
-            return new LogHelper(log);
+            return new LogHelper(LogManager.GetLogger(type));
         }
     }
 }
