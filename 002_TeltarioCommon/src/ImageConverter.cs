@@ -69,13 +69,13 @@ namespace Teltario.Common
             {
                 PixelFormat formatSource = PixelFormat.Format24bppRgb;
                 System.Windows.Media.PixelFormat formatTarget = System.Windows.Media.PixelFormats.Bgr24;
-                int multiplyBy = 3;
+                int bytesPerPixel = 3;
                 // Bytes per pixel must match the format chosen below: 3 for 24-bit, 4 for 32-bit.
                 if (bitmap.PixelFormat == PixelFormat.Format32bppArgb)
                 {
                     formatSource = PixelFormat.Format32bppArgb;
                     formatTarget = System.Windows.Media.PixelFormats.Bgra32;
-                    multiplyBy = 4;
+                    bytesPerPixel = 4;
                 }
 
                 // srcRectangle must lie inside the bitmap; otherwise LockBits throws and the
@@ -88,7 +88,7 @@ namespace Teltario.Common
                 try
                 {
                     result = BitmapSource.Create(bitmapData.Width, bitmapData.Height, DEFAULT_DPI_X, DEFAULT_DPI_Y, formatTarget, null,
-                        bitmapData.Scan0, bitmapData.Stride * (bitmapData.Height - 1) + bitmapData.Width * multiplyBy, bitmapData.Stride);
+                        bitmapData.Scan0, bitmapData.Stride * (bitmapData.Height - 1) + bitmapData.Width * bytesPerPixel, bitmapData.Stride);
                 }
                 finally
                 {
