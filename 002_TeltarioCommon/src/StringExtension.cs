@@ -6,10 +6,10 @@ namespace Teltario.Common
 {
     public static class StringExtension
     {
-        public static bool EndsWith(this string s, List<string> value)
+        public static bool EndsWith(this string s, List<string> suffixes)
         {
             // True if any suffix matches ignoring case; an empty list gives false.
-            return value.Any(item => s.EndsWith(item, StringComparison.OrdinalIgnoreCase));
+            return suffixes.Any(item => s.EndsWith(item, StringComparison.OrdinalIgnoreCase));
         }
     }
 }
