@@ -132,7 +132,7 @@ namespace NORVAVAN.IRCamera
             lvIRCameraList.Groups.AddRange(new ListViewGroup[] { lvgNet2IRCamera, lvgUsb2IRCamera, lvgZUsbIRCamera });
             //ListViewItemSorter
 
-            SortColumn = 0;
+            SortColumn = COLUMN_ADDRESS;
             Ascending = true;
             // Start sorted ascending on the Address column.
             lvIRCameraList.ListViewItemSorter = new NORVAVANListViewItemComparer(SortColumn, Ascending);
@@ -377,7 +377,7 @@ namespace NORVAVAN.IRCamera
                         }
                         if (!find)
                         {
-                            if (DetectSDK.detectsdk_create_detector(HAddress[i].ToString(), DETECT_TIMEOUT_MS, ref h) == 0)
+                            if (DetectSDK.detectsdk_create_detector(HAddress[i].ToString(), DETECT_TIMEOUT_MS, ref h) == DetectSDK.DETECTSDK_OK)
                             {
                                 // The adapter's IPv4 address goes into unmanaged memory and is
                                 // handed to the SDK as user_data. DoOnline reads it back with
@@ -389,8 +389,8 @@ namespace NORVAVAN.IRCamera
                                 // Start and the offline listener must both succeed. Otherwise the
                                 // handle is stopped and destroyed, and the address is tried again
                                 // on the next pass.
-                                if (DetectSDK.detectsdk_start_detector(h, DETECT_INTERVAL_MS, OnlineCallback, pIP) == 0 &&
-                                    DetectSDK.detectsdk_set_device_offline_listener(h, OfflineCallback, IntPtr.Zero) == 0)
+                                if (DetectSDK.detectsdk_start_detector(h, DETECT_INTERVAL_MS, OnlineCallback, pIP) == DetectSDK.DETECTSDK_OK &&
+                                    DetectSDK.detectsdk_set_device_offline_listener(h, OfflineCallback, IntPtr.Zero) == DetectSDK.DETECTSDK_OK)
                                 {
                                     // New detectors go into both lists; only LDetectors are polled
                                     // for nodes already detected.
@@ -471,7 +471,7 @@ namespace NORVAVAN.IRCamera
                                     {
                                         addr = NORVAVANString.BytesToString(node.node_addr, Encoding.UTF8);
                                     }
-                                    lvi.SubItems[0].Text = addr;
+                                    lvi.SubItems[COLUMN_ADDRESS].Text = addr;
 
                                     IPAddress ipAddress = null;
                                     if (IPAddress.TryParse(address, out ipAddress))
@@ -481,23 +481,23 @@ namespace NORVAVAN.IRCamera
                                         // ARP is asked through the local adapter this detector is
                                         // bound to, with len giving the six-byte buffer size.
                                         SendARP(BitConverter.ToUInt32(ipAddress.GetAddressBytes(), 0), ip, bMac, ref len);
-                                        lvi.SubItems[1].Text = NORVAVANString.BytesToHexString(bMac, "X2", ":");
+                                        lvi.SubItems[COLUMN_MAC].Text = NORVAVANString.BytesToHexString(bMac, "X2", ":");
                                     }
                                     else
                                     {
-                                        lvi.SubItems[1].Text = string.Empty;
+                                        lvi.SubItems[COLUMN_MAC].Text = string.Empty;
                                     }
                                     IPAddress ip4 = new IPAddress(ip);
                                     // The Interface column shows the local adapter's address, not
                                     // the camera's.
-                                    lvi.SubItems[2].Text = ip4.ToString();
-                                    lvi.SubItems[3].Text = NORVAVANString.BytesToString(node.node_model, Encoding.UTF8);
-                                    lvi.SubItems[4].Text = NORVAVANString.BytesToString(node.node_sn, Encoding.UTF8);
-                                    lvi.SubItems[5].Text = NORVAVANString.BytesToString(node.node_version, Encoding.UTF8);
+                                    lvi.SubItems[COLUMN_INTERFACE].Text = ip4.ToString();
+                                    lvi.SubItems[COLUMN_CAMERATYPE].Text = NORVAVANString.BytesToString(node.node_model, Encoding.UTF8);
+                                    lvi.SubItems[COLUMN_SERIESNO].Text = NORVAVANString.BytesToString(node.node_sn, Encoding.UTF8);
+                                    lvi.SubItems[COLUMN_VERSION].Text = NORVAVANString.BytesToString(node.node_version, Encoding.UTF8);
                                     // Prefix and Status go to zero-width columns. Only Ethernet
                                     // rows have these two sub-items.
-                                    lvi.SubItems[6].Text = node.node_prefix.ToString();
-                                    lvi.SubItems[7].Text = node.node_status.ToString();
+                                    lvi.SubItems[COLUMN_PREFIX].Text = node.node_prefix.ToString();
+                                    lvi.SubItems[COLUMN_STATUS].Text = node.node_status.ToString();
                                     lvi.Tag = node;
 
                                     find = true;
@@ -572,10 +572,10 @@ namespace NORVAVAN.IRCamera
                         ListViewItem lvi = lvIRCameraList.Items[j];
                         if (lvi.Group == lvgUsb2IRCamera && (lvi.Tag as string) == address)
                         {
-                            lvi.SubItems[0].Text = address;
+                            lvi.SubItems[COLUMN_ADDRESS].Text = address;
                             lvi.SubItems[0].Tag = tag;
-                            lvi.SubItems[3].Text = usb2.Model;
-                            lvi.SubItems[4].Text = usb2.Sn;
+                            lvi.SubItems[COLUMN_CAMERATYPE].Text = usb2.Model;
+                            lvi.SubItems[COLUMN_SERIESNO].Text = usb2.Sn;
                             lvi.Tag = address;
                             find = true;
                             break;
@@ -632,10 +632,10 @@ namespace NORVAVAN.IRCamera
                         ListViewItem lvi = lvIRCameraList.Items[j];
                         if (lvi.Group == lvgZUsbIRCamera && (lvi.Tag as string) == address)
                         {
-                            lvi.SubItems[0].Text = address;
+                            lvi.SubItems[COLUMN_ADDRESS].Text = address;
                             lvi.SubItems[0].Tag = tag;
-                            lvi.SubItems[3].Text = zusb.CameraType;
-                            lvi.SubItems[4].Text = zusb.SeriesNo;
+                            lvi.SubItems[COLUMN_CAMERATYPE].Text = zusb.CameraType;
+                            lvi.SubItems[COLUMN_SERIESNO].Text = zusb.SeriesNo;
                             lvi.Tag = address;
                             find = true;
                             break;
@@ -704,7 +704,7 @@ namespace NORVAVAN.IRCamera
                     {
                         addr = NORVAVANString.BytesToString(node.node_addr, Encoding.UTF8);
                     }
-                    lvi.SubItems[0].Text = addr;
+                    lvi.SubItems[COLUMN_ADDRESS].Text = addr;
 
                     // user_data is the four-byte block written when the detector was created,
                     // holding the local adapter's IPv4 address.
@@ -715,19 +715,19 @@ namespace NORVAVAN.IRCamera
                         byte[] bMac = new byte[6];
                         int len = bMac.Length;
                         SendARP(BitConverter.ToUInt32(ipAddress.GetAddressBytes(), 0), ip, bMac, ref len);
-                        lvi.SubItems[1].Text = NORVAVANString.BytesToHexString(bMac, "X2", ":");
+                        lvi.SubItems[COLUMN_MAC].Text = NORVAVANString.BytesToHexString(bMac, "X2", ":");
                     }
                     else
                     {
-                        lvi.SubItems[1].Text = string.Empty;
+                        lvi.SubItems[COLUMN_MAC].Text = string.Empty;
                     }
                     IPAddress ip4 = new IPAddress(ip);
-                    lvi.SubItems[2].Text = ip4.ToString();
-                    lvi.SubItems[3].Text = NORVAVANString.BytesToString(node.node_model, Encoding.UTF8);
-                    lvi.SubItems[4].Text = NORVAVANString.BytesToString(node.node_sn, Encoding.UTF8);
-                    lvi.SubItems[5].Text = NORVAVANString.BytesToString(node.node_version, Encoding.UTF8);
-                    lvi.SubItems[6].Text = node.node_prefix.ToString();
-                    lvi.SubItems[7].Text = node.node_status.ToString();
+                    lvi.SubItems[COLUMN_INTERFACE].Text = ip4.ToString();
+                    lvi.SubItems[COLUMN_CAMERATYPE].Text = NORVAVANString.BytesToString(node.node_model, Encoding.UTF8);
+                    lvi.SubItems[COLUMN_SERIESNO].Text = NORVAVANString.BytesToString(node.node_sn, Encoding.UTF8);
+                    lvi.SubItems[COLUMN_VERSION].Text = NORVAVANString.BytesToString(node.node_version, Encoding.UTF8);
+                    lvi.SubItems[COLUMN_PREFIX].Text = node.node_prefix.ToString();
+                    lvi.SubItems[COLUMN_STATUS].Text = node.node_status.ToString();
                     lvi.Tag = node;
 
                     find = true;
@@ -833,7 +833,7 @@ namespace NORVAVAN.IRCamera
                     addr = NORVAVANString.BytesToString(node.node_addr, Encoding.UTF8);
                 }
 
-                return new NORVAVANNet2IRCameraInfo(item.SubItems[2].Text, //address
+                return new NORVAVANNet2IRCameraInfo(item.SubItems[COLUMN_INTERFACE].Text, //address
                 Convert.ToBase64String(node.node_boot_id), //bootId
                 addr, //ipAddr
                 NORVAVANString.BytesToString(node.node_netmask, Encoding.UTF8), //netmask
