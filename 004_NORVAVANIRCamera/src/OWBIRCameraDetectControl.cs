@@ -343,7 +343,7 @@ namespace NORVAVAN.IRCamera
                 }
 
                 //扫描设备
-                List<NORVAVANDetector> LDetectors = new List<NORVAVANDetector>();
+                List<NORVAVANDetector> newDetectors = new List<NORVAVANDetector>();
 
                 //初始化所有Tag为null的HDetectors，用于检测网卡发生改变
                 for (int i = 0; i < HDetectors.Count; i++)
@@ -354,15 +354,15 @@ namespace NORVAVAN.IRCamera
                     HDetectors[i].Tag = null;
                 }
                 //获得非回环主机地址
-                IPAddress[] HAddress = Dns.GetHostAddresses(Dns.GetHostName());
-                for (int i = 0; i < HAddress.Length; i++)
+                IPAddress[] hostAddresses = Dns.GetHostAddresses(Dns.GetHostName());
+                for (int i = 0; i < hostAddresses.Length; i++)
                 {
                     // Only IPv4 addresses get a detector.
-                    if (HAddress[i].AddressFamily == AddressFamily.InterNetwork)
+                    if (hostAddresses[i].AddressFamily == AddressFamily.InterNetwork)
                     {
                         IntPtr h = IntPtr.Zero;
                         //获得IP
-                        uint ip = BitConverter.ToUInt32(HAddress[i].GetAddressBytes(), 0);
+                        uint ip = BitConverter.ToUInt32(hostAddresses[i].GetAddressBytes(), 0);
 
                         // At most one detector per local address; a match only renews its mark.
                         bool find = false;
@@ -377,7 +377,7 @@ namespace NORVAVAN.IRCamera
                         }
                         if (!find)
                         {
-                            if (DetectSDK.detectsdk_create_detector(HAddress[i].ToString(), DETECT_TIMEOUT_MS, ref h) == DetectSDK.DETECTSDK_OK)
+                            if (DetectSDK.detectsdk_create_detector(hostAddresses[i].ToString(), DETECT_TIMEOUT_MS, ref h) == DetectSDK.DETECTSDK_OK)
                             {
                                 // The adapter's IPv4 address goes into unmanaged memory and is
                                 // handed to the SDK as user_data. DoOnline reads it back with
@@ -392,10 +392,10 @@ namespace NORVAVAN.IRCamera
                                 if (DetectSDK.detectsdk_start_detector(h, DETECT_INTERVAL_MS, OnlineCallback, pIP) == DetectSDK.DETECTSDK_OK &&
                                     DetectSDK.detectsdk_set_device_offline_listener(h, OfflineCallback, IntPtr.Zero) == DetectSDK.DETECTSDK_OK)
                                 {
-                                    // New detectors go into both lists; only LDetectors are polled
+                                    // New detectors go into both lists; only newDetectors are polled
                                     // for nodes already detected.
                                     NORVAVANDetector detector = new NORVAVANDetector(ip, h, tag);
-                                    LDetectors.Add(detector);
+                                    newDetectors.Add(detector);
                                     HDetectors.Add(detector);
                                 }
                                 else
@@ -430,12 +430,12 @@ namespace NORVAVAN.IRCamera
                 }
 
                 //获得客户端网络连接对象
-                for (int i = 0; i < LDetectors.Count; i++)
+                for (int i = 0; i < newDetectors.Count; i++)
                 {
                     // Only detectors created in this pass are polled for nodes. After that, rows
                     // for their cameras are kept current by DoOnline and DoOffline alone.
-                    uint ip = LDetectors[i].IP;
-                    IntPtr h = LDetectors[i].H;
+                    uint ip = newDetectors[i].IP;
+                    IntPtr h = newDetectors[i].H;
                     //获得设备列表
                     IntPtr nodes_list = IntPtr.Zero;
                     // Room for 256 node records. After the call, the loop treats nodes_count as
@@ -560,10 +560,10 @@ namespace NORVAVAN.IRCamera
                     }
                 }
 
-                List<NORVAVANUsb2Node> lusb2 = NORVAVAN.UsbSDK.NORVAVANUsb2Detector.GetInstance().DetectUsbDevice();
-                for (int i = 0; i < lusb2.Count; i++)
+                List<NORVAVANUsb2Node> usb2Nodes = NORVAVAN.UsbSDK.NORVAVANUsb2Detector.GetInstance().DetectUsbDevice();
+                for (int i = 0; i < usb2Nodes.Count; i++)
                 {
-                    NORVAVANUsb2Node usb2 = lusb2[i];
+                    NORVAVANUsb2Node usb2 = usb2Nodes[i];
                     string address = usb2.Name;
 
                     bool find = false;
@@ -620,10 +620,10 @@ namespace NORVAVAN.IRCamera
                     }
                 }
 
-                List<OWBZUsbNode> lzusb = NORVAVAN.ZUsbSDK.OWBZUsbSDK.DetectUsbDevice();
-                for (int i = 0; i < lzusb.Count; i++)
+                List<OWBZUsbNode> zusbNodes = NORVAVAN.ZUsbSDK.OWBZUsbSDK.DetectUsbDevice();
+                for (int i = 0; i < zusbNodes.Count; i++)
                 {
-                    OWBZUsbNode zusb = lzusb[i];
+                    OWBZUsbNode zusb = zusbNodes[i];
                     string address = zusb.Address;
 
                     bool find = false;
@@ -863,10 +863,10 @@ namespace NORVAVAN.IRCamera
                 // Only the length of FIRMWAREPREFIX is skipped; its text is not checked. A version
                 // shorter than the prefix, with fewer than four parts or with a non-numeric part
                 // throws here. Parts past the fourth are ignored.
-                string[] vers = NORVAVANString.BytesToString(node.node_version, Encoding.UTF8).Substring(FIRMWAREPREFIX.Length).Split('.');
-                for (int iver = 0; iver < nodeVersion.Length; iver++)
+                string[] versionParts = NORVAVANString.BytesToString(node.node_version, Encoding.UTF8).Substring(FIRMWAREPREFIX.Length).Split('.');
+                for (int i = 0; i < nodeVersion.Length; i++)
                 {
-                    nodeVersion[iver] = Convert.ToInt32(vers[iver]);
+                    nodeVersion[i] = Convert.ToInt32(versionParts[i]);
                 }
 
                 return OWBRIRCamera.CompareVersion(nodeVersion, Version);
