@@ -1901,9 +1901,9 @@ namespace NORVAVAN.IRCamera
                 {
                     // Layout: byte 0 is the lens count. Then, for each lens at a stride of 16,
                     // there is a count byte of its ranges followed by a 15-byte ASCII tag.
-                    Byte[] temp = new Byte[256];
+                    Byte[] tag = new Byte[256];
                     Int32 index = 0;
-                    temp[index] = (Byte)cameraInfo.Lens.Length;
+                    tag[index] = (Byte)cameraInfo.Lens.Length;
                     index++;
                     for (Int32 i = 0; i < cameraInfo.Lens.Length; i++)
                     {
@@ -1914,26 +1914,26 @@ namespace NORVAVAN.IRCamera
                                 NORVAVANLensTemperatureRangeRelation lensTemperatureRangeRelation = cameraInfo.LensTemperatureRangeRelations[j];
                                 if (lensTemperatureRangeRelation.LensIndex == i)
                                 {
-                                    temp[index] = (Byte)lensTemperatureRangeRelation.TemperatureRangeIndices.Length;
+                                    tag[index] = (Byte)lensTemperatureRangeRelation.TemperatureRangeIndices.Length;
                                     break;
                                 }
                             }
                         }
                         else
                         {
-                            temp[index] = (Byte)cameraInfo.TemperatureRanges.Length;
+                            tag[index] = (Byte)cameraInfo.TemperatureRanges.Length;
                         }
                         // The two bytes after the count are zeroed so that a lens with no tag
                         // stays blank.
-                        temp[index + 1] = 0;
-                        temp[index + 2] = 0;
+                        tag[index + 1] = 0;
+                        tag[index + 2] = 0;
                         if (cameraInfo.Lens[i].Tag != null)
-                            Array.Copy(NORVAVANString.StringToBytes(cameraInfo.Lens[i].Tag, 15, Encoding.ASCII), 0, temp, index + 1, 15);
+                            Array.Copy(NORVAVANString.StringToBytes(cameraInfo.Lens[i].Tag, 15, Encoding.ASCII), 0, tag, index + 1, 15);
                         index += 16;
                     }
                     value1.CMD0 = "a0";
                     value1.CMD1 = "4a";
-                    value1.Data = NORVAVANString.BytesToHexString(temp, "x2", String.Empty);
+                    value1.Data = NORVAVANString.BytesToHexString(tag, "x2", String.Empty);
                     if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, value1, out pValue1) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
                         NORVAVANString.HexStringToBytes(pValue1.Status, String.Empty)[0] != 0)
                         return false;
@@ -2032,17 +2032,17 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 2)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 2)
                         return false;
 
                     // Byte 0 is a signed whole part in two's complement and byte 1 is the fraction
                     // in 1/256. For example, FE 80 gives -2 + 128/256 = -1.5.
-                    if ((temp[0] & 0x80) == 0x80)
-                        value = -(Byte)(~temp[0] + 1);
+                    if ((data[0] & 0x80) == 0x80)
+                        value = -(Byte)(~data[0] + 1);
                     else
-                        value = temp[0];
-                    value += temp[1] / 256.0f;
+                        value = data[0];
+                    value += data[1] / 256.0f;
                     return true;
                 }
 
@@ -2072,13 +2072,13 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 2)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 2)
                         return false;
 
                     // Reports true only for the exact bytes 00 01. Any other two-byte value reads
                     // as false.
-                    value = temp[0] == 0x00 && temp[1] == 0x01;
+                    value = data[0] == 0x00 && data[1] == 0x01;
                     return true;
                 }
 
@@ -2208,12 +2208,12 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 2)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 2)
                         return false;
 
                     // Only 00 00 counts as Normal. Any other value is treated as Calibrate.
-                    if (temp[0] == 0x00 && temp[1] == 0x00)
+                    if (data[0] == 0x00 && data[1] == 0x00)
                         value = CalibrateMode.Normal;
                     else
                         value = CalibrateMode.Calibrate;
@@ -2271,13 +2271,13 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 2)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 2)
                         return false;
 
                     // Reads a big-endian 16-bit word as an unsigned value. For example, 01 2C
                     // gives 300.
-                    value = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(temp, 0));
+                    value = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(data, 0));
                     return true;
                 }
 
@@ -2297,11 +2297,11 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 2)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 2)
                         return false;
 
-                    value = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(temp, 0));
+                    value = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(data, 0));
                     return true;
                 }
 
@@ -2321,11 +2321,11 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 2)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 2)
                         return false;
 
-                    value = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(temp, 0));
+                    value = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(data, 0));
                     return true;
                 }
 
@@ -2345,11 +2345,11 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 2)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 2)
                         return false;
 
-                    value = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(temp, 0));
+                    value = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(data, 0));
                     return true;
                 }
 
@@ -2449,40 +2449,40 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 256)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 256)
                         return false;
 
                     Int32 index = 0;
                     // Rejects a reply whose block is for a different lens or range than the one
                     // requested.
-                    if (temp[index] != lensIndex)
+                    if (data[index] != lensIndex)
                         return false;
                     index = 1;
-                    if (temp[index] != temperatureRangeIndex)
+                    if (data[index] != temperatureRangeIndex)
                         return false;
                     index = 2;
                     // Converts the big-endian word to host order. For example, bytes 01 2C give
                     // 300.
-                    vMax = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(temp, index));
+                    vMax = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(data, index));
                     index = 4;
-                    vMin = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(temp, index));
+                    vMin = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(data, index));
                     index = 131;
                     // The count is read before either table so that both arrays get the same
                     // length.
-                    UInt16 num = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(temp, index));
-                    vTable = new UInt16[num];
-                    tTable = new UInt16[num];
+                    UInt16 count = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(data, index));
+                    vTable = new UInt16[count];
+                    tTable = new UInt16[count];
                     index = 6;
-                    for (Int32 i = 0; i < num; i++)
+                    for (Int32 i = 0; i < count; i++)
                     {
-                        vTable[i] = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(temp, index));
+                        vTable[i] = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(data, index));
                         index += 2;
                     }
                     index = 133;
-                    for (Int32 i = 0; i < num; i++)
+                    for (Int32 i = 0; i < count; i++)
                     {
-                        tTable[i] = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(temp, index));
+                        tTable[i] = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(data, index));
                         index += 2;
                     }
 
@@ -2782,17 +2782,17 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 2)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 2)
                         return false;
 
                     // Same encoding as GetCoreTemperature: a signed whole byte plus a fraction in
                     // 1/256.
-                    if ((temp[0] & 0x80) == 0x80)
-                        value = -(Byte)(~temp[0] + 1);
+                    if ((data[0] & 0x80) == 0x80)
+                        value = -(Byte)(~data[0] + 1);
                     else
-                        value = temp[0];
-                    value += temp[1] / 256.0f;
+                        value = data[0];
+                    value += data[1] / 256.0f;
                     return true;
                 }
 
@@ -2813,17 +2813,17 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
                     // The reply has 4 bytes. The value is in bytes 2 and 3, with the same
                     // whole-plus-1/256 encoding.
-                    if (temp.Length != 4)
+                    if (data.Length != 4)
                         return false;
 
-                    if ((temp[2] & 0x80) == 0x80)
-                        value = -(Byte)(~temp[2] + 1);
+                    if ((data[2] & 0x80) == 0x80)
+                        value = -(Byte)(~data[2] + 1);
                     else
-                        value = temp[2];
-                    value += temp[3] / 256f;
+                        value = data[2];
+                    value += data[3] / 256f;
                     return true;
                 }
 
@@ -3055,30 +3055,30 @@ namespace NORVAVAN.IRCamera
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] != 0)
                     return false;
 
-                Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                Byte[] buffer = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
                 index = 0;
-                if (temp[index] != Lens.Length)
+                if (buffer[index] != Lens.Length)
                     return false;
                 index++;
 
                 for (Int32 i = 0; i < Lens.Length; i++)
                 {
                     // A lens with no LUT entry has no ranges, as SetCameraInfo writes it.
-                    if ((Byte)temp[index] != (LensTemperatureRangesMap.ContainsKey(i) ? LensTemperatureRangesMap[i].Count : 0))
+                    if (buffer[index] != (LensTemperatureRangesMap.ContainsKey(i) ? LensTemperatureRangesMap[i].Count : 0))
                         return false;
                     index += 16;
                 }
 
-                LensBuffer = temp;
+                LensBuffer = buffer;
             }
 
-            Byte[] temp1;
+            Byte[] tagBytes;
             // The 15-byte tag for lens n starts at byte 1 + n * 16 + 1. For example, lens 0 starts
             // at byte 2 and lens 1 at byte 18.
             index = 1 + lensIndex * 16;
-            temp1 = new Byte[15];
-            Array.Copy(LensBuffer, index + 1, temp1, 0, 15);
-            tag = NORVAVANString.BytesToString(temp1, Encoding.ASCII);
+            tagBytes = new Byte[15];
+            Array.Copy(LensBuffer, index + 1, tagBytes, 0, 15);
+            tag = NORVAVANString.BytesToString(tagBytes, Encoding.ASCII);
 
             return true;
         }

@@ -2701,9 +2701,9 @@ namespace NORVAVAN.IRCamera
             // Each lens block is 16 bytes after the lens-count byte, and the 15-byte tag text
             // starts one byte into the block.
             i = 1 + lensIndex * 16;
-            byte[] tag1 = new byte[15];
-            Array.Copy(LensBuffer, i + 1, tag1, 0, 15);
-            tag = NORVAVANString.BytesToString(tag1, Encoding.ASCII);
+            byte[] tagBytes = new byte[15];
+            Array.Copy(LensBuffer, i + 1, tagBytes, 0, 15);
+            tag = NORVAVANString.BytesToString(tagBytes, Encoding.ASCII);
 
             return true;
         }
