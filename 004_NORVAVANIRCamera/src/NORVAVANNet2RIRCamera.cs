@@ -745,7 +745,7 @@ namespace NORVAVAN.IRCamera
 
                 // The native buffer is read row by row. The array is indexed [x, y], so values[i,
                 // j] is column i of row j.
-                UInt16* p = (UInt16*)(IntPtr)buffer.buf_ptr;
+                UInt16* p = (UInt16*)buffer.buf_ptr;
                 Int32 k = 0;
                 for (Int32 j = 0; j < h; j++)
                 {
@@ -2181,7 +2181,7 @@ namespace NORVAVAN.IRCamera
                             succeed = true;
                             break;
                         }
-                    } while (counter < 10);
+                    } while (counter < MAX_RETRY_COUNT);
                     if (!succeed)
                         return false;
                 }
@@ -2934,7 +2934,7 @@ namespace NORVAVAN.IRCamera
                                 succeed = true;
                                 break;
                             }
-                        } while (counter < 10);
+                        } while (counter < MAX_RETRY_COUNT);
                         if (!succeed)
                             return false;
                     }
@@ -3127,8 +3127,7 @@ namespace NORVAVAN.IRCamera
             if (CompareVersion(NORVAVANNetSDK.VERSION_4_0_0_0) < 0)
                 return false;
 
-            Int32 pValue = NORVAVANNetSDK.PostAdminRootify(Server, UserName, Password);
-            if (pValue == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
+            if (NORVAVANNetSDK.PostAdminRootify(Server, UserName, Password) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                 return true;
             return false;
         }

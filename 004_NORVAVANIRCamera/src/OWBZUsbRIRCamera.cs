@@ -1929,7 +1929,7 @@ namespace NORVAVAN.IRCamera
                     // NetworkToHostOrder and then read as unsigned.
                     FID = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(data, 0));
                     VSK = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(data, 2));
-                    Gain = (byte)data[4];
+                    Gain = data[4];
                     INT = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(data, 5));
                     return 1;
                 }
