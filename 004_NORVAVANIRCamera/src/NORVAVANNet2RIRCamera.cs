@@ -954,16 +954,16 @@ namespace NORVAVAN.IRCamera
                                     // to lens 1, range 1.
                                     if (!LensTemperatureRangesMap.ContainsKey(pValueSensorJConfig.Selected_Lens - 1))
                                     {
-                                        NORVAVANNetSDK.SensorJConfig value = new NORVAVANNetSDK.SensorJConfig();
-                                        value.Selected_Lens = 1;
-                                        value.Selected_T_Range = 1;
-                                        ret = NORVAVANNetSDK.PutSensorJConfig(Server, UserName, Password, value);
+                                        NORVAVANNetSDK.SensorJConfig config = new NORVAVANNetSDK.SensorJConfig();
+                                        config.Selected_Lens = 1;
+                                        config.Selected_T_Range = 1;
+                                        ret = NORVAVANNetSDK.PutSensorJConfig(Server, UserName, Password, config);
                                         if (ret != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                                         {
                                             ErrorCode = ret;
                                             return false;
                                         }
-                                        pValueSensorJConfig = value;
+                                        pValueSensorJConfig = config;
                                     }
 
                                     LensIndexInner = pValueSensorJConfig.Selected_Lens - 1;
@@ -2751,9 +2751,9 @@ namespace NORVAVAN.IRCamera
                                                 // Here it is applied only if the camera accepts it.
                                                 if (!found)
                                                 {
-                                                    NORVAVANNetSDK.SensorJConfig_Selected_T_Range value = new NORVAVANNetSDK.SensorJConfig_Selected_T_Range();
-                                                    value.Selected_T_Range = temperatureRangeIndices[0] + 1;
-                                                    if (NORVAVANNetSDK.PutSensorJConfig(Server, UserName, Password, value) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
+                                                    NORVAVANNetSDK.SensorJConfig_Selected_T_Range config = new NORVAVANNetSDK.SensorJConfig_Selected_T_Range();
+                                                    config.Selected_T_Range = temperatureRangeIndices[0] + 1;
+                                                    if (NORVAVANNetSDK.PutSensorJConfig(Server, UserName, Password, config) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                                                     {
                                                         FullTemperatureRangeIndex = temperatureRangeIndices[0];
                                                         TemperatureRangeIndexInner = 0;
@@ -2844,16 +2844,16 @@ namespace NORVAVAN.IRCamera
                 if (value < 0)
                 {
                     buffer[0] = (Byte)(value - 1);
-                    UInt16 i = (UInt16)((1 - (Int32)value + value) * 256);
+                    UInt16 fraction = (UInt16)((1 - (Int32)value + value) * 256);
                     // A fraction of a full 256 carries into the whole byte and leaves the low byte
                     // at the remainder.
-                    if (i >= 256)
+                    if (fraction >= 256)
                     {
                         buffer[0]++;
-                        buffer[1] = (Byte)(i - 256);
+                        buffer[1] = (Byte)(fraction - 256);
                     }
                     else
-                        buffer[1] = (Byte)i;
+                        buffer[1] = (Byte)fraction;
                 }
                 else
                 {
@@ -2891,14 +2891,14 @@ namespace NORVAVAN.IRCamera
 
                 if (CompareVersion(NORVAVANNetSDK.VERSION_4_0_0_0) >= 0)
                 {
-                    NORVAVANNetSDK.SensorCommand value = new NORVAVANNetSDK.SensorCommand();
+                    NORVAVANNetSDK.SensorCommand timedCommand = new NORVAVANNetSDK.SensorCommand();
                     pValue = new NORVAVANNetSDK.SensorData();
-                    value.CMD0 = "a0";
-                    value.CMD1 = "65";
+                    timedCommand.CMD0 = "a0";
+                    timedCommand.CMD1 = "65";
                     // Same indices as above, sent after the fixed prefix.
-                    value.Data = "00f0" + lensIndex.ToString("x2") + temperatureRangeIndex.ToString("x2");
-                    value.Timeout = 60;
-                    if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, value, out pValue) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
+                    timedCommand.Data = "00f0" + lensIndex.ToString("x2") + temperatureRangeIndex.ToString("x2");
+                    timedCommand.Timeout = 60;
+                    if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, timedCommand, out pValue) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
                         NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] != 0)
                         return false;
                 }

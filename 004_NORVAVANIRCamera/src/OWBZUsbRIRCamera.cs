@@ -722,16 +722,16 @@ namespace NORVAVAN.IRCamera
                                         // is first reset to lens 1 and range 1.
                                         if (!LensTemperatureRangesMap.ContainsKey(sensorJConfig.Selected_Lens - 1))
                                         {
-                                            OWBZUsbSDK.SensorJConfig g = new OWBZUsbSDK.SensorJConfig();
-                                            g.Selected_Lens = 1;
-                                            g.Selected_T_Range = 1;
-                                            ret = OWBZUsbSDK.PutSensorJConfig(HRest, g);
+                                            OWBZUsbSDK.SensorJConfig config = new OWBZUsbSDK.SensorJConfig();
+                                            config.Selected_Lens = 1;
+                                            config.Selected_T_Range = 1;
+                                            ret = OWBZUsbSDK.PutSensorJConfig(HRest, config);
                                             if (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
                                             {
                                                 ErrorCode = ret;
                                                 return false;
                                             }
-                                            sensorJConfig = g;
+                                            sensorJConfig = config;
                                         }
 
                                         LensIndexInner = sensorJConfig.Selected_Lens - 1;
@@ -755,9 +755,9 @@ namespace NORVAVAN.IRCamera
                                         // lens's first range is selected on the device.
                                         if (!containTemperatureRangeIndex)
                                         {
-                                            OWBZUsbSDK.SensorJConfig_Selected_T_Range g = new OWBZUsbSDK.SensorJConfig_Selected_T_Range();
-                                            g.Selected_T_Range = temperatureRangeIndices[0] + 1;
-                                            ret = OWBZUsbSDK.PutSensorJConfig(HRest, g);
+                                            OWBZUsbSDK.SensorJConfig_Selected_T_Range config = new OWBZUsbSDK.SensorJConfig_Selected_T_Range();
+                                            config.Selected_T_Range = temperatureRangeIndices[0] + 1;
+                                            ret = OWBZUsbSDK.PutSensorJConfig(HRest, config);
                                             if (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
                                             {
                                                 ErrorCode = ret;
@@ -2534,15 +2534,15 @@ namespace NORVAVAN.IRCamera
                 if (value < 0.0f)
                 {
                     baseTemperature[0] = (byte)(value - 1.0f);
-                    ushort back = (ushort)((1.0f - (int)value + value) * 256);
-                    if (back >= 256)
+                    ushort fraction = (ushort)((1.0f - (int)value + value) * 256);
+                    if (fraction >= 256)
 	                {
                         baseTemperature[0] ++;
-                        baseTemperature[1] = (byte)(back - 256);
+                        baseTemperature[1] = (byte)(fraction - 256);
                     }
 	                else
 	                {
-                        baseTemperature[1] = (byte)back;
+                        baseTemperature[1] = (byte)fraction;
                     }
                 }
                 else
@@ -2582,15 +2582,15 @@ namespace NORVAVAN.IRCamera
                 {
                     return false;
                 }
-                OWBZUsbSDK.SensorCommand command2 = new OWBZUsbSDK.SensorCommand();
+                OWBZUsbSDK.SensorCommand timedCommand = new OWBZUsbSDK.SensorCommand();
                 sensorData = new OWBZUsbSDK.SensorData();
-                command2.CMD0 = "a0";
-                command2.CMD1 = "65";
+                timedCommand.CMD0 = "a0";
+                timedCommand.CMD1 = "65";
                 // The second command names the lens and range again and is given a 60-second
                 // timeout.
-                command2.Data = string.Concat("00f0", lensIndex.ToString("x2"), temperatureRangeIndex.ToString("x2"));
-                command2.Timeout = 60;
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command2, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                timedCommand.Data = string.Concat("00f0", lensIndex.ToString("x2"), temperatureRangeIndex.ToString("x2"));
+                timedCommand.Timeout = 60;
+                if (OWBZUsbSDK.PostSensorCommand(HRest, timedCommand, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
