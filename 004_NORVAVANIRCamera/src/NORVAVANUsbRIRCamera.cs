@@ -206,14 +206,12 @@ namespace NORVAVAN.IRCamera
                     Height = Camera.Height;
                     AutoCalibrateInner = Camera.AutoCalibrate;
                     FrameRateInner = Camera.FrameRate;
-                    NORVAVANTemperatureRange[] ranges = GetTemperatureRanges();
-                    TemperatureRanges = ranges;
+                    TemperatureRanges = GetTemperatureRanges();
                     TemperatureRangeIndexInner = Camera.TemperatureIndex;
                     // The three lens names are fixed here and not read from the device. The
                     // current lens ID from the device is used directly as the index into them.
                     Lens = new string[] { "Lens1", "Lens2", "Lens3" };
-                    byte lensID = Camera.GetLensID();
-                    LensIndexInner = lensID;
+                    LensIndexInner = Camera.GetLensID();
                     UpdateFactoryLUT();
                     #endregion
                     IsConnected = true;
