@@ -166,19 +166,19 @@ namespace NORVAVAN.IRCamera
                 // the login fails.
                 if (this.File == null && ext.Equals(IRS_EXTENSION, StringComparison.OrdinalIgnoreCase))
                 {
-                    IRSIRFileSDK File = new IRSIRFileSDK(MivatiaFileCreateMode.LUT);
-                    if (File.Open(this.ConnectString, FileMode.Open))
+                    IRSIRFileSDK irsFile = new IRSIRFileSDK(MivatiaFileCreateMode.LUT);
+                    if (irsFile.Open(this.ConnectString, FileMode.Open))
                     {
-                        this.File = File;
+                        this.File = irsFile;
                     }
                 }
 
                 if (this.File == null && ext.Equals(JPG_EXTENSION, StringComparison.OrdinalIgnoreCase))
                 {
-                    JPGIRFileSDK File = new JPGIRFileSDK(MivatiaFileCreateMode.LUT);
-                    if (File.Open(this.ConnectString, FileMode.Open))
+                    JPGIRFileSDK jpgFile = new JPGIRFileSDK(MivatiaFileCreateMode.LUT);
+                    if (jpgFile.Open(this.ConnectString, FileMode.Open))
                     {
-                        this.File = File;
+                        this.File = jpgFile;
                     }
                 }
 
