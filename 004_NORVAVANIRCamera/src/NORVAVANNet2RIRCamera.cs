@@ -866,55 +866,55 @@ namespace NORVAVAN.IRCamera
                 // enabled. Otherwise the login completes with the InitProperties defaults.
                 if (RawStreamEnabled)
                 {
-                    NORVAVANNetSDK.SensorDimension pValueSensorDimension1 = null;
-                    ret = NORVAVANNetSDK.GetSensorDimension(Server, UserName, Password, out pValueSensorDimension1);
+                    NORVAVANNetSDK.SensorDimension pValueSensorDimension = null;
+                    ret = NORVAVANNetSDK.GetSensorDimension(Server, UserName, Password, out pValueSensorDimension);
                     if (ret != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                     {
                         ErrorCode = ret;
                         return false;
                     }
-                    Width = pValueSensorDimension1.W;
-                    Height = pValueSensorDimension1.H;
+                    Width = pValueSensorDimension.W;
+                    Height = pValueSensorDimension.H;
 
-                    String pValueString1 = String.Empty;
-                    ret = NORVAVANNetSDK.GetSensorCaliMode(Server, UserName, Password, out pValueString1);
+                    String pValueCaliMode = String.Empty;
+                    ret = NORVAVANNetSDK.GetSensorCaliMode(Server, UserName, Password, out pValueCaliMode);
                     if (ret != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                     {
                         ErrorCode = ret;
                         return false;
                     }
-                    AutoCalibrateInner = pValueString1 == "auto";
+                    AutoCalibrateInner = pValueCaliMode == "auto";
 
-                    NORVAVANNetSDK.SensorLens[] pValueSensorLen1s = null;
-                    ret = NORVAVANNetSDK.GetSensorLens(Server, UserName, Password, out pValueSensorLen1s);
+                    NORVAVANNetSDK.SensorLens[] pValueSensorLen = null;
+                    ret = NORVAVANNetSDK.GetSensorLens(Server, UserName, Password, out pValueSensorLen);
                     // On a sealed camera, missing lens, range, LUT, selection or stream data fails
                     // the login. On an unsealed one, the defaults are kept and loading continues.
-                    if (Sealed && (ret != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK || pValueSensorLen1s == null))
+                    if (Sealed && (ret != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK || pValueSensorLen == null))
                     {
                         ErrorCode = ret;
                         return false;
                     }
-                    if (ret == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK && pValueSensorLen1s != null)
+                    if (ret == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK && pValueSensorLen != null)
                     {
                         // Lists from the camera are 1-based and slot 0 is skipped. For example, a
                         // reply of length 3 gives two lenses.
-                        Lens = new String[pValueSensorLen1s.Length - 1];
-                        for (Int32 i = 1; i < pValueSensorLen1s.Length; i++)
-                            Lens[i - 1] = pValueSensorLen1s[i].Model;
+                        Lens = new String[pValueSensorLen.Length - 1];
+                        for (Int32 i = 1; i < pValueSensorLen.Length; i++)
+                            Lens[i - 1] = pValueSensorLen[i].Model;
 
-                        NORVAVANNetSDK.SensorT_Range[] pValueSensorT_Range1s = null;
-                        ret = NORVAVANNetSDK.GetSensorT_Range(Server, UserName, Password, out pValueSensorT_Range1s);
-                        if (Sealed && (ret != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK || pValueSensorT_Range1s == null))
+                        NORVAVANNetSDK.SensorT_Range[] pValueSensorT_Range = null;
+                        ret = NORVAVANNetSDK.GetSensorT_Range(Server, UserName, Password, out pValueSensorT_Range);
+                        if (Sealed && (ret != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK || pValueSensorT_Range == null))
                         {
                             ErrorCode = ret;
                             return false;
                         }
-                        if (ret == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK && pValueSensorT_Range1s != null)
+                        if (ret == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK && pValueSensorT_Range != null)
                         {
-                            FullTemperatureRanges = new NORVAVANTemperatureRange[pValueSensorT_Range1s.Length - 1];
-                            for (Int32 i = 1; i < pValueSensorT_Range1s.Length; i++)
+                            FullTemperatureRanges = new NORVAVANTemperatureRange[pValueSensorT_Range.Length - 1];
+                            for (Int32 i = 1; i < pValueSensorT_Range.Length; i++)
                             {
-                                FullTemperatureRanges[i - 1] = new NORVAVANTemperatureRange(pValueSensorT_Range1s[i].Low + 273.15f, pValueSensorT_Range1s[i].High + 273.15f);
+                                FullTemperatureRanges[i - 1] = new NORVAVANTemperatureRange(pValueSensorT_Range[i].Low + 273.15f, pValueSensorT_Range[i].High + 273.15f);
                                 // Tag records the 0-based index in the full range list so that a
                                 // range can be traced back after filtering by lens.
                                 FullTemperatureRanges[i - 1].Tag = i - 1;
