@@ -1832,46 +1832,46 @@ namespace NORVAVAN.IRCamera
                     }
                 }
 
-                NORVAVANNetSDK.SensorCommand__Timeout value1 = new NORVAVANNetSDK.SensorCommand__Timeout();
-                NORVAVANNetSDK.SensorData pValue1 = new NORVAVANNetSDK.SensorData();
-                value1.CMD0 = "a0";
-                value1.CMD1 = "7b";
+                NORVAVANNetSDK.SensorCommand__Timeout command = new NORVAVANNetSDK.SensorCommand__Timeout();
+                NORVAVANNetSDK.SensorData sensorData = new NORVAVANNetSDK.SensorData();
+                command.CMD0 = "a0";
+                command.CMD1 = "7b";
                 // Text fields are padded or cut to a fixed byte length before hex encoding: 32
                 // bytes here and for the series number, 16 for the sensor series number.
-                value1.Data = NORVAVANString.BytesToHexString(NORVAVANString.StringToBytes(cameraInfo.TempCoreModel, 32, Encoding.UTF8), "x2", String.Empty);
-                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, value1, out pValue1) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
-                    NORVAVANString.HexStringToBytes(pValue1.Status, String.Empty)[0] != 0)
+                command.Data = NORVAVANString.BytesToHexString(NORVAVANString.StringToBytes(cameraInfo.TempCoreModel, 32, Encoding.UTF8), "x2", String.Empty);
+                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, command, out sensorData) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
+                    NORVAVANString.HexStringToBytes(sensorData.Status, String.Empty)[0] != 0)
                     return false;
 
-                value1.CMD0 = "a0";
-                value1.CMD1 = "78";
-                value1.Data = NORVAVANString.BytesToHexString(NORVAVANString.StringToBytes(cameraInfo.TempCoreSeriesNo, 32, Encoding.UTF8), "x2", String.Empty);
-                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, value1, out pValue1) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
-                    NORVAVANString.HexStringToBytes(pValue1.Status, String.Empty)[0] != 0)
+                command.CMD0 = "a0";
+                command.CMD1 = "78";
+                command.Data = NORVAVANString.BytesToHexString(NORVAVANString.StringToBytes(cameraInfo.TempCoreSeriesNo, 32, Encoding.UTF8), "x2", String.Empty);
+                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, command, out sensorData) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
+                    NORVAVANString.HexStringToBytes(sensorData.Status, String.Empty)[0] != 0)
                     return false;
 
-                value1.CMD0 = "a0";
-                value1.CMD1 = "77";
-                value1.Data = NORVAVANString.BytesToHexString(NORVAVANString.StringToBytes(cameraInfo.TempSensorSeriesNo, 16, Encoding.UTF8), "x2", String.Empty);
-                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, value1, out pValue1) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
-                    NORVAVANString.HexStringToBytes(pValue1.Status, String.Empty)[0] != 0)
+                command.CMD0 = "a0";
+                command.CMD1 = "77";
+                command.Data = NORVAVANString.BytesToHexString(NORVAVANString.StringToBytes(cameraInfo.TempSensorSeriesNo, 16, Encoding.UTF8), "x2", String.Empty);
+                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, command, out sensorData) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
+                    NORVAVANString.HexStringToBytes(sensorData.Status, String.Empty)[0] != 0)
                     return false;
 
-                value1.CMD0 = "a0";
-                value1.CMD1 = "6a";
+                command.CMD0 = "a0";
+                command.CMD1 = "6a";
                 if (cameraInfo.NUCRequired)
-                    value1.Data = "0001";
+                    command.Data = "0001";
                 else
-                    value1.Data = "0000";
-                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, value1, out pValue1) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
-                    NORVAVANString.HexStringToBytes(pValue1.Status, String.Empty)[0] != 0)
+                    command.Data = "0000";
+                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, command, out sensorData) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
+                    NORVAVANString.HexStringToBytes(sensorData.Status, String.Empty)[0] != 0)
                     return false;
 
-                value1.CMD0 = "a0";
-                value1.CMD1 = "6f";
-                value1.Data = null;
-                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, value1, out pValue1) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
-                    NORVAVANString.HexStringToBytes(pValue1.Status, String.Empty)[0] != 0)
+                command.CMD0 = "a0";
+                command.CMD1 = "6f";
+                command.Data = null;
+                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, command, out sensorData) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
+                    NORVAVANString.HexStringToBytes(sensorData.Status, String.Empty)[0] != 0)
                     return false;
 
                 String tempCoreFirmwareStr = String.Empty;
@@ -1931,11 +1931,11 @@ namespace NORVAVAN.IRCamera
                             Array.Copy(NORVAVANString.StringToBytes(cameraInfo.Lens[i].Tag, 15, Encoding.ASCII), 0, tag, index + 1, 15);
                         index += 16;
                     }
-                    value1.CMD0 = "a0";
-                    value1.CMD1 = "4a";
-                    value1.Data = NORVAVANString.BytesToHexString(tag, "x2", String.Empty);
-                    if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, value1, out pValue1) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
-                        NORVAVANString.HexStringToBytes(pValue1.Status, String.Empty)[0] != 0)
+                    command.CMD0 = "a0";
+                    command.CMD1 = "4a";
+                    command.Data = NORVAVANString.BytesToHexString(tag, "x2", String.Empty);
+                    if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, command, out sensorData) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
+                        NORVAVANString.HexStringToBytes(sensorData.Status, String.Empty)[0] != 0)
                         return false;
 
                     // Drops the cached block so the next GetLensTag reads back what was written.
