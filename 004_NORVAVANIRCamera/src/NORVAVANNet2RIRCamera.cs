@@ -2518,19 +2518,19 @@ namespace NORVAVAN.IRCamera
                 if (!found)
                     return false;
 
-                NORVAVANNetSDK.SensorLUTItem[] pPara2 = new NORVAVANNetSDK.SensorLUTItem[vTable.Length];
+                NORVAVANNetSDK.SensorLUTItem[] lut = new NORVAVANNetSDK.SensorLUTItem[vTable.Length];
                 for (Int32 i = 0; i < vTable.Length; i++)
                 {
-                    pPara2[i] = new NORVAVANNetSDK.SensorLUTItem();
-                    pPara2[i].R = vTable[i];
-                    pPara2[i].T = tTable[i];
+                    lut[i] = new NORVAVANNetSDK.SensorLUTItem();
+                    lut[i].R = vTable[i];
+                    lut[i].T = tTable[i];
                 }
 
-                NORVAVANNetSDK.SensorJConfig pPara3 = new NORVAVANNetSDK.SensorJConfig();
-                pPara3.Selected_Lens = LensIndex + 1;
-                pPara3.Selected_T_Range = FullTemperatureRangeIndex + 1;
-                if (NORVAVANNetSDK.PutSensorLUTTable(Server, UserName, Password, lutIndex, pPara2) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
-                    NORVAVANNetSDK.PutSensorJConfig(Server, UserName, Password, pPara3) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
+                NORVAVANNetSDK.SensorJConfig jConfig = new NORVAVANNetSDK.SensorJConfig();
+                jConfig.Selected_Lens = LensIndex + 1;
+                jConfig.Selected_T_Range = FullTemperatureRangeIndex + 1;
+                if (NORVAVANNetSDK.PutSensorLUTTable(Server, UserName, Password, lutIndex, lut) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
+                    NORVAVANNetSDK.PutSensorJConfig(Server, UserName, Password, jConfig) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                     return false;
 
                 // Before firmware 4.0, raw values are shifted left by 2 for the core, so 1000
