@@ -2788,7 +2788,7 @@ namespace NORVAVAN.IRCamera
 
         #region 执行相机脚本
 
-        static public string ScriptsExecute(string sArgName, string steps)
+        static public string ScriptsExecute(string fileName, string steps)
         {
             try
             {
@@ -2796,7 +2796,7 @@ namespace NORVAVAN.IRCamera
                 sArguments += " " + steps;
                 sArguments = sArguments.Trim();
                 System.Diagnostics.Process process = new System.Diagnostics.Process();
-                System.Diagnostics.ProcessStartInfo processStartInfo = new System.Diagnostics.ProcessStartInfo(sArgName, sArguments);
+                System.Diagnostics.ProcessStartInfo processStartInfo = new System.Diagnostics.ProcessStartInfo(fileName, sArguments);
                 process.StartInfo = processStartInfo;
 
                 process.StartInfo.UseShellExecute = false;
@@ -2816,8 +2816,7 @@ namespace NORVAVAN.IRCamera
 
                 while (!sOut.EndOfStream)
                 {
-                    string str = sOut.ReadLine() + "\r\n";
-                    result += str;
+                    result += sOut.ReadLine() + "\r\n";
                 }
                 // The output is read to the end before waiting for the process to exit; then the
                 // process and its streams are released.
