@@ -2535,16 +2535,16 @@ namespace NORVAVAN.IRCamera
 
                 // Before firmware 4.0, raw values are shifted left by 2 for the core, so 1000
                 // becomes 4000. From 4.0 they are copied unchanged.
-                UInt16[] vTable2 = new UInt16[vTable.Length];
+                UInt16[] coreVTable = new UInt16[vTable.Length];
                 if (CompareVersion(NORVAVANNetSDK.VERSION_4_0_0_0) >= 0)
                 {
                     for (Int32 i = 0; i < vTable.Length; i++)
-                        vTable2[i] = vTable[i];
+                        coreVTable[i] = vTable[i];
                 }
                 else
                 {
                     for (Int32 i = 0; i < vTable.Length; i++)
-                        vTable2[i] = (UInt16)(vTable[i] << 2);
+                        coreVTable[i] = (UInt16)(vTable[i] << 2);
                 }
 
                 Byte[] tempBuffer = new Byte[256];
@@ -2553,12 +2553,12 @@ namespace NORVAVAN.IRCamera
                 // values.
                 UInt16 vMax = 0;
                 UInt16 vMin = 0xFFFF;
-                for (Int32 i = 0; i < vTable2.Length; i++)
+                for (Int32 i = 0; i < coreVTable.Length; i++)
                 {
-                    if (vMax < vTable2[i])
-                        vMax = vTable2[i];
-                    if (vMin > vTable2[i])
-                        vMin = vTable2[i];
+                    if (vMax < coreVTable[i])
+                        vMax = coreVTable[i];
+                    if (vMin > coreVTable[i])
+                        vMin = coreVTable[i];
                 }
 
                 Int32 bufferIndex = 0;
@@ -2568,9 +2568,9 @@ namespace NORVAVAN.IRCamera
                 bufferIndex += 2;
                 BitConverter.GetBytes((UInt16)IPAddress.NetworkToHostOrder((Int16)vMin)).CopyTo(tempBuffer, bufferIndex);
                 bufferIndex += 2;
-                for (Int32 i = 0; i < vTable2.Length; i++)
+                for (Int32 i = 0; i < coreVTable.Length; i++)
                 {
-                    BitConverter.GetBytes((UInt16)IPAddress.NetworkToHostOrder((Int16)vTable2[i])).CopyTo(tempBuffer, bufferIndex);
+                    BitConverter.GetBytes((UInt16)IPAddress.NetworkToHostOrder((Int16)coreVTable[i])).CopyTo(tempBuffer, bufferIndex);
                     bufferIndex += 2;
                 }
 

@@ -2215,24 +2215,24 @@ namespace NORVAVAN.IRCamera
                     return false;
                 }
                 
-                ushort[] vTable1 = new ushort[vTable.Length];
+                ushort[] coreVTable = new ushort[vTable.Length];
                 for (int i = 0; i < vTable.Length; i++)
                 {
-                    vTable1[i] = vTable[i];
+                    coreVTable[i] = vTable[i];
                 }
 
                 byte[] tag = new byte[256];
                 ushort max = 0;
                 ushort min = 0xffff;
-                for (int i = 0; i < vTable1.Length; i++)
+                for (int i = 0; i < coreVTable.Length; i++)
                 {
-                    if (max < vTable1[i])
+                    if (max < coreVTable[i])
                     {
-                        max = vTable1[i];
+                        max = coreVTable[i];
                     }
-                    if (min > vTable1[i])
+                    if (min > coreVTable[i])
                     {
-                        min = vTable1[i];
+                        min = coreVTable[i];
                     }
                 }
 
@@ -2244,9 +2244,9 @@ namespace NORVAVAN.IRCamera
                 index += 2;
                 BitConverter.GetBytes((ushort)IPAddress.NetworkToHostOrder((short)min)).CopyTo(tag, index);
                 index += 2;
-                for (int i = 0; i < vTable1.Length; i++)
+                for (int i = 0; i < coreVTable.Length; i++)
                 {
-                    BitConverter.GetBytes((ushort)IPAddress.NetworkToHostOrder((short)vTable1[i])).CopyTo(tag, index);
+                    BitConverter.GetBytes((ushort)IPAddress.NetworkToHostOrder((short)coreVTable[i])).CopyTo(tag, index);
                     index += 2;
                 }
 
