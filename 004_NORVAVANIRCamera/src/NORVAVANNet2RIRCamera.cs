@@ -175,8 +175,7 @@ namespace NORVAVAN.IRCamera
                                     if (DetectSDK.detectsdk_start_detector(h, DETECT_INTERVAL_MS, OnlineCallback, IntPtr.Zero) == DetectSDK.DETECTSDK_OK &&
                                         DetectSDK.detectsdk_set_device_offline_listener(h, OfflineCallback, IntPtr.Zero) == DetectSDK.DETECTSDK_OK)
                                     {
-                                        NORVAVANDetector hDetector = new NORVAVANDetector(ip, h, tag);
-                                        HDetectors.Add(hDetector);
+                                        HDetectors.Add(new NORVAVANDetector(ip, h, tag));
                                     }
                                     else
                                     {
@@ -1966,11 +1965,11 @@ namespace NORVAVAN.IRCamera
                     return false;
                 }
 
-                NORVAVANNetSDK.AdminClip pValue1 = null;
-                if (NORVAVANNetSDK.GetAdminClip(Server, UserName, Password, out pValue1) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
+                NORVAVANNetSDK.AdminClip pValueClip = null;
+                if (NORVAVANNetSDK.GetAdminClip(Server, UserName, Password, out pValueClip) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                 {
-                    value.Width = pValue1.W;
-                    value.Height = pValue1.H;
+                    value.Width = pValueClip.W;
+                    value.Height = pValueClip.H;
                     return true;
                 }
 
