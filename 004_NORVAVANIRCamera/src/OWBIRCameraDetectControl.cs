@@ -810,8 +810,7 @@ namespace NORVAVAN.IRCamera
         /// </summary>
         public OWBIRCameraInfo GetIRCameraInfo(int index)
         {
-            ListViewItem lvi = lvIRCameraList.Items[index];
-            return GetIRCameraInfo(lvi);
+            return GetIRCameraInfo(lvIRCameraList.Items[index]);
         }
 
         /// <summary>
