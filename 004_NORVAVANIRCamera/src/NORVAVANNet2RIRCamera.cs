@@ -175,8 +175,7 @@ namespace NORVAVAN.IRCamera
                                     if (DetectSDK.detectsdk_start_detector(h, DETECT_INTERVAL_MS, OnlineCallback, IntPtr.Zero) == DetectSDK.DETECTSDK_OK &&
                                         DetectSDK.detectsdk_set_device_offline_listener(h, OfflineCallback, IntPtr.Zero) == DetectSDK.DETECTSDK_OK)
                                     {
-                                        NORVAVANDetector hDetector = new NORVAVANDetector(ip, h, tag);
-                                        HDetectors.Add(hDetector);
+                                        HDetectors.Add(new NORVAVANDetector(ip, h, tag));
                                     }
                                     else
                                     {
@@ -745,7 +744,7 @@ namespace NORVAVAN.IRCamera
 
                 // The native buffer is read row by row. The array is indexed [x, y], so values[i,
                 // j] is column i of row j.
-                UInt16* p = (UInt16*)(IntPtr)buffer.buf_ptr;
+                UInt16* p = (UInt16*)buffer.buf_ptr;
                 Int32 k = 0;
                 for (Int32 j = 0; j < h; j++)
                 {
@@ -866,55 +865,55 @@ namespace NORVAVAN.IRCamera
                 // enabled. Otherwise the login completes with the InitProperties defaults.
                 if (RawStreamEnabled)
                 {
-                    NORVAVANNetSDK.SensorDimension pValueSensorDimension1 = null;
-                    ret = NORVAVANNetSDK.GetSensorDimension(Server, UserName, Password, out pValueSensorDimension1);
+                    NORVAVANNetSDK.SensorDimension pValueSensorDimension = null;
+                    ret = NORVAVANNetSDK.GetSensorDimension(Server, UserName, Password, out pValueSensorDimension);
                     if (ret != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                     {
                         ErrorCode = ret;
                         return false;
                     }
-                    Width = pValueSensorDimension1.W;
-                    Height = pValueSensorDimension1.H;
+                    Width = pValueSensorDimension.W;
+                    Height = pValueSensorDimension.H;
 
-                    String pValueString1 = String.Empty;
-                    ret = NORVAVANNetSDK.GetSensorCaliMode(Server, UserName, Password, out pValueString1);
+                    String pValueCaliMode = String.Empty;
+                    ret = NORVAVANNetSDK.GetSensorCaliMode(Server, UserName, Password, out pValueCaliMode);
                     if (ret != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                     {
                         ErrorCode = ret;
                         return false;
                     }
-                    AutoCalibrateInner = pValueString1 == "auto";
+                    AutoCalibrateInner = pValueCaliMode == "auto";
 
-                    NORVAVANNetSDK.SensorLens[] pValueSensorLen1s = null;
-                    ret = NORVAVANNetSDK.GetSensorLens(Server, UserName, Password, out pValueSensorLen1s);
+                    NORVAVANNetSDK.SensorLens[] pValueSensorLen = null;
+                    ret = NORVAVANNetSDK.GetSensorLens(Server, UserName, Password, out pValueSensorLen);
                     // On a sealed camera, missing lens, range, LUT, selection or stream data fails
                     // the login. On an unsealed one, the defaults are kept and loading continues.
-                    if (Sealed && (ret != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK || pValueSensorLen1s == null))
+                    if (Sealed && (ret != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK || pValueSensorLen == null))
                     {
                         ErrorCode = ret;
                         return false;
                     }
-                    if (ret == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK && pValueSensorLen1s != null)
+                    if (ret == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK && pValueSensorLen != null)
                     {
                         // Lists from the camera are 1-based and slot 0 is skipped. For example, a
                         // reply of length 3 gives two lenses.
-                        Lens = new String[pValueSensorLen1s.Length - 1];
-                        for (Int32 i = 1; i < pValueSensorLen1s.Length; i++)
-                            Lens[i - 1] = pValueSensorLen1s[i].Model;
+                        Lens = new String[pValueSensorLen.Length - 1];
+                        for (Int32 i = 1; i < pValueSensorLen.Length; i++)
+                            Lens[i - 1] = pValueSensorLen[i].Model;
 
-                        NORVAVANNetSDK.SensorT_Range[] pValueSensorT_Range1s = null;
-                        ret = NORVAVANNetSDK.GetSensorT_Range(Server, UserName, Password, out pValueSensorT_Range1s);
-                        if (Sealed && (ret != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK || pValueSensorT_Range1s == null))
+                        NORVAVANNetSDK.SensorT_Range[] pValueSensorT_Range = null;
+                        ret = NORVAVANNetSDK.GetSensorT_Range(Server, UserName, Password, out pValueSensorT_Range);
+                        if (Sealed && (ret != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK || pValueSensorT_Range == null))
                         {
                             ErrorCode = ret;
                             return false;
                         }
-                        if (ret == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK && pValueSensorT_Range1s != null)
+                        if (ret == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK && pValueSensorT_Range != null)
                         {
-                            FullTemperatureRanges = new NORVAVANTemperatureRange[pValueSensorT_Range1s.Length - 1];
-                            for (Int32 i = 1; i < pValueSensorT_Range1s.Length; i++)
+                            FullTemperatureRanges = new NORVAVANTemperatureRange[pValueSensorT_Range.Length - 1];
+                            for (Int32 i = 1; i < pValueSensorT_Range.Length; i++)
                             {
-                                FullTemperatureRanges[i - 1] = new NORVAVANTemperatureRange(pValueSensorT_Range1s[i].Low + 273.15f, pValueSensorT_Range1s[i].High + 273.15f);
+                                FullTemperatureRanges[i - 1] = new NORVAVANTemperatureRange(pValueSensorT_Range[i].Low + 273.15f, pValueSensorT_Range[i].High + 273.15f);
                                 // Tag records the 0-based index in the full range list so that a
                                 // range can be traced back after filtering by lens.
                                 FullTemperatureRanges[i - 1].Tag = i - 1;
@@ -954,16 +953,16 @@ namespace NORVAVAN.IRCamera
                                     // to lens 1, range 1.
                                     if (!LensTemperatureRangesMap.ContainsKey(pValueSensorJConfig.Selected_Lens - 1))
                                     {
-                                        NORVAVANNetSDK.SensorJConfig value = new NORVAVANNetSDK.SensorJConfig();
-                                        value.Selected_Lens = 1;
-                                        value.Selected_T_Range = 1;
-                                        ret = NORVAVANNetSDK.PutSensorJConfig(Server, UserName, Password, value);
+                                        NORVAVANNetSDK.SensorJConfig config = new NORVAVANNetSDK.SensorJConfig();
+                                        config.Selected_Lens = 1;
+                                        config.Selected_T_Range = 1;
+                                        ret = NORVAVANNetSDK.PutSensorJConfig(Server, UserName, Password, config);
                                         if (ret != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                                         {
                                             ErrorCode = ret;
                                             return false;
                                         }
-                                        pValueSensorJConfig = value;
+                                        pValueSensorJConfig = config;
                                     }
 
                                     LensIndexInner = pValueSensorJConfig.Selected_Lens - 1;
@@ -1832,46 +1831,46 @@ namespace NORVAVAN.IRCamera
                     }
                 }
 
-                NORVAVANNetSDK.SensorCommand__Timeout value1 = new NORVAVANNetSDK.SensorCommand__Timeout();
-                NORVAVANNetSDK.SensorData pValue1 = new NORVAVANNetSDK.SensorData();
-                value1.CMD0 = "a0";
-                value1.CMD1 = "7b";
+                NORVAVANNetSDK.SensorCommand__Timeout command = new NORVAVANNetSDK.SensorCommand__Timeout();
+                NORVAVANNetSDK.SensorData sensorData = new NORVAVANNetSDK.SensorData();
+                command.CMD0 = "a0";
+                command.CMD1 = "7b";
                 // Text fields are padded or cut to a fixed byte length before hex encoding: 32
                 // bytes here and for the series number, 16 for the sensor series number.
-                value1.Data = NORVAVANString.BytesToHexString(NORVAVANString.StringToBytes(cameraInfo.TempCoreModel, 32, Encoding.UTF8), "x2", String.Empty);
-                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, value1, out pValue1) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
-                    NORVAVANString.HexStringToBytes(pValue1.Status, String.Empty)[0] != 0)
+                command.Data = NORVAVANString.BytesToHexString(NORVAVANString.StringToBytes(cameraInfo.TempCoreModel, 32, Encoding.UTF8), "x2", String.Empty);
+                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, command, out sensorData) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
+                    NORVAVANString.HexStringToBytes(sensorData.Status, String.Empty)[0] != 0)
                     return false;
 
-                value1.CMD0 = "a0";
-                value1.CMD1 = "78";
-                value1.Data = NORVAVANString.BytesToHexString(NORVAVANString.StringToBytes(cameraInfo.TempCoreSeriesNo, 32, Encoding.UTF8), "x2", String.Empty);
-                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, value1, out pValue1) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
-                    NORVAVANString.HexStringToBytes(pValue1.Status, String.Empty)[0] != 0)
+                command.CMD0 = "a0";
+                command.CMD1 = "78";
+                command.Data = NORVAVANString.BytesToHexString(NORVAVANString.StringToBytes(cameraInfo.TempCoreSeriesNo, 32, Encoding.UTF8), "x2", String.Empty);
+                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, command, out sensorData) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
+                    NORVAVANString.HexStringToBytes(sensorData.Status, String.Empty)[0] != 0)
                     return false;
 
-                value1.CMD0 = "a0";
-                value1.CMD1 = "77";
-                value1.Data = NORVAVANString.BytesToHexString(NORVAVANString.StringToBytes(cameraInfo.TempSensorSeriesNo, 16, Encoding.UTF8), "x2", String.Empty);
-                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, value1, out pValue1) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
-                    NORVAVANString.HexStringToBytes(pValue1.Status, String.Empty)[0] != 0)
+                command.CMD0 = "a0";
+                command.CMD1 = "77";
+                command.Data = NORVAVANString.BytesToHexString(NORVAVANString.StringToBytes(cameraInfo.TempSensorSeriesNo, 16, Encoding.UTF8), "x2", String.Empty);
+                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, command, out sensorData) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
+                    NORVAVANString.HexStringToBytes(sensorData.Status, String.Empty)[0] != 0)
                     return false;
 
-                value1.CMD0 = "a0";
-                value1.CMD1 = "6a";
+                command.CMD0 = "a0";
+                command.CMD1 = "6a";
                 if (cameraInfo.NUCRequired)
-                    value1.Data = "0001";
+                    command.Data = "0001";
                 else
-                    value1.Data = "0000";
-                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, value1, out pValue1) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
-                    NORVAVANString.HexStringToBytes(pValue1.Status, String.Empty)[0] != 0)
+                    command.Data = "0000";
+                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, command, out sensorData) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
+                    NORVAVANString.HexStringToBytes(sensorData.Status, String.Empty)[0] != 0)
                     return false;
 
-                value1.CMD0 = "a0";
-                value1.CMD1 = "6f";
-                value1.Data = null;
-                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, value1, out pValue1) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
-                    NORVAVANString.HexStringToBytes(pValue1.Status, String.Empty)[0] != 0)
+                command.CMD0 = "a0";
+                command.CMD1 = "6f";
+                command.Data = null;
+                if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, command, out sensorData) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
+                    NORVAVANString.HexStringToBytes(sensorData.Status, String.Empty)[0] != 0)
                     return false;
 
                 String tempCoreFirmwareStr = String.Empty;
@@ -1901,9 +1900,9 @@ namespace NORVAVAN.IRCamera
                 {
                     // Layout: byte 0 is the lens count. Then, for each lens at a stride of 16,
                     // there is a count byte of its ranges followed by a 15-byte ASCII tag.
-                    Byte[] temp = new Byte[256];
+                    Byte[] tag = new Byte[256];
                     Int32 index = 0;
-                    temp[index] = (Byte)cameraInfo.Lens.Length;
+                    tag[index] = (Byte)cameraInfo.Lens.Length;
                     index++;
                     for (Int32 i = 0; i < cameraInfo.Lens.Length; i++)
                     {
@@ -1914,28 +1913,28 @@ namespace NORVAVAN.IRCamera
                                 NORVAVANLensTemperatureRangeRelation lensTemperatureRangeRelation = cameraInfo.LensTemperatureRangeRelations[j];
                                 if (lensTemperatureRangeRelation.LensIndex == i)
                                 {
-                                    temp[index] = (Byte)lensTemperatureRangeRelation.TemperatureRangeIndices.Length;
+                                    tag[index] = (Byte)lensTemperatureRangeRelation.TemperatureRangeIndices.Length;
                                     break;
                                 }
                             }
                         }
                         else
                         {
-                            temp[index] = (Byte)cameraInfo.TemperatureRanges.Length;
+                            tag[index] = (Byte)cameraInfo.TemperatureRanges.Length;
                         }
                         // The two bytes after the count are zeroed so that a lens with no tag
                         // stays blank.
-                        temp[index + 1] = 0;
-                        temp[index + 2] = 0;
+                        tag[index + 1] = 0;
+                        tag[index + 2] = 0;
                         if (cameraInfo.Lens[i].Tag != null)
-                            Array.Copy(NORVAVANString.StringToBytes(cameraInfo.Lens[i].Tag, 15, Encoding.ASCII), 0, temp, index + 1, 15);
+                            Array.Copy(NORVAVANString.StringToBytes(cameraInfo.Lens[i].Tag, 15, Encoding.ASCII), 0, tag, index + 1, 15);
                         index += 16;
                     }
-                    value1.CMD0 = "a0";
-                    value1.CMD1 = "4a";
-                    value1.Data = NORVAVANString.BytesToHexString(temp, "x2", String.Empty);
-                    if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, value1, out pValue1) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
-                        NORVAVANString.HexStringToBytes(pValue1.Status, String.Empty)[0] != 0)
+                    command.CMD0 = "a0";
+                    command.CMD1 = "4a";
+                    command.Data = NORVAVANString.BytesToHexString(tag, "x2", String.Empty);
+                    if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, command, out sensorData) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
+                        NORVAVANString.HexStringToBytes(sensorData.Status, String.Empty)[0] != 0)
                         return false;
 
                     // Drops the cached block so the next GetLensTag reads back what was written.
@@ -1966,11 +1965,11 @@ namespace NORVAVAN.IRCamera
                     return false;
                 }
 
-                NORVAVANNetSDK.AdminClip pValue1 = null;
-                if (NORVAVANNetSDK.GetAdminClip(Server, UserName, Password, out pValue1) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
+                NORVAVANNetSDK.AdminClip pValueClip = null;
+                if (NORVAVANNetSDK.GetAdminClip(Server, UserName, Password, out pValueClip) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                 {
-                    value.Width = pValue1.W;
-                    value.Height = pValue1.H;
+                    value.Width = pValueClip.W;
+                    value.Height = pValueClip.H;
                     return true;
                 }
 
@@ -2032,17 +2031,17 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 2)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 2)
                         return false;
 
                     // Byte 0 is a signed whole part in two's complement and byte 1 is the fraction
                     // in 1/256. For example, FE 80 gives -2 + 128/256 = -1.5.
-                    if ((temp[0] & 0x80) == 0x80)
-                        value = -(Byte)(~temp[0] + 1);
+                    if ((data[0] & 0x80) == 0x80)
+                        value = -(Byte)(~data[0] + 1);
                     else
-                        value = temp[0];
-                    value += temp[1] / 256.0f;
+                        value = data[0];
+                    value += data[1] / 256.0f;
                     return true;
                 }
 
@@ -2072,13 +2071,13 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 2)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 2)
                         return false;
 
                     // Reports true only for the exact bytes 00 01. Any other two-byte value reads
                     // as false.
-                    value = temp[0] == 0x00 && temp[1] == 0x01;
+                    value = data[0] == 0x00 && data[1] == 0x01;
                     return true;
                 }
 
@@ -2181,7 +2180,7 @@ namespace NORVAVAN.IRCamera
                             succeed = true;
                             break;
                         }
-                    } while (counter < 10);
+                    } while (counter < MAX_RETRY_COUNT);
                     if (!succeed)
                         return false;
                 }
@@ -2208,12 +2207,12 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 2)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 2)
                         return false;
 
                     // Only 00 00 counts as Normal. Any other value is treated as Calibrate.
-                    if (temp[0] == 0x00 && temp[1] == 0x00)
+                    if (data[0] == 0x00 && data[1] == 0x00)
                         value = CalibrateMode.Normal;
                     else
                         value = CalibrateMode.Calibrate;
@@ -2271,13 +2270,13 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 2)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 2)
                         return false;
 
                     // Reads a big-endian 16-bit word as an unsigned value. For example, 01 2C
                     // gives 300.
-                    value = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(temp, 0));
+                    value = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(data, 0));
                     return true;
                 }
 
@@ -2297,11 +2296,11 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 2)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 2)
                         return false;
 
-                    value = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(temp, 0));
+                    value = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(data, 0));
                     return true;
                 }
 
@@ -2321,11 +2320,11 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 2)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 2)
                         return false;
 
-                    value = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(temp, 0));
+                    value = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(data, 0));
                     return true;
                 }
 
@@ -2345,11 +2344,11 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 2)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 2)
                         return false;
 
-                    value = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(temp, 0));
+                    value = (UInt16)IPAddress.NetworkToHostOrder(BitConverter.ToInt16(data, 0));
                     return true;
                 }
 
@@ -2449,40 +2448,40 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 256)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 256)
                         return false;
 
                     Int32 index = 0;
                     // Rejects a reply whose block is for a different lens or range than the one
                     // requested.
-                    if (temp[index] != lensIndex)
+                    if (data[index] != lensIndex)
                         return false;
                     index = 1;
-                    if (temp[index] != temperatureRangeIndex)
+                    if (data[index] != temperatureRangeIndex)
                         return false;
                     index = 2;
                     // Converts the big-endian word to host order. For example, bytes 01 2C give
                     // 300.
-                    vMax = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(temp, index));
+                    vMax = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(data, index));
                     index = 4;
-                    vMin = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(temp, index));
+                    vMin = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(data, index));
                     index = 131;
                     // The count is read before either table so that both arrays get the same
                     // length.
-                    UInt16 num = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(temp, index));
-                    vTable = new UInt16[num];
-                    tTable = new UInt16[num];
+                    UInt16 count = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(data, index));
+                    vTable = new UInt16[count];
+                    tTable = new UInt16[count];
                     index = 6;
-                    for (Int32 i = 0; i < num; i++)
+                    for (Int32 i = 0; i < count; i++)
                     {
-                        vTable[i] = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(temp, index));
+                        vTable[i] = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(data, index));
                         index += 2;
                     }
                     index = 133;
-                    for (Int32 i = 0; i < num; i++)
+                    for (Int32 i = 0; i < count; i++)
                     {
-                        tTable[i] = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(temp, index));
+                        tTable[i] = (UInt16)IPAddress.NetworkToHostOrder((Int16)BitConverter.ToUInt16(data, index));
                         index += 2;
                     }
 
@@ -2518,33 +2517,33 @@ namespace NORVAVAN.IRCamera
                 if (!found)
                     return false;
 
-                NORVAVANNetSDK.SensorLUTItem[] pPara2 = new NORVAVANNetSDK.SensorLUTItem[vTable.Length];
+                NORVAVANNetSDK.SensorLUTItem[] lut = new NORVAVANNetSDK.SensorLUTItem[vTable.Length];
                 for (Int32 i = 0; i < vTable.Length; i++)
                 {
-                    pPara2[i] = new NORVAVANNetSDK.SensorLUTItem();
-                    pPara2[i].R = vTable[i];
-                    pPara2[i].T = tTable[i];
+                    lut[i] = new NORVAVANNetSDK.SensorLUTItem();
+                    lut[i].R = vTable[i];
+                    lut[i].T = tTable[i];
                 }
 
-                NORVAVANNetSDK.SensorJConfig pPara3 = new NORVAVANNetSDK.SensorJConfig();
-                pPara3.Selected_Lens = LensIndex + 1;
-                pPara3.Selected_T_Range = FullTemperatureRangeIndex + 1;
-                if (NORVAVANNetSDK.PutSensorLUTTable(Server, UserName, Password, lutIndex, pPara2) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
-                    NORVAVANNetSDK.PutSensorJConfig(Server, UserName, Password, pPara3) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
+                NORVAVANNetSDK.SensorJConfig jConfig = new NORVAVANNetSDK.SensorJConfig();
+                jConfig.Selected_Lens = LensIndex + 1;
+                jConfig.Selected_T_Range = FullTemperatureRangeIndex + 1;
+                if (NORVAVANNetSDK.PutSensorLUTTable(Server, UserName, Password, lutIndex, lut) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
+                    NORVAVANNetSDK.PutSensorJConfig(Server, UserName, Password, jConfig) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                     return false;
 
                 // Before firmware 4.0, raw values are shifted left by 2 for the core, so 1000
                 // becomes 4000. From 4.0 they are copied unchanged.
-                UInt16[] vTable2 = new UInt16[vTable.Length];
+                UInt16[] coreVTable = new UInt16[vTable.Length];
                 if (CompareVersion(NORVAVANNetSDK.VERSION_4_0_0_0) >= 0)
                 {
                     for (Int32 i = 0; i < vTable.Length; i++)
-                        vTable2[i] = vTable[i];
+                        coreVTable[i] = vTable[i];
                 }
                 else
                 {
                     for (Int32 i = 0; i < vTable.Length; i++)
-                        vTable2[i] = (UInt16)(vTable[i] << 2);
+                        coreVTable[i] = (UInt16)(vTable[i] << 2);
                 }
 
                 Byte[] tempBuffer = new Byte[256];
@@ -2553,12 +2552,12 @@ namespace NORVAVAN.IRCamera
                 // values.
                 UInt16 vMax = 0;
                 UInt16 vMin = 0xFFFF;
-                for (Int32 i = 0; i < vTable2.Length; i++)
+                for (Int32 i = 0; i < coreVTable.Length; i++)
                 {
-                    if (vMax < vTable2[i])
-                        vMax = vTable2[i];
-                    if (vMin > vTable2[i])
-                        vMin = vTable2[i];
+                    if (vMax < coreVTable[i])
+                        vMax = coreVTable[i];
+                    if (vMin > coreVTable[i])
+                        vMin = coreVTable[i];
                 }
 
                 Int32 bufferIndex = 0;
@@ -2568,9 +2567,9 @@ namespace NORVAVAN.IRCamera
                 bufferIndex += 2;
                 BitConverter.GetBytes((UInt16)IPAddress.NetworkToHostOrder((Int16)vMin)).CopyTo(tempBuffer, bufferIndex);
                 bufferIndex += 2;
-                for (Int32 i = 0; i < vTable2.Length; i++)
+                for (Int32 i = 0; i < coreVTable.Length; i++)
                 {
-                    BitConverter.GetBytes((UInt16)IPAddress.NetworkToHostOrder((Int16)vTable2[i])).CopyTo(tempBuffer, bufferIndex);
+                    BitConverter.GetBytes((UInt16)IPAddress.NetworkToHostOrder((Int16)coreVTable[i])).CopyTo(tempBuffer, bufferIndex);
                     bufferIndex += 2;
                 }
 
@@ -2751,9 +2750,9 @@ namespace NORVAVAN.IRCamera
                                                 // Here it is applied only if the camera accepts it.
                                                 if (!found)
                                                 {
-                                                    NORVAVANNetSDK.SensorJConfig_Selected_T_Range value = new NORVAVANNetSDK.SensorJConfig_Selected_T_Range();
-                                                    value.Selected_T_Range = temperatureRangeIndices[0] + 1;
-                                                    if (NORVAVANNetSDK.PutSensorJConfig(Server, UserName, Password, value) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
+                                                    NORVAVANNetSDK.SensorJConfig_Selected_T_Range config = new NORVAVANNetSDK.SensorJConfig_Selected_T_Range();
+                                                    config.Selected_T_Range = temperatureRangeIndices[0] + 1;
+                                                    if (NORVAVANNetSDK.PutSensorJConfig(Server, UserName, Password, config) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                                                     {
                                                         FullTemperatureRangeIndex = temperatureRangeIndices[0];
                                                         TemperatureRangeIndexInner = 0;
@@ -2782,17 +2781,17 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
-                    if (temp.Length != 2)
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    if (data.Length != 2)
                         return false;
 
                     // Same encoding as GetCoreTemperature: a signed whole byte plus a fraction in
                     // 1/256.
-                    if ((temp[0] & 0x80) == 0x80)
-                        value = -(Byte)(~temp[0] + 1);
+                    if ((data[0] & 0x80) == 0x80)
+                        value = -(Byte)(~data[0] + 1);
                     else
-                        value = temp[0];
-                    value += temp[1] / 256.0f;
+                        value = data[0];
+                    value += data[1] / 256.0f;
                     return true;
                 }
 
@@ -2813,17 +2812,17 @@ namespace NORVAVAN.IRCamera
                 if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, pPara, out pValue) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK &&
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] == 0)
                 {
-                    Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                    Byte[] data = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
                     // The reply has 4 bytes. The value is in bytes 2 and 3, with the same
                     // whole-plus-1/256 encoding.
-                    if (temp.Length != 4)
+                    if (data.Length != 4)
                         return false;
 
-                    if ((temp[2] & 0x80) == 0x80)
-                        value = -(Byte)(~temp[2] + 1);
+                    if ((data[2] & 0x80) == 0x80)
+                        value = -(Byte)(~data[2] + 1);
                     else
-                        value = temp[2];
-                    value += temp[3] / 256f;
+                        value = data[2];
+                    value += data[3] / 256f;
                     return true;
                 }
 
@@ -2844,16 +2843,16 @@ namespace NORVAVAN.IRCamera
                 if (value < 0)
                 {
                     buffer[0] = (Byte)(value - 1);
-                    UInt16 i = (UInt16)((1 - (Int32)value + value) * 256);
+                    UInt16 fraction = (UInt16)((1 - (Int32)value + value) * 256);
                     // A fraction of a full 256 carries into the whole byte and leaves the low byte
                     // at the remainder.
-                    if (i >= 256)
+                    if (fraction >= 256)
                     {
                         buffer[0]++;
-                        buffer[1] = (Byte)(i - 256);
+                        buffer[1] = (Byte)(fraction - 256);
                     }
                     else
-                        buffer[1] = (Byte)i;
+                        buffer[1] = (Byte)fraction;
                 }
                 else
                 {
@@ -2891,14 +2890,14 @@ namespace NORVAVAN.IRCamera
 
                 if (CompareVersion(NORVAVANNetSDK.VERSION_4_0_0_0) >= 0)
                 {
-                    NORVAVANNetSDK.SensorCommand value = new NORVAVANNetSDK.SensorCommand();
+                    NORVAVANNetSDK.SensorCommand timedCommand = new NORVAVANNetSDK.SensorCommand();
                     pValue = new NORVAVANNetSDK.SensorData();
-                    value.CMD0 = "a0";
-                    value.CMD1 = "65";
+                    timedCommand.CMD0 = "a0";
+                    timedCommand.CMD1 = "65";
                     // Same indices as above, sent after the fixed prefix.
-                    value.Data = "00f0" + lensIndex.ToString("x2") + temperatureRangeIndex.ToString("x2");
-                    value.Timeout = 60;
-                    if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, value, out pValue) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
+                    timedCommand.Data = "00f0" + lensIndex.ToString("x2") + temperatureRangeIndex.ToString("x2");
+                    timedCommand.Timeout = 60;
+                    if (NORVAVANNetSDK.PostSensorCommand(Server, UserName, Password, timedCommand, out pValue) != NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK ||
                         NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] != 0)
                         return false;
                 }
@@ -2934,7 +2933,7 @@ namespace NORVAVAN.IRCamera
                                 succeed = true;
                                 break;
                             }
-                        } while (counter < 10);
+                        } while (counter < MAX_RETRY_COUNT);
                         if (!succeed)
                             return false;
                     }
@@ -3055,30 +3054,30 @@ namespace NORVAVAN.IRCamera
                     NORVAVANString.HexStringToBytes(pValue.Status, String.Empty)[0] != 0)
                     return false;
 
-                Byte[] temp = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
+                Byte[] buffer = NORVAVANString.HexStringToBytes(pValue.Data, String.Empty);
                 index = 0;
-                if (temp[index] != Lens.Length)
+                if (buffer[index] != Lens.Length)
                     return false;
                 index++;
 
                 for (Int32 i = 0; i < Lens.Length; i++)
                 {
                     // A lens with no LUT entry has no ranges, as SetCameraInfo writes it.
-                    if ((Byte)temp[index] != (LensTemperatureRangesMap.ContainsKey(i) ? LensTemperatureRangesMap[i].Count : 0))
+                    if (buffer[index] != (LensTemperatureRangesMap.ContainsKey(i) ? LensTemperatureRangesMap[i].Count : 0))
                         return false;
                     index += 16;
                 }
 
-                LensBuffer = temp;
+                LensBuffer = buffer;
             }
 
-            Byte[] temp1;
+            Byte[] tagBytes;
             // The 15-byte tag for lens n starts at byte 1 + n * 16 + 1. For example, lens 0 starts
             // at byte 2 and lens 1 at byte 18.
             index = 1 + lensIndex * 16;
-            temp1 = new Byte[15];
-            Array.Copy(LensBuffer, index + 1, temp1, 0, 15);
-            tag = NORVAVANString.BytesToString(temp1, Encoding.ASCII);
+            tagBytes = new Byte[15];
+            Array.Copy(LensBuffer, index + 1, tagBytes, 0, 15);
+            tag = NORVAVANString.BytesToString(tagBytes, Encoding.ASCII);
 
             return true;
         }
@@ -3127,8 +3126,7 @@ namespace NORVAVAN.IRCamera
             if (CompareVersion(NORVAVANNetSDK.VERSION_4_0_0_0) < 0)
                 return false;
 
-            Int32 pValue = NORVAVANNetSDK.PostAdminRootify(Server, UserName, Password);
-            if (pValue == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
+            if (NORVAVANNetSDK.PostAdminRootify(Server, UserName, Password) == NORVAVANNetSDK.WELTEZA_DSSP_HTTP_OK)
                 return true;
             return false;
         }
