@@ -161,7 +161,7 @@ namespace Mivatia.AnalyzIRFileSDK {
 						// Stays 0 when no image marker matches the name or the temperature type is
 						// not Avg, Max or Min.
 						float srcTemp=0.0f;
-						if (norvavanDeltaMarker.Marker1Name=="TRef") {
+						if (norvavanDeltaMarker.Marker1Name==MivatiaCommons.FIXED_TEMP_NAME) {
 								result.SrcName=string.Empty;
 								srcTemp=norvavanDeltaMarker.Temperature;
 						}else {
@@ -195,7 +195,7 @@ namespace Mivatia.AnalyzIRFileSDK {
 						}
 
 						float destTemp=0.0f;
-						if (norvavanDeltaMarker.Marker2Name=="TRef") {
+						if (norvavanDeltaMarker.Marker2Name==MivatiaCommons.FIXED_TEMP_NAME) {
 								result.DestName=string.Empty;
 								destTemp=norvavanDeltaMarker.Temperature;
 						}else {

@@ -1566,7 +1566,7 @@ namespace Mivatia.AnalyzIRFileSDK
         private void UpdateLUT()
         {
             float[] lut = ELUTChunk.LUT.Clone() as float[];
-            if (RadiationType == 1)
+            if (RadiationType == RadiationMethod.RADIATION_TYPE_SH)
             {
                 Radiation.CalculateFromFactoryLUT_SH(
                     Emissivity,
@@ -1779,7 +1779,7 @@ namespace Mivatia.AnalyzIRFileSDK
 
                 CameraName = string.Empty;
                 SeriesNo = string.Empty;
-                PalName = "Iron";
+                PalName = MivatiaCommons.SYS_PALETTE_IRON;
 
                 Width = 384;
                 Height = 288;
@@ -3551,7 +3551,7 @@ namespace Mivatia.AnalyzIRFileSDK
             {
                 Owner = owner;
 
-                ImageMode = 1;
+                ImageMode = MivatiaCommons.IR_IMAGE;
                 PInPRectangleF = new RectangleF(0, 0, 1, 1);
                 Transparency = 255;
                 Threshold = IsothermItem.Empty;
@@ -3581,10 +3581,10 @@ namespace Mivatia.AnalyzIRFileSDK
                 }
                 set
                 {
-                    if (value < 1
-                        || value > 3)
+                    if (value < MivatiaCommons.IR_IMAGE
+                        || value > MivatiaCommons.PICTURE_IN_PICTURE)
                     {
-                        value = 1;
+                        value = MivatiaCommons.IR_IMAGE;
                     }
 
                     if (_ImageMode != value)

@@ -15,7 +15,7 @@ namespace Mivatia.AnalyzIRFileSDK {
 						item.Distance=file.Distance;
 						item.ReflTemp=file.ReflectedTemperature;
 
-						return GetLUT(file,65536,item);
+						return GetLUT(file,IRFileSDK.LUT_SIZE,item);
 				}
 				public static float[] GetLUT(IRFileSDK file,int lutSize) {
 						LocalThermalParams item=new LocalThermalParams();
@@ -27,7 +27,7 @@ namespace Mivatia.AnalyzIRFileSDK {
 						return GetLUT(file,lutSize,item);
 				}
 				public static float[] GetLUT(IRFileSDK file,LocalThermalParams thermalParams) {
-						return GetLUT(file,65536,thermalParams);
+						return GetLUT(file,IRFileSDK.LUT_SIZE,thermalParams);
 				}
 				/// <summary>
 				/// Fills the factory LUT in place and returns the same array. The radiation type
@@ -53,7 +53,7 @@ namespace Mivatia.AnalyzIRFileSDK {
 					//---------------------------------------
 					//计算 LUT
 					//---------------------------------------
-						if (file.GetRadiationType()==1) { 
+						if (file.GetRadiationType()==RadiationMethod.RADIATION_TYPE_SH) { 
 								Radiation.CalculateFromFactoryLUT_SH(
 												emissivity,
 												reflTemp,
