@@ -291,32 +291,31 @@ namespace Mivatia.AnalyzIRFileSDK
             InnerOffset = rd.BaseStream.Position;
             
             // Read Header
-            int n = BinaryUtil.ReadInt32(rd);
+            int id = BinaryUtil.ReadInt32(rd);
             // An InnerID of 0 means no particular ID was expected.
-            if (InnerID != 0 && InnerID != n)
+            if (InnerID != 0 && InnerID != id)
                 throw new Exception("Expect Chunk " + FromFourCC(InnerID));
-            InnerID = n;
+            InnerID = id;
             
-            int v = (int)BinaryUtil.ReadInt32(rd);
-            InnerVersion = v;
+            InnerVersion = BinaryUtil.ReadInt32(rd);
             
-            long s = 0;
+            long size = 0;
             // The width of the size field follows the version just read; getting it wrong would
             // shift every later field.
             if (InnerVersion >= VERSION_INT64)
             {
-                s = BinaryUtil.ReadInt64(rd);
+                size = BinaryUtil.ReadInt64(rd);
             }
             else
             {
-                s = BinaryUtil.ReadInt32(rd);
+                size = BinaryUtil.ReadInt32(rd);
             }
             
             // Rejects sizes that read as negative, e.g. a 32-bit field of 0xFFFFFFFF reading as
             // -1.
-            if (s < 0)
+            if (size < 0)
                 throw new Exception("Wrong size in Chunk " + FromFourCC(InnerID));
-            InnerSize = s;
+            InnerSize = size;
         }
         
         protected virtual void OnReadBody(BinaryReader rd)
@@ -389,7 +388,7 @@ namespace Mivatia.AnalyzIRFileSDK
             Offset = wr.BaseStream.Position;
 
             BinaryUtil.Write(wr, ID);
-            BinaryUtil.Write(wr, (int)Version);
+            BinaryUtil.Write(wr, Version);
             // Uses the same version test as OnReadHeader, so the size field has the width the
             // reader expects.
             if (Version >= VERSION_INT64)

@@ -84,7 +84,6 @@ namespace Mivatia.AnalyzIRFileSDK
             
             while (length > 0)
             {
-                int tmp = length % 128;
                 length = length / 128;
                 headerLength++;
             }
@@ -102,30 +101,30 @@ namespace Mivatia.AnalyzIRFileSDK
         /// </summary>
         static byte[] GetBytes(string value)
         {
-            byte[] specificCulture = Encoding.UTF8.GetBytes(value);
+            byte[] stringBytes = Encoding.UTF8.GetBytes(value);
             
-            List<byte> byteArrayOfLengthOfStr = new List<byte>();
+            List<byte> lengthPrefix = new List<byte>();
             
             int length = Encoding.UTF8.GetByteCount(value);            
             
             // An empty string still gets a single 0 prefix byte, so the reader finds a length byte
             // with the high bit clear.
             if (length == 0)
-                byteArrayOfLengthOfStr.Add((byte)0);
+                lengthPrefix.Add((byte)0);
             
             while (length > 0)
             {
-                int tmp = length % 128;
+                int group = length % 128;
                 length = length / 128;
                 
                 // The high bit marks that more groups follow.
-                byteArrayOfLengthOfStr.Add(length > 0 ? (byte)(tmp | 128) : (byte)tmp);
+                lengthPrefix.Add(length > 0 ? (byte)(group | 128) : (byte)group);
             }
             
-            byte[] totalByteArray = new byte[specificCulture.Length + byteArrayOfLengthOfStr.Count];
+            byte[] totalByteArray = new byte[stringBytes.Length + lengthPrefix.Count];
             
-            byteArrayOfLengthOfStr.ToArray().CopyTo(totalByteArray, 0);
-            specificCulture.CopyTo(totalByteArray, byteArrayOfLengthOfStr.Count);
+            lengthPrefix.ToArray().CopyTo(totalByteArray, 0);
+            stringBytes.CopyTo(totalByteArray, lengthPrefix.Count);
 
             return totalByteArray;
         }
@@ -133,17 +132,17 @@ namespace Mivatia.AnalyzIRFileSDK
         // Assume the Reader is in the correct position to read the string
         public static string ReadString(BinaryReader rd)
         {
-            bool moreBytes = false;
+            bool lastByte = false;
             int length = 0;
             int shift = 0;
             byte[] array = null;
-            // moreBytes turns true on the first byte with the high bit clear, and that ends the
+            // lastByte turns true on the first byte with the high bit clear, and that ends the
             // loop.
-            while (!moreBytes)
+            while (!lastByte)
             {
                 byte b = rd.ReadByte();
                 length += (b & 0x7f) * (1 << (7 * shift));
-                moreBytes = ((b & 0x80) > 0) ? false : true;
+                lastByte = ((b & 0x80) > 0) ? false : true;
                 shift++;
             }
             
