@@ -2477,63 +2477,63 @@ namespace Mivatia.AnalyzIRFileSDK
                     throw new Exception("null data");
                 }
 
-                using (BinaryReader w = new BinaryReader(new MemoryStream(ck.Data)))
+                using (BinaryReader r = new BinaryReader(new MemoryStream(ck.Data)))
                 {
                     if (ck.Version >= 1)
                     {
-                        CameraName = BinaryUtil.ReadString(w);
+                        CameraName = BinaryUtil.ReadString(r);
                         if (ck.Version >= 4)
                         {
-                            SeriesNo = BinaryUtil.ReadString(w);
+                            SeriesNo = BinaryUtil.ReadString(r);
                         }
 
-                        PalName = BinaryUtil.ReadString(w);
+                        PalName = BinaryUtil.ReadString(r);
 
-                        Width = BinaryUtil.ReadInt32(w);
-                        Height = BinaryUtil.ReadInt32(w);
+                        Width = BinaryUtil.ReadInt32(r);
+                        Height = BinaryUtil.ReadInt32(r);
 
-                        ReflectedTemperature = BinaryUtil.ReadSingle(w);
-                        AtmosphericTemperature = BinaryUtil.ReadSingle(w);
-                        Distance = BinaryUtil.ReadSingle(w);
-                        Emissivity = BinaryUtil.ReadSingle(w);
-                        RelativeHumidity = BinaryUtil.ReadSingle(w);
+                        ReflectedTemperature = BinaryUtil.ReadSingle(r);
+                        AtmosphericTemperature = BinaryUtil.ReadSingle(r);
+                        Distance = BinaryUtil.ReadSingle(r);
+                        Emissivity = BinaryUtil.ReadSingle(r);
+                        RelativeHumidity = BinaryUtil.ReadSingle(r);
 
-                        ExternalOpticsTemperature = BinaryUtil.ReadSingle(w);
-                        ExternalOpticsTransmission = BinaryUtil.ReadSingle(w);
+                        ExternalOpticsTemperature = BinaryUtil.ReadSingle(r);
+                        ExternalOpticsTransmission = BinaryUtil.ReadSingle(r);
 
                         if (ck.Version >= 5)
                         {
 
-                            ScaleMode = BinaryUtil.ReadInt32(w);
-                            ScaleMax = BinaryUtil.ReadSingle(w);
-                            ScaleMin = BinaryUtil.ReadSingle(w);
+                            ScaleMode = BinaryUtil.ReadInt32(r);
+                            ScaleMax = BinaryUtil.ReadSingle(r);
+                            ScaleMin = BinaryUtil.ReadSingle(r);
 
-                            bool isothermEnabled1 = BinaryUtil.ReadBoolean(w);
-                            float isothermMax1 = BinaryUtil.ReadSingle(w);
-                            float isothermMin1 = BinaryUtil.ReadSingle(w);
+                            bool isothermEnabled1 = BinaryUtil.ReadBoolean(r);
+                            float isothermMax1 = BinaryUtil.ReadSingle(r);
+                            float isothermMin1 = BinaryUtil.ReadSingle(r);
 
-                            bool isothermEnabled2 = BinaryUtil.ReadBoolean(w);
-                            float isothermMax2 = BinaryUtil.ReadSingle(w);
-                            float isothermMin2 = BinaryUtil.ReadSingle(w);
+                            bool isothermEnabled2 = BinaryUtil.ReadBoolean(r);
+                            float isothermMax2 = BinaryUtil.ReadSingle(r);
+                            float isothermMin2 = BinaryUtil.ReadSingle(r);
 
-                            bool isothermEnabled3 = BinaryUtil.ReadBoolean(w);
-                            float isothermMax3 = BinaryUtil.ReadSingle(w);
-                            float isothermMin3 = BinaryUtil.ReadSingle(w);
+                            bool isothermEnabled3 = BinaryUtil.ReadBoolean(r);
+                            float isothermMax3 = BinaryUtil.ReadSingle(r);
+                            float isothermMin3 = BinaryUtil.ReadSingle(r);
 
                             IsothermItem1 = new IsothermItem(isothermEnabled1, isothermMax1, isothermMin1);
                             IsothermItem2 = new IsothermItem(isothermEnabled2, isothermMax2, isothermMin2);
                             IsothermItem3 = new IsothermItem(isothermEnabled3, isothermMax3, isothermMin3);
 
-                            StartTime = new DateTime(BinaryUtil.ReadInt64(w));
-                            StopTime = new DateTime(BinaryUtil.ReadInt64(w));
-                            Longitude = BinaryUtil.ReadDouble(w);
-                            Latitude = BinaryUtil.ReadDouble(w);
+                            StartTime = new DateTime(BinaryUtil.ReadInt64(r));
+                            StopTime = new DateTime(BinaryUtil.ReadInt64(r));
+                            Longitude = BinaryUtil.ReadDouble(r);
+                            Latitude = BinaryUtil.ReadDouble(r);
 
-                            QRCode = BinaryUtil.ReadString(w);
-                            Annotation = BinaryUtil.ReadString(w);
+                            QRCode = BinaryUtil.ReadString(r);
+                            Annotation = BinaryUtil.ReadString(r);
                             if (ck.Version >= 11)
                             {
-                                string palOption = BinaryUtil.ReadString(w);
+                                string palOption = BinaryUtil.ReadString(r);
                                 if (palOption.Length >= 1)
                                 {
                                     InvertedPalette = palOption[0] == 'y' ? true : false;
@@ -2543,55 +2543,55 @@ namespace Mivatia.AnalyzIRFileSDK
                                     DynamicPalette = palOption[1] == 'y' ? true : false;
                                 }
 
-                                FrameIndex = BinaryUtil.ReadInt32(w);
-                                UseBaseFrame = BinaryUtil.ReadBoolean(w);
-                                BaseFrameIndex = BinaryUtil.ReadInt32(w);
+                                FrameIndex = BinaryUtil.ReadInt32(r);
+                                UseBaseFrame = BinaryUtil.ReadBoolean(r);
+                                BaseFrameIndex = BinaryUtil.ReadInt32(r);
 
                                 if (Owner.FileType == FileType.IRS)
                                 {
                                     if (ck.Version >= 12)
                                     {
-                                        BaseTemperature = BinaryUtil.ReadSingle(w);
-                                        Tag0 = BinaryUtil.ReadString(w);
-                                        RangMax = BinaryUtil.ReadSingle(w);
-                                        RangMin = BinaryUtil.ReadSingle(w);
+                                        BaseTemperature = BinaryUtil.ReadSingle(r);
+                                        Tag0 = BinaryUtil.ReadString(r);
+                                        RangMax = BinaryUtil.ReadSingle(r);
+                                        RangMin = BinaryUtil.ReadSingle(r);
                                     }
                                     if (ck.Version >= 13)
                                     {
-                                        ExType = BinaryUtil.ReadByte(w);
-                                        Productor = BinaryUtil.ReadString(w);
+                                        ExType = BinaryUtil.ReadByte(r);
+                                        Productor = BinaryUtil.ReadString(r);
                                     }
                                     if (ck.Version >= 14)
                                     {
-                                        RadiationVersion = BinaryUtil.ReadByte(w);
+                                        RadiationVersion = BinaryUtil.ReadByte(r);
                                     }
                                 }
                                 else
                                 {
                                     if (ck.Version >= 12)
                                     {
-                                        AttentionFlag = BinaryUtil.ReadBoolean(w);
-                                        IRTag = BinaryUtil.ReadString(w);
+                                        AttentionFlag = BinaryUtil.ReadBoolean(r);
+                                        IRTag = BinaryUtil.ReadString(r);
                                     }
                                 }
                             }
                         }
                         else if (ck.Version >= 3)
                         {
-                            ScaleMax = BinaryUtil.ReadSingle(w);
-                            ScaleMin = BinaryUtil.ReadSingle(w);
+                            ScaleMax = BinaryUtil.ReadSingle(r);
+                            ScaleMin = BinaryUtil.ReadSingle(r);
 
-                            bool isothermEnabled1 = BinaryUtil.ReadInt32(w) != 0 ? true : false;
-                            float isothermMax1 = BinaryUtil.ReadSingle(w);
-                            float isothermMin1 = BinaryUtil.ReadSingle(w);
+                            bool isothermEnabled1 = BinaryUtil.ReadInt32(r) != 0 ? true : false;
+                            float isothermMax1 = BinaryUtil.ReadSingle(r);
+                            float isothermMin1 = BinaryUtil.ReadSingle(r);
 
-                            bool isothermEnabled2 = BinaryUtil.ReadInt32(w) != 0 ? true : false;
-                            float isothermMax2 = BinaryUtil.ReadSingle(w);
-                            float isothermMin2 = BinaryUtil.ReadSingle(w);
+                            bool isothermEnabled2 = BinaryUtil.ReadInt32(r) != 0 ? true : false;
+                            float isothermMax2 = BinaryUtil.ReadSingle(r);
+                            float isothermMin2 = BinaryUtil.ReadSingle(r);
 
-                            bool isothermEnabled3 = BinaryUtil.ReadInt32(w) != 0 ? true : false;
-                            float isothermMax3 = BinaryUtil.ReadSingle(w);
-                            float isothermMin3 = BinaryUtil.ReadSingle(w);
+                            bool isothermEnabled3 = BinaryUtil.ReadInt32(r) != 0 ? true : false;
+                            float isothermMax3 = BinaryUtil.ReadSingle(r);
+                            float isothermMin3 = BinaryUtil.ReadSingle(r);
 
                             IsothermItem1 = new IsothermItem(isothermEnabled1, isothermMax1, isothermMin1);
                             IsothermItem2 = new IsothermItem(isothermEnabled2, isothermMax2, isothermMin2);
@@ -2599,33 +2599,33 @@ namespace Mivatia.AnalyzIRFileSDK
 
                             for (int i = 3; i < 15; i++)
                             {
-                                BinaryUtil.ReadInt32(w);
-                                BinaryUtil.ReadSingle(w);
-                                BinaryUtil.ReadSingle(w);
+                                BinaryUtil.ReadInt32(r);
+                                BinaryUtil.ReadSingle(r);
+                                BinaryUtil.ReadSingle(r);
                             }
                         }
                         else
                         {
-                            ScaleMax = BinaryUtil.ReadSingle(w);
-                            ScaleMin = BinaryUtil.ReadSingle(w);
+                            ScaleMax = BinaryUtil.ReadSingle(r);
+                            ScaleMin = BinaryUtil.ReadSingle(r);
 
-                            bool isothermEnabled1 = BinaryUtil.ReadInt32(w) != 0 ? true : false;
-                            float isothermMax1 = BinaryUtil.ReadSingle(w);
-                            float isothermMin1 = BinaryUtil.ReadSingle(w);
+                            bool isothermEnabled1 = BinaryUtil.ReadInt32(r) != 0 ? true : false;
+                            float isothermMax1 = BinaryUtil.ReadSingle(r);
+                            float isothermMin1 = BinaryUtil.ReadSingle(r);
                             IsothermItem1 = new IsothermItem(isothermEnabled1, isothermMax1, isothermMin1);
 
-                            BinaryUtil.ReadInt32(w);
+                            BinaryUtil.ReadInt32(r);
                         }
 
                         if (ck.Version < 5)
                         {
-                            BinaryUtil.ReadInt32(w);
+                            BinaryUtil.ReadInt32(r);
                         }
                     }
                     if (ck.Version >= 2 && ck.Version < 5)
                     {
-                        BinaryUtil.ReadSingle(w);
-                        BinaryUtil.ReadSingle(w);
+                        BinaryUtil.ReadSingle(r);
+                        BinaryUtil.ReadSingle(r);
                     }
                 }
             }
@@ -2843,11 +2843,11 @@ namespace Mivatia.AnalyzIRFileSDK
                     throw new Exception("null data");
                 }
 
-                using (BinaryReader w = new BinaryReader(new MemoryStream(ck.Data)))
+                using (BinaryReader r = new BinaryReader(new MemoryStream(ck.Data)))
                 {
                     if (ck.Version >= 12)
                     {
-                        byte[] data = BinaryUtil.ReadBytes(w, 4 * LUT_SIZE + 4);
+                        byte[] data = BinaryUtil.ReadBytes(r, 4 * LUT_SIZE + 4);
                         this.LUT = new float[LUT_SIZE];
                         BinaryReader br = new BinaryReader(new MemoryStream(data));
                         for (int i = 0; i < LUT_SIZE; i++)
@@ -2858,7 +2858,7 @@ namespace Mivatia.AnalyzIRFileSDK
                     }
                     else if (ck.Version >= 11)
                     {
-                        byte[] data = BinaryUtil.ReadBytes(w, 4 * LUT_SIZE);
+                        byte[] data = BinaryUtil.ReadBytes(r, 4 * LUT_SIZE);
                         this.LUT = new float[LUT_SIZE];
                         BinaryReader br = new BinaryReader(new MemoryStream(data));
                         for (int i = 0; i < LUT_SIZE; i++)
@@ -2868,7 +2868,7 @@ namespace Mivatia.AnalyzIRFileSDK
                     }
                     else if (ck.Version >= 2)
                     {
-                        byte[] data = BinaryUtil.ReadBytes(w, 4 * LUT_SIZE);
+                        byte[] data = BinaryUtil.ReadBytes(r, 4 * LUT_SIZE);
                         this.LUT = new float[LUT_SIZE];
                         BinaryReader br = new BinaryReader(new MemoryStream(data));
                         for (int i = 0; i < LUT_SIZE; i++)
@@ -2890,16 +2890,16 @@ namespace Mivatia.AnalyzIRFileSDK
                     }
                     else
                     {
-                        float oldEmi = BinaryUtil.ReadSingle(w);
-                        float oldTemperatureBackground = BinaryUtil.ReadSingle(w);
-                        float oldTemperatureAir = BinaryUtil.ReadSingle(w);
-                        float oldDistance = BinaryUtil.ReadSingle(w);
-                        float oldHumidity = BinaryUtil.ReadSingle(w);
-                        float oldOpticsTransmission = BinaryUtil.ReadSingle(w);
+                        float oldEmi = BinaryUtil.ReadSingle(r);
+                        float oldTemperatureBackground = BinaryUtil.ReadSingle(r);
+                        float oldTemperatureAir = BinaryUtil.ReadSingle(r);
+                        float oldDistance = BinaryUtil.ReadSingle(r);
+                        float oldHumidity = BinaryUtil.ReadSingle(r);
+                        float oldOpticsTransmission = BinaryUtil.ReadSingle(r);
                         float oldOpticsTemperature = oldTemperatureAir;
-                        int oldMinCount = BinaryUtil.ReadInt32(w);
-                        int oldMaxCount = BinaryUtil.ReadInt32(w);
-                        byte[] data = BinaryUtil.ReadBytes(w, 4 * LUT_SIZE);
+                        int oldMinCount = BinaryUtil.ReadInt32(r);
+                        int oldMaxCount = BinaryUtil.ReadInt32(r);
+                        byte[] data = BinaryUtil.ReadBytes(r, 4 * LUT_SIZE);
                         float[] lut = new float[LUT_SIZE];
 
                         BinaryReader br = new BinaryReader(new MemoryStream(data));
@@ -3049,22 +3049,22 @@ namespace Mivatia.AnalyzIRFileSDK
                     throw new Exception("null data");
                 }
 
-                using (BinaryReader w = new BinaryReader(new MemoryStream(ck.Data)))
+                using (BinaryReader r = new BinaryReader(new MemoryStream(ck.Data)))
                 {
                     if (ck.Version >= 1)
                     {
-                        int sizeX = BinaryUtil.ReadInt32(w);
-                        int sizeY = BinaryUtil.ReadInt32(w);
-                        int zipLength = BinaryUtil.ReadInt32(w);
-                        byte[] zipBytes = BinaryUtil.ReadBytes(w, zipLength);
+                        int sizeX = BinaryUtil.ReadInt32(r);
+                        int sizeY = BinaryUtil.ReadInt32(r);
+                        int zipLength = BinaryUtil.ReadInt32(r);
+                        byte[] zipBytes = BinaryUtil.ReadBytes(r, zipLength);
 
                         if (ck.Version == 1)
                         {
-                            DateTime = (DateTime)new NORVAVANDateTime(BinaryUtil.ReadDouble(w));
+                            DateTime = (DateTime)new NORVAVANDateTime(BinaryUtil.ReadDouble(r));
                         }
                         else if (ck.Version >= 2)
                         {
-                            DateTime = new DateTime(BinaryUtil.ReadInt64(w));
+                            DateTime = new DateTime(BinaryUtil.ReadInt64(r));
                         }
 
                         // read data
@@ -3080,7 +3080,7 @@ namespace Mivatia.AnalyzIRFileSDK
                         }
                         else
                         {
-                            int zipc = BinaryUtil.ReadInt32(w);
+                            int zipc = BinaryUtil.ReadInt32(r);
                             if (zipc == 1)
                             {
                                 br = new BinaryReader(new DeflateStream(zipStream, CompressionMode.Decompress));
@@ -3718,29 +3718,29 @@ namespace Mivatia.AnalyzIRFileSDK
                     throw new Exception("null data");
                 }
 
-                using (BinaryReader w = new BinaryReader(new MemoryStream(ck.Data)))
+                using (BinaryReader r = new BinaryReader(new MemoryStream(ck.Data)))
                 {
                     if (ck.Version >= 1)
                     {
-                        ImageMode = BinaryUtil.ReadInt32(w);
-                        float x = BinaryUtil.ReadSingle(w);
-                        float y = BinaryUtil.ReadSingle(w);
-                        float width = BinaryUtil.ReadSingle(w);
-                        float height = BinaryUtil.ReadSingle(w);
+                        ImageMode = BinaryUtil.ReadInt32(r);
+                        float x = BinaryUtil.ReadSingle(r);
+                        float y = BinaryUtil.ReadSingle(r);
+                        float width = BinaryUtil.ReadSingle(r);
+                        float height = BinaryUtil.ReadSingle(r);
                         PInPRectangleF = new RectangleF(x, y, width, height);
-                        Transparency = BinaryUtil.ReadByte(w);
+                        Transparency = BinaryUtil.ReadByte(r);
 
-                        bool enabled = BinaryUtil.ReadBoolean(w);
-                        float max = BinaryUtil.ReadSingle(w);
-                        float min = BinaryUtil.ReadSingle(w);
+                        bool enabled = BinaryUtil.ReadBoolean(r);
+                        float max = BinaryUtil.ReadSingle(r);
+                        float min = BinaryUtil.ReadSingle(r);
                         Threshold = new IsothermItem(enabled, max, min);
 
-                        EmbededDCImage = BinaryUtil.ReadBoolean(w);
+                        EmbededDCImage = BinaryUtil.ReadBoolean(r);
 
-                        int dataSize = BinaryUtil.ReadInt32(w);
+                        int dataSize = BinaryUtil.ReadInt32(r);
                         if (dataSize != 0)
                         {
-                            byte[] bytes = BinaryUtil.ReadBytes(w, dataSize);
+                            byte[] bytes = BinaryUtil.ReadBytes(r, dataSize);
                             MemoryStream stream = new MemoryStream();
                             stream.Write(bytes, 0, dataSize);
                             this.Stream = stream;
@@ -3849,14 +3849,14 @@ namespace Mivatia.AnalyzIRFileSDK
                     throw new Exception("null data");
                 }
 
-                using (BinaryReader w = new BinaryReader(new MemoryStream(ck.Data)))
+                using (BinaryReader r = new BinaryReader(new MemoryStream(ck.Data)))
                 {
                     if (ck.Version >= 1)
                     {
-                        int size = BinaryUtil.ReadInt32(w);
+                        int size = BinaryUtil.ReadInt32(r);
                         if (size != 0)
                         {
-                            byte[] bytes = BinaryUtil.ReadBytes(w, size);
+                            byte[] bytes = BinaryUtil.ReadBytes(r, size);
                             MemoryStream stream = new MemoryStream();
                             stream.Write(bytes, 0, size);
                             this.Stream = stream;
@@ -4207,29 +4207,29 @@ namespace Mivatia.AnalyzIRFileSDK
                     throw new Exception("null data");
                 }
 
-                using (BinaryReader w = new BinaryReader(new MemoryStream(ck.Data)))
+                using (BinaryReader r = new BinaryReader(new MemoryStream(ck.Data)))
                 {
                     if (ck.Version >= 1)
                     {
                         if (ck.Version < 6)
                         {
-                            byte[] guidBytes = BinaryUtil.ReadBytes(w, GUID_SIZE);
+                            byte[] guidBytes = BinaryUtil.ReadBytes(r, GUID_SIZE);
                         }
 
                         if (ck.Version >= 7)
                         {
-                            Name = BinaryUtil.ReadString(w);
-                            IndependentEmissivity = BinaryUtil.ReadBoolean(w);
-                            Emissivity = BinaryUtil.ReadSingle(w);
+                            Name = BinaryUtil.ReadString(r);
+                            IndependentEmissivity = BinaryUtil.ReadBoolean(r);
+                            Emissivity = BinaryUtil.ReadSingle(r);
                         }
                         else
                         {
-                            int charCount = BinaryUtil.ReadInt32(w);
-                            Name = new string(BinaryUtil.ReadChars(w, charCount));
+                            int charCount = BinaryUtil.ReadInt32(r);
+                            Name = new string(BinaryUtil.ReadChars(r, charCount));
                         }
 
-                        int valX = BinaryUtil.ReadInt32(w);
-                        int valY = BinaryUtil.ReadInt32(w);
+                        int valX = BinaryUtil.ReadInt32(r);
+                        int valY = BinaryUtil.ReadInt32(r);
                         Point = new Point(valX, valY);
                     }
 
@@ -4237,28 +4237,28 @@ namespace Mivatia.AnalyzIRFileSDK
                     {
                         if (ck.Version >= 2)
                         {
-                            BinaryUtil.ReadBoolean(w); // b_ind
-                            BinaryUtil.ReadSingle(w); // emissivity
-                            BinaryUtil.ReadSingle(w); // temperature
+                            BinaryUtil.ReadBoolean(r); // b_ind
+                            BinaryUtil.ReadSingle(r); // emissivity
+                            BinaryUtil.ReadSingle(r); // temperature
                         }
                         if (ck.Version >= 3)
                         {
-                            BinaryUtil.ReadSingle(w); // spotMax
-                            BinaryUtil.ReadSingle(w); // spotAvg
-                            BinaryUtil.ReadSingle(w); // spotMin
+                            BinaryUtil.ReadSingle(r); // spotMax
+                            BinaryUtil.ReadSingle(r); // spotAvg
+                            BinaryUtil.ReadSingle(r); // spotMin
 
-                            BinaryUtil.ReadSingle(w); // diffAbs		
-                            BinaryUtil.ReadSingle(w); // diffMax		
-                            BinaryUtil.ReadSingle(w); // diffMin		
+                            BinaryUtil.ReadSingle(r); // diffAbs		
+                            BinaryUtil.ReadSingle(r); // diffMax		
+                            BinaryUtil.ReadSingle(r); // diffMin		
                         }
                         if (ck.Version >= 4)
                         {
-                            BinaryUtil.ReadInt32(w); // averageSize								
+                            BinaryUtil.ReadInt32(r); // averageSize								
                         }
                         if (ck.Version >= 5)
                         {
-                            BinaryUtil.ReadInt32(w); // x;							
-                            BinaryUtil.ReadInt32(w); // y;		
+                            BinaryUtil.ReadInt32(r); // x;							
+                            BinaryUtil.ReadInt32(r); // y;		
                         }
                     }
                 }
@@ -4347,31 +4347,31 @@ namespace Mivatia.AnalyzIRFileSDK
                     throw new Exception("null data");
                 }
 
-                using (BinaryReader w = new BinaryReader(new MemoryStream(ck.Data)))
+                using (BinaryReader r = new BinaryReader(new MemoryStream(ck.Data)))
                 {
                     if (ck.Version >= 1)
                     {
                         if (ck.Version < 6)
                         {
-                            byte[] guidBytes = BinaryUtil.ReadBytes(w, GUID_SIZE);
+                            byte[] guidBytes = BinaryUtil.ReadBytes(r, GUID_SIZE);
                         }
 
                         if (ck.Version >= 7)
                         {
-                            Name = BinaryUtil.ReadString(w);
-                            IndependentEmissivity = BinaryUtil.ReadBoolean(w);
-                            Emissivity = BinaryUtil.ReadSingle(w);
+                            Name = BinaryUtil.ReadString(r);
+                            IndependentEmissivity = BinaryUtil.ReadBoolean(r);
+                            Emissivity = BinaryUtil.ReadSingle(r);
                         }
                         else
                         {
-                            int charCount = BinaryUtil.ReadInt32(w);
-                            Name = new string(BinaryUtil.ReadChars(w, charCount));
+                            int charCount = BinaryUtil.ReadInt32(r);
+                            Name = new string(BinaryUtil.ReadChars(r, charCount));
                         }
 
-                        int valX = BinaryUtil.ReadInt32(w);
-                        int valY = BinaryUtil.ReadInt32(w);
-                        int valX2 = BinaryUtil.ReadInt32(w);
-                        int valY2 = BinaryUtil.ReadInt32(w);
+                        int valX = BinaryUtil.ReadInt32(r);
+                        int valY = BinaryUtil.ReadInt32(r);
+                        int valX2 = BinaryUtil.ReadInt32(r);
+                        int valY2 = BinaryUtil.ReadInt32(r);
                         Rectangle = new Rectangle(valX, valY, valX2, valY2);
 
                     }
@@ -4380,28 +4380,28 @@ namespace Mivatia.AnalyzIRFileSDK
                     {
                         if (ck.Version >= 2)
                         {
-                            BinaryUtil.ReadBoolean(w); // b_ind
-                            BinaryUtil.ReadSingle(w); // emissivity
-                            BinaryUtil.ReadSingle(w); // temperature
+                            BinaryUtil.ReadBoolean(r); // b_ind
+                            BinaryUtil.ReadSingle(r); // emissivity
+                            BinaryUtil.ReadSingle(r); // temperature
                         }
                         if (ck.Version >= 3)
                         {
-                            BinaryUtil.ReadSingle(w); // spotMax
-                            BinaryUtil.ReadSingle(w); // spotAvg
-                            BinaryUtil.ReadSingle(w); // spotMin
+                            BinaryUtil.ReadSingle(r); // spotMax
+                            BinaryUtil.ReadSingle(r); // spotAvg
+                            BinaryUtil.ReadSingle(r); // spotMin
 
-                            BinaryUtil.ReadSingle(w); // diffAbs		
-                            BinaryUtil.ReadSingle(w); // diffMax		
-                            BinaryUtil.ReadSingle(w); // diffMin		
+                            BinaryUtil.ReadSingle(r); // diffAbs		
+                            BinaryUtil.ReadSingle(r); // diffMax		
+                            BinaryUtil.ReadSingle(r); // diffMin		
                         }
                         if (ck.Version >= 4)
                         {
-                            BinaryUtil.ReadInt32(w); // averageSize							
+                            BinaryUtil.ReadInt32(r); // averageSize							
                         }
                         if (ck.Version >= 5)
                         {
-                            BinaryUtil.ReadInt32(w); // x;								
-                            BinaryUtil.ReadInt32(w); // y;
+                            BinaryUtil.ReadInt32(r); // x;								
+                            BinaryUtil.ReadInt32(r); // y;
                         }
                     }
                 }
@@ -4517,59 +4517,59 @@ namespace Mivatia.AnalyzIRFileSDK
                     throw new Exception("null data");
                 }
 
-                using (BinaryReader w = new BinaryReader(new MemoryStream(ck.Data)))
+                using (BinaryReader r = new BinaryReader(new MemoryStream(ck.Data)))
                 {
                     if (ck.Version >= 1)
                     {
                         if (ck.Version < 6)
                         {
-                            byte[] guidBytes = BinaryUtil.ReadBytes(w, GUID_SIZE);
+                            byte[] guidBytes = BinaryUtil.ReadBytes(r, GUID_SIZE);
                         }
 
                         if (ck.Version >= 7)
                         {
-                            Name = BinaryUtil.ReadString(w);
-                            IndependentEmissivity = BinaryUtil.ReadBoolean(w);
-                            Emissivity = BinaryUtil.ReadSingle(w);
+                            Name = BinaryUtil.ReadString(r);
+                            IndependentEmissivity = BinaryUtil.ReadBoolean(r);
+                            Emissivity = BinaryUtil.ReadSingle(r);
                         }
                         else
                         {
-                            int charCount = BinaryUtil.ReadInt32(w);
-                            Name = new string(BinaryUtil.ReadChars(w, charCount));
+                            int charCount = BinaryUtil.ReadInt32(r);
+                            Name = new string(BinaryUtil.ReadChars(r, charCount));
                         }
 
-                        int valX = BinaryUtil.ReadInt32(w);
-                        int valY = BinaryUtil.ReadInt32(w);
-                        int valX2 = BinaryUtil.ReadInt32(w);
-                        int valY2 = BinaryUtil.ReadInt32(w);
+                        int valX = BinaryUtil.ReadInt32(r);
+                        int valY = BinaryUtil.ReadInt32(r);
+                        int valX2 = BinaryUtil.ReadInt32(r);
+                        int valY2 = BinaryUtil.ReadInt32(r);
                         Rectangle = new Rectangle(valX, valY, valX2, valY2);
                     }
                     if (ck.Version < 7)
                     {
                         if (ck.Version >= 2)
                         {
-                            BinaryUtil.ReadBoolean(w); // b_ind
-                            BinaryUtil.ReadSingle(w); // emissivity
-                            BinaryUtil.ReadSingle(w); // temperature
+                            BinaryUtil.ReadBoolean(r); // b_ind
+                            BinaryUtil.ReadSingle(r); // emissivity
+                            BinaryUtil.ReadSingle(r); // temperature
                         }
                         if (ck.Version >= 3)
                         {
-                            BinaryUtil.ReadSingle(w); // spotMax
-                            BinaryUtil.ReadSingle(w); // spotAvg
-                            BinaryUtil.ReadSingle(w); // spotMin
+                            BinaryUtil.ReadSingle(r); // spotMax
+                            BinaryUtil.ReadSingle(r); // spotAvg
+                            BinaryUtil.ReadSingle(r); // spotMin
 
-                            BinaryUtil.ReadSingle(w); // diffAbs		
-                            BinaryUtil.ReadSingle(w); // diffMax		
-                            BinaryUtil.ReadSingle(w); // diffMin		
+                            BinaryUtil.ReadSingle(r); // diffAbs		
+                            BinaryUtil.ReadSingle(r); // diffMax		
+                            BinaryUtil.ReadSingle(r); // diffMin		
                         }
                         if (ck.Version >= 4)
                         {
-                            BinaryUtil.ReadInt32(w); // averageSize						
+                            BinaryUtil.ReadInt32(r); // averageSize						
                         }
                         if (ck.Version >= 5)
                         {
-                            BinaryUtil.ReadInt32(w); // x;									
-                            BinaryUtil.ReadInt32(w); // y;
+                            BinaryUtil.ReadInt32(r); // x;									
+                            BinaryUtil.ReadInt32(r); // y;
                         }
                     }
                 }
@@ -4662,33 +4662,33 @@ namespace Mivatia.AnalyzIRFileSDK
                     throw new Exception("null data");
                 }
 
-                using (BinaryReader w = new BinaryReader(new MemoryStream(ck.Data)))
+                using (BinaryReader r = new BinaryReader(new MemoryStream(ck.Data)))
                 {
                     if (ck.Version >= 1)
                     {
                         if (ck.Version < 6)
                         {
-                            byte[] guidBytes = BinaryUtil.ReadBytes(w, GUID_SIZE);
+                            byte[] guidBytes = BinaryUtil.ReadBytes(r, GUID_SIZE);
                         }
 
                         if (ck.Version >= 7)
                         {
-                            Name = BinaryUtil.ReadString(w);
-                            IndependentEmissivity = BinaryUtil.ReadBoolean(w);
-                            Emissivity = BinaryUtil.ReadSingle(w);
+                            Name = BinaryUtil.ReadString(r);
+                            IndependentEmissivity = BinaryUtil.ReadBoolean(r);
+                            Emissivity = BinaryUtil.ReadSingle(r);
                         }
                         else
                         {
-                            int charCount = BinaryUtil.ReadInt32(w);
-                            Name = new string(BinaryUtil.ReadChars(w, charCount));
+                            int charCount = BinaryUtil.ReadInt32(r);
+                            Name = new string(BinaryUtil.ReadChars(r, charCount));
                         }
 
-                        int pointsCount = BinaryUtil.ReadInt32(w);
+                        int pointsCount = BinaryUtil.ReadInt32(r);
                         Point[] points = new Point[pointsCount];
                         for (int i = 0; i < pointsCount; i++)
                         {
-                            points[i].X = BinaryUtil.ReadInt32(w);
-                            points[i].Y = BinaryUtil.ReadInt32(w);
+                            points[i].X = BinaryUtil.ReadInt32(r);
+                            points[i].Y = BinaryUtil.ReadInt32(r);
                         }
                         Points = points;
                     }
@@ -4696,28 +4696,28 @@ namespace Mivatia.AnalyzIRFileSDK
                     {
                         if (ck.Version >= 2)
                         {
-                            BinaryUtil.ReadBoolean(w); // b_ind
-                            BinaryUtil.ReadSingle(w); // emissivity
-                            BinaryUtil.ReadSingle(w); // temperature
+                            BinaryUtil.ReadBoolean(r); // b_ind
+                            BinaryUtil.ReadSingle(r); // emissivity
+                            BinaryUtil.ReadSingle(r); // temperature
                         }
                         if (ck.Version >= 3)
                         {
-                            BinaryUtil.ReadSingle(w); // spotMax
-                            BinaryUtil.ReadSingle(w); // spotAvg
-                            BinaryUtil.ReadSingle(w); // spotMin
+                            BinaryUtil.ReadSingle(r); // spotMax
+                            BinaryUtil.ReadSingle(r); // spotAvg
+                            BinaryUtil.ReadSingle(r); // spotMin
 
-                            BinaryUtil.ReadSingle(w); // diffAbs		
-                            BinaryUtil.ReadSingle(w); // diffMax		
-                            BinaryUtil.ReadSingle(w); // diffMin
+                            BinaryUtil.ReadSingle(r); // diffAbs		
+                            BinaryUtil.ReadSingle(r); // diffMax		
+                            BinaryUtil.ReadSingle(r); // diffMin
                         }
                         if (ck.Version >= 4)
                         {
-                            BinaryUtil.ReadInt32(w); // averageSize						
+                            BinaryUtil.ReadInt32(r); // averageSize						
                         }
                         if (ck.Version >= 5)
                         {
-                            BinaryUtil.ReadInt32(w); // x;								
-                            BinaryUtil.ReadInt32(w); // y;								
+                            BinaryUtil.ReadInt32(r); // x;								
+                            BinaryUtil.ReadInt32(r); // y;								
                         }
                     }
                 }
@@ -4810,33 +4810,33 @@ namespace Mivatia.AnalyzIRFileSDK
                     throw new Exception("null data");
                 }
 
-                using (BinaryReader w = new BinaryReader(new MemoryStream(ck.Data)))
+                using (BinaryReader r = new BinaryReader(new MemoryStream(ck.Data)))
                 {
                     if (ck.Version >= 1)
                     {
                         if (ck.Version < 6)
                         {
-                            byte[] guidBytes = BinaryUtil.ReadBytes(w, GUID_SIZE);
+                            byte[] guidBytes = BinaryUtil.ReadBytes(r, GUID_SIZE);
                         }
 
                         if (ck.Version >= 7)
                         {
-                            Name = BinaryUtil.ReadString(w);
-                            IndependentEmissivity = BinaryUtil.ReadBoolean(w);
-                            Emissivity = BinaryUtil.ReadSingle(w);
+                            Name = BinaryUtil.ReadString(r);
+                            IndependentEmissivity = BinaryUtil.ReadBoolean(r);
+                            Emissivity = BinaryUtil.ReadSingle(r);
                         }
                         else
                         {
-                            int charCount = BinaryUtil.ReadInt32(w);
-                            Name = new string(BinaryUtil.ReadChars(w, charCount));
+                            int charCount = BinaryUtil.ReadInt32(r);
+                            Name = new string(BinaryUtil.ReadChars(r, charCount));
                         }
 
-                        int pointsCount = BinaryUtil.ReadInt32(w);
+                        int pointsCount = BinaryUtil.ReadInt32(r);
                         Point[] points = new Point[pointsCount];
                         for (int i = 0; i < pointsCount; i++)
                         {
-                            points[i].X = BinaryUtil.ReadInt32(w);
-                            points[i].Y = BinaryUtil.ReadInt32(w);
+                            points[i].X = BinaryUtil.ReadInt32(r);
+                            points[i].Y = BinaryUtil.ReadInt32(r);
                         }
                         Points = points;
                     }
@@ -4844,28 +4844,28 @@ namespace Mivatia.AnalyzIRFileSDK
                     {
                         if (ck.Version >= 2)
                         {
-                            BinaryUtil.ReadBoolean(w); // b_ind
-                            BinaryUtil.ReadSingle(w); // emissivity
-                            BinaryUtil.ReadSingle(w); // temperature
+                            BinaryUtil.ReadBoolean(r); // b_ind
+                            BinaryUtil.ReadSingle(r); // emissivity
+                            BinaryUtil.ReadSingle(r); // temperature
                         }
                         if (ck.Version >= 3)
                         {
-                            BinaryUtil.ReadSingle(w); // spotMax
-                            BinaryUtil.ReadSingle(w); // spotAvg
-                            BinaryUtil.ReadSingle(w); // spotMin
+                            BinaryUtil.ReadSingle(r); // spotMax
+                            BinaryUtil.ReadSingle(r); // spotAvg
+                            BinaryUtil.ReadSingle(r); // spotMin
 
-                            BinaryUtil.ReadSingle(w); // diffAbs		
-                            BinaryUtil.ReadSingle(w); // diffMax		
-                            BinaryUtil.ReadSingle(w); // diffMin		
+                            BinaryUtil.ReadSingle(r); // diffAbs		
+                            BinaryUtil.ReadSingle(r); // diffMax		
+                            BinaryUtil.ReadSingle(r); // diffMin		
                         }
                         if (ck.Version >= 4)
                         {
-                            BinaryUtil.ReadInt32(w); // averageSize						
+                            BinaryUtil.ReadInt32(r); // averageSize						
                         }
                         if (ck.Version >= 5)
                         {
-                            BinaryUtil.ReadInt32(w); // x;							
-                            BinaryUtil.ReadInt32(w); // y;							
+                            BinaryUtil.ReadInt32(r); // x;							
+                            BinaryUtil.ReadInt32(r); // y;							
                         }
                     }
                 }
@@ -5018,24 +5018,24 @@ namespace Mivatia.AnalyzIRFileSDK
                     throw new Exception("null data");
                 }
 
-                using (BinaryReader w = new BinaryReader(new MemoryStream(ck.Data)))
+                using (BinaryReader r = new BinaryReader(new MemoryStream(ck.Data)))
                 {
                     if (ck.Version >= 1)
                     {
-                        Name = BinaryUtil.ReadString(w);
+                        Name = BinaryUtil.ReadString(r);
 
-                        DeltaMarkerType = (MivatiaDeltaMarkerType)BinaryUtil.ReadByte(w);
+                        DeltaMarkerType = (MivatiaDeltaMarkerType)BinaryUtil.ReadByte(r);
 
-                        Marker1Name = BinaryUtil.ReadString(w);
-                        Marker1TemperatureType = (MivatiaTemperatureType)BinaryUtil.ReadByte(w);
+                        Marker1Name = BinaryUtil.ReadString(r);
+                        Marker1TemperatureType = (MivatiaTemperatureType)BinaryUtil.ReadByte(r);
 
-                        Marker2Name = BinaryUtil.ReadString(w);
-                        Marker2TemperatureType = (MivatiaTemperatureType)BinaryUtil.ReadByte(w);
+                        Marker2Name = BinaryUtil.ReadString(r);
+                        Marker2TemperatureType = (MivatiaTemperatureType)BinaryUtil.ReadByte(r);
 
-                        Temperature = BinaryUtil.ReadSingle(w);
+                        Temperature = BinaryUtil.ReadSingle(r);
 
-                        int valX = BinaryUtil.ReadInt32(w);
-                        int valY = BinaryUtil.ReadInt32(w);
+                        int valX = BinaryUtil.ReadInt32(r);
+                        int valY = BinaryUtil.ReadInt32(r);
                         this.Point = new Point(valX, valY);
                     }
                 }
