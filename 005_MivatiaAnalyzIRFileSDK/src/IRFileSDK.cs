@@ -3080,8 +3080,8 @@ namespace Mivatia.AnalyzIRFileSDK
                         }
                         else
                         {
-                            int zipc = BinaryUtil.ReadInt32(r);
-                            if (zipc == 1)
+                            int compression = BinaryUtil.ReadInt32(r);
+                            if (compression == 1)
                             {
                                 br = new BinaryReader(new DeflateStream(zipStream, CompressionMode.Decompress));
                             }
@@ -4213,7 +4213,7 @@ namespace Mivatia.AnalyzIRFileSDK
                     {
                         if (ck.Version < 6)
                         {
-                            byte[] guidBytes = BinaryUtil.ReadBytes(r, GUID_SIZE);
+                            BinaryUtil.ReadBytes(r, GUID_SIZE);
                         }
 
                         if (ck.Version >= 7)
@@ -4228,9 +4228,9 @@ namespace Mivatia.AnalyzIRFileSDK
                             Name = new string(BinaryUtil.ReadChars(r, charCount));
                         }
 
-                        int valX = BinaryUtil.ReadInt32(r);
-                        int valY = BinaryUtil.ReadInt32(r);
-                        Point = new Point(valX, valY);
+                        int x = BinaryUtil.ReadInt32(r);
+                        int y = BinaryUtil.ReadInt32(r);
+                        Point = new Point(x, y);
                     }
 
                     if (ck.Version < 7)
@@ -4353,7 +4353,7 @@ namespace Mivatia.AnalyzIRFileSDK
                     {
                         if (ck.Version < 6)
                         {
-                            byte[] guidBytes = BinaryUtil.ReadBytes(r, GUID_SIZE);
+                            BinaryUtil.ReadBytes(r, GUID_SIZE);
                         }
 
                         if (ck.Version >= 7)
@@ -4368,11 +4368,11 @@ namespace Mivatia.AnalyzIRFileSDK
                             Name = new string(BinaryUtil.ReadChars(r, charCount));
                         }
 
-                        int valX = BinaryUtil.ReadInt32(r);
-                        int valY = BinaryUtil.ReadInt32(r);
-                        int valX2 = BinaryUtil.ReadInt32(r);
-                        int valY2 = BinaryUtil.ReadInt32(r);
-                        Rectangle = new Rectangle(valX, valY, valX2, valY2);
+                        int x = BinaryUtil.ReadInt32(r);
+                        int y = BinaryUtil.ReadInt32(r);
+                        int width = BinaryUtil.ReadInt32(r);
+                        int height = BinaryUtil.ReadInt32(r);
+                        Rectangle = new Rectangle(x, y, width, height);
 
                     }
 
@@ -4523,7 +4523,7 @@ namespace Mivatia.AnalyzIRFileSDK
                     {
                         if (ck.Version < 6)
                         {
-                            byte[] guidBytes = BinaryUtil.ReadBytes(r, GUID_SIZE);
+                            BinaryUtil.ReadBytes(r, GUID_SIZE);
                         }
 
                         if (ck.Version >= 7)
@@ -4538,11 +4538,11 @@ namespace Mivatia.AnalyzIRFileSDK
                             Name = new string(BinaryUtil.ReadChars(r, charCount));
                         }
 
-                        int valX = BinaryUtil.ReadInt32(r);
-                        int valY = BinaryUtil.ReadInt32(r);
-                        int valX2 = BinaryUtil.ReadInt32(r);
-                        int valY2 = BinaryUtil.ReadInt32(r);
-                        Rectangle = new Rectangle(valX, valY, valX2, valY2);
+                        int x = BinaryUtil.ReadInt32(r);
+                        int y = BinaryUtil.ReadInt32(r);
+                        int width = BinaryUtil.ReadInt32(r);
+                        int height = BinaryUtil.ReadInt32(r);
+                        Rectangle = new Rectangle(x, y, width, height);
                     }
                     if (ck.Version < 7)
                     {
@@ -4668,7 +4668,7 @@ namespace Mivatia.AnalyzIRFileSDK
                     {
                         if (ck.Version < 6)
                         {
-                            byte[] guidBytes = BinaryUtil.ReadBytes(r, GUID_SIZE);
+                            BinaryUtil.ReadBytes(r, GUID_SIZE);
                         }
 
                         if (ck.Version >= 7)
@@ -4816,7 +4816,7 @@ namespace Mivatia.AnalyzIRFileSDK
                     {
                         if (ck.Version < 6)
                         {
-                            byte[] guidBytes = BinaryUtil.ReadBytes(r, GUID_SIZE);
+                            BinaryUtil.ReadBytes(r, GUID_SIZE);
                         }
 
                         if (ck.Version >= 7)
@@ -5034,9 +5034,9 @@ namespace Mivatia.AnalyzIRFileSDK
 
                         Temperature = BinaryUtil.ReadSingle(r);
 
-                        int valX = BinaryUtil.ReadInt32(r);
-                        int valY = BinaryUtil.ReadInt32(r);
-                        this.Point = new Point(valX, valY);
+                        int x = BinaryUtil.ReadInt32(r);
+                        int y = BinaryUtil.ReadInt32(r);
+                        this.Point = new Point(x, y);
                     }
                 }
             }
