@@ -3507,10 +3507,10 @@ namespace Mivatia.AnalyzIRFileSDK
 
                     using (BinaryWriter w = new BinaryWriter(new MemoryStream(buffer)))
                     {
-                        foreach (var i in ChunkIndexList)
+                        foreach (var entry in ChunkIndexList)
                         {
-                            BinaryUtil.Write(w, i.Offset);
-                            BinaryUtil.Write(w, i.Size);
+                            BinaryUtil.Write(w, entry.Offset);
+                            BinaryUtil.Write(w, entry.Size);
                         }
                     }
 
@@ -4010,51 +4010,51 @@ namespace Mivatia.AnalyzIRFileSDK
             {
                 if (ck is OWBLISTBinaryChunk)
                 {
-                    OWBLISTBinaryChunk c = ck as OWBLISTBinaryChunk;
+                    OWBLISTBinaryChunk listChunk = ck as OWBLISTBinaryChunk;
 
-                    if (c.TypeID != DW_INFL)
+                    if (listChunk.TypeID != DW_INFL)
                     {
                         throw new Exception("Inconsistent ID");
                     }
 
-                    if (c.Data != null)
+                    if (listChunk.Data != null)
                     {
-                        for (int i = 0; i < c.Data.Length; i++)
+                        for (int i = 0; i < listChunk.Data.Length; i++)
                         {
-                            if (c.Data[i].ID == DW_SPOT)
+                            if (listChunk.Data[i].ID == DW_SPOT)
                             {
                                 SpotMarkerChunk subChunk = new SpotMarkerChunk();
-                                subChunk.FromChunk(c.Data[i]);
+                                subChunk.FromChunk(listChunk.Data[i]);
                                 this.MarkerChunks.Add(subChunk);
                             }
-                            else if (c.Data[i].ID == DW_RECT)
+                            else if (listChunk.Data[i].ID == DW_RECT)
                             {
                                 RectangleMarkerChunk subChunk = new RectangleMarkerChunk();
-                                subChunk.FromChunk(c.Data[i]);
+                                subChunk.FromChunk(listChunk.Data[i]);
                                 this.MarkerChunks.Add(subChunk);
                             }
-                            else if (c.Data[i].ID == DW_ELLI)
+                            else if (listChunk.Data[i].ID == DW_ELLI)
                             {
                                 EllipseMarkerChunk subChunk = new EllipseMarkerChunk();
-                                subChunk.FromChunk(c.Data[i]);
+                                subChunk.FromChunk(listChunk.Data[i]);
                                 this.MarkerChunks.Add(subChunk);
                             }
-                            else if (c.Data[i].ID == DW_POLY)
+                            else if (listChunk.Data[i].ID == DW_POLY)
                             {
                                 PolylineMarkerChunk subChunk = new PolylineMarkerChunk();
-                                subChunk.FromChunk(c.Data[i]);
+                                subChunk.FromChunk(listChunk.Data[i]);
                                 this.MarkerChunks.Add(subChunk);
                             }
-                            else if (c.Data[i].ID == DW_PYGN)
+                            else if (listChunk.Data[i].ID == DW_PYGN)
                             {
                                 PolygonMarkerChunk subChunk = new PolygonMarkerChunk();
-                                subChunk.FromChunk(c.Data[i]);
+                                subChunk.FromChunk(listChunk.Data[i]);
                                 this.MarkerChunks.Add(subChunk);
                             }
-                            else if (c.Data[i].ID == DW_DLTA)
+                            else if (listChunk.Data[i].ID == DW_DLTA)
                             {
                                 DeltaMarkerChunk subChunk = new DeltaMarkerChunk();
-                                subChunk.FromChunk(c.Data[i]);
+                                subChunk.FromChunk(listChunk.Data[i]);
                                 this.MarkerChunks.Add(subChunk);
                             }
                         }
@@ -4071,7 +4071,7 @@ namespace Mivatia.AnalyzIRFileSDK
                 ToID = DW_INFL;
                 ToVersion = VERSION;
 
-                long flSize = sizeof(int);
+                long listSize = sizeof(int);
                 long nextOffset = ToOffset + sizeof(int) + BinaryChunk.GetHeaderSize(ToVersion);
 
                 BinaryChunk[] subChunkArray = new BinaryChunk[this.MarkerChunks.Count];
@@ -4080,9 +4080,9 @@ namespace Mivatia.AnalyzIRFileSDK
                     subChunkArray[i] = this.MarkerChunks[i].ToChunk();
                     this.MarkerChunks[i].ToOffset = nextOffset;
                     nextOffset += BinaryChunk.GetHeaderSize(MarkerChunks[i].ToVersion) + MarkerChunks[i].ToSize;
-                    flSize += BinaryChunk.GetHeaderSize(MarkerChunks[i].ToVersion) + MarkerChunks[i].ToSize;
+                    listSize += BinaryChunk.GetHeaderSize(MarkerChunks[i].ToVersion) + MarkerChunks[i].ToSize;
                 }
-                ToSize = flSize;
+                ToSize = listSize;
                 return new OWBLISTBinaryChunk(ToVersion, subChunkArray, ToID);
             }
             #endregion
@@ -5086,8 +5086,8 @@ namespace Mivatia.AnalyzIRFileSDK
 
             #region Ctor
 
-            public IRBinaryReader(Stream output, IRFileSDK owner)
-                : base(output, Encoding.UTF8)
+            public IRBinaryReader(Stream input, IRFileSDK owner)
+                : base(input, Encoding.UTF8)
             {
                 if (owner == null)
                 {
