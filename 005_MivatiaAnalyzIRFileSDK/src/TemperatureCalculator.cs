@@ -46,26 +46,26 @@ namespace Mivatia.AnalyzIRFileSDK
         public static bool GetTemperature(IRFileSDK file, float[] lut, OWBIRFrame frame, out NORVAVANMarkerTemperaturePoint value, MivatiaMarker Owner)
         {
             value = NORVAVANMarkerTemperaturePoint.Empty;
-            NORVAVANMarkerADPoint tValue = NORVAVANMarkerADPoint.Empty;
+            NORVAVANMarkerADPoint adValue = NORVAVANMarkerADPoint.Empty;
             switch (Owner.MarkerType)
             {
                 case MivatiaMarkerType.Ellipse:
                     // The && means the lookup table is read only when AD values were found; AD
                     // values are always collected with zero pixels ignored.
-                    return GetEllipseAD(file, frame, true, out tValue, Owner)
-                     && GetTemperature(lut, tValue, out value);
+                    return GetEllipseAD(file, frame, true, out adValue, Owner)
+                     && GetTemperature(lut, adValue, out value);
                 case MivatiaMarkerType.Polygon:
-                    return GetPolygonAD(file, frame, true, out tValue, Owner)
-                     && GetTemperature(lut, tValue, out value);
+                    return GetPolygonAD(file, frame, true, out adValue, Owner)
+                     && GetTemperature(lut, adValue, out value);
                 case MivatiaMarkerType.Polyline:
-                    return GetPolylineAD(file, frame, true, out tValue, Owner)
-                     && GetTemperature(lut, tValue, out value);
+                    return GetPolylineAD(file, frame, true, out adValue, Owner)
+                     && GetTemperature(lut, adValue, out value);
                 case MivatiaMarkerType.Rectangle:
-                    return GetRectangleAD(file, frame, true, out tValue, Owner)
-                     && GetTemperature(lut, tValue, out value);
+                    return GetRectangleAD(file, frame, true, out adValue, Owner)
+                     && GetTemperature(lut, adValue, out value);
                 case MivatiaMarkerType.Spot:
-                    return GetSpotAD(file, frame, true, out tValue, Owner)
-                     && GetTemperature(lut, tValue, out value);
+                    return GetSpotAD(file, frame, true, out adValue, Owner)
+                     && GetTemperature(lut, adValue, out value);
                 default:
                     return false;
             }
@@ -78,24 +78,24 @@ namespace Mivatia.AnalyzIRFileSDK
         public static bool GetTemperature(IRFileSDK file, OWBIRFrame frame, out NORVAVANMarkerTemperaturePoint value, MivatiaMarker Owner, LocalThermalParams local)
         {
             value = NORVAVANMarkerTemperaturePoint.Empty;
-            NORVAVANMarkerADPoint tValue = NORVAVANMarkerADPoint.Empty;
+            NORVAVANMarkerADPoint adValue = NORVAVANMarkerADPoint.Empty;
             switch (Owner.MarkerType)
             {
                 case MivatiaMarkerType.Ellipse:
-                    return GetEllipseAD(file, frame, true, out tValue, Owner)
-                        && GetTemperature(file, tValue, out value, local);
+                    return GetEllipseAD(file, frame, true, out adValue, Owner)
+                        && GetTemperature(file, adValue, out value, local);
                 case MivatiaMarkerType.Polygon:
-                    return GetPolygonAD(file, frame, true, out tValue, Owner)
-                        && GetTemperature(file, tValue, out value, local);
+                    return GetPolygonAD(file, frame, true, out adValue, Owner)
+                        && GetTemperature(file, adValue, out value, local);
                 case MivatiaMarkerType.Polyline:
-                    return GetPolylineAD(file, frame, true, out tValue, Owner)
-                        && GetTemperature(file, tValue, out value, local);
+                    return GetPolylineAD(file, frame, true, out adValue, Owner)
+                        && GetTemperature(file, adValue, out value, local);
                 case MivatiaMarkerType.Rectangle:
-                    return GetRectangleAD(file, frame, true, out tValue, Owner)
-                        && GetTemperature(file, tValue, out value, local);
+                    return GetRectangleAD(file, frame, true, out adValue, Owner)
+                        && GetTemperature(file, adValue, out value, local);
                 case MivatiaMarkerType.Spot:
-                    return GetSpotAD(file, frame, true, out tValue, Owner)
-                        && GetTemperature(file, tValue, out value, local);
+                    return GetSpotAD(file, frame, true, out adValue, Owner)
+                        && GetTemperature(file, adValue, out value, local);
                 default:
                     return false;
             }
