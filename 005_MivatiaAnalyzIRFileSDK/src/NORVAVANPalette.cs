@@ -317,12 +317,12 @@ namespace Mivatia.AnalyzIRFileSDK
             // Each colour gets an equal number of rows, so the height is rounded down to a
             // multiple of the colour count. Example: height 300 with 256 colours gives 1 row each
             // and a 256-pixel image.
-            int barWidth = height / noOfColors;
+            int rowsPerColor = height / noOfColors;
 
-            if (barWidth == 0)
-                barWidth = 1;
+            if (rowsPerColor == 0)
+                rowsPerColor = 1;
 
-            height = barWidth * noOfColors;
+            height = rowsPerColor * noOfColors;
 
             int imageIndex = 0;
 
@@ -365,7 +365,7 @@ namespace Mivatia.AnalyzIRFileSDK
 
                 for (int i = 0; i < noOfColors; i++)
                 {
-                    for (int j = 0; j < barWidth; j++)
+                    for (int j = 0; j < rowsPerColor; j++)
                     {
                         for (int k = 0; k < width; k++)
                         {

@@ -159,10 +159,10 @@ namespace Mivatia.AnalyzIRFileSDK
         {
             string palName = string.Empty;
             // Number 1 is the first name; 0 wraps to 255 and so falls back to the default.
-            byte No = (byte)(refNO - 1);
-            if (No < PaletteNames.Count)
+            byte index = (byte)(refNO - 1);
+            if (index < PaletteNames.Count)
             {
-                palName = PaletteNames[No];
+                palName = PaletteNames[index];
             }
             return GetPalette(palName);
         }

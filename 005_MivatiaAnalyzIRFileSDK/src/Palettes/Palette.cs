@@ -98,10 +98,10 @@ namespace Mivatia.AnalyzIRFileSDK.Palettes
 			// Each colour gets an equal band of rows, and height is cut to a multiple of the
 			// colour count. With 256 colours, height 600 gives 2 rows each and height 512. Height
 			// 100 gives 1 row each and height 256, taller than asked.
-			int length = height / numberOfColors;
-			if (length == 0)
-				length = 1;
-			height = length * numberOfColors;//nasobok celkoveho poctu farieb
+			int rowsPerColor = height / numberOfColors;
+			if (rowsPerColor == 0)
+				rowsPerColor = 1;
+			height = rowsPerColor * numberOfColors;//nasobok celkoveho poctu farieb
 
 
 			int resultIndex = 0;
@@ -121,11 +121,11 @@ namespace Mivatia.AnalyzIRFileSDK.Palettes
 
 			var newImage = new Bitmap(width, height, PixelFormat.Format24bppRgb);
 
-			var locker = newImage.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+			var bitmapData = newImage.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
 
 			// GDI+ pads each row to 4 bytes. Width 10 gives 30 data bytes in a stride of 32, so 2
 			// bytes are skipped per row.
-			int skip = locker.Stride - width * 3;
+			int skip = bitmapData.Stride - width * 3;
 
 			Color[] colors = new Color[NoOfColors];
 
@@ -144,25 +144,25 @@ namespace Mivatia.AnalyzIRFileSDK.Palettes
 				colors = _paletteData.Colors;
 			}
 
-			byte* ptr = (byte*)locker.Scan0;
+			byte* ptr = (byte*)bitmapData.Scan0;
 
 			// Bands run from the last colour at the top to the first at the bottom. Bytes go in B,
 			// G, R order, as Format24bppRgb stores them.
-			for (int rowMultiplicator = 0; rowMultiplicator < numberOfColors; rowMultiplicator++)
+			for (int band = 0; band < numberOfColors; band++)
 			{
-				for (int rowIndex = 0; rowIndex < length; rowIndex++)
+				for (int rowIndex = 0; rowIndex < rowsPerColor; rowIndex++)
 				{
 					for (int column = 0; column < width; column++)
 					{
-						*ptr = colors[numberOfColors - 1 - rowMultiplicator].B; ptr++;
-						*ptr = colors[numberOfColors - 1 - rowMultiplicator].G; ptr++;
-						*ptr = colors[numberOfColors - 1 - rowMultiplicator].R; ptr++;
+						*ptr = colors[numberOfColors - 1 - band].B; ptr++;
+						*ptr = colors[numberOfColors - 1 - band].G; ptr++;
+						*ptr = colors[numberOfColors - 1 - band].R; ptr++;
 					}
 					ptr += skip;
 				}
 			}
 
-			newImage.UnlockBits(locker);
+			newImage.UnlockBits(bitmapData);
 
 			_width = width;
 			_height = height;
