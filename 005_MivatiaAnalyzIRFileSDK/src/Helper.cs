@@ -48,9 +48,7 @@ namespace Mivatia.AnalyzIRFileSDK {
 						//动态库使用的是动态库使用的调色板格式,与 OpenWB 使用的调色板格式不同,因而需要进行调色板数据格式转换
 						//******************************************************************************************************
 						NORVAVANPalette palette=NORVAVANPalettes.GetPalette(value.PalName);
-						Teltario.ThermalImageFile.Palette result=ConvertNORVAVANPaletteToPalette(palette);
-
-						return result;
+						return ConvertNORVAVANPaletteToPalette(palette);
 				}
 				public Teltario.ThermalImageFile.Palette ConvertNORVAVANPaletteToPalette(NORVAVANPalette value) {
 						// IndexOf returns -1 for an unknown name, so an unknown palette gets RefNo
@@ -142,7 +140,6 @@ namespace Mivatia.AnalyzIRFileSDK {
 				//创建温度差参数
 				//---------------------------------------
 				public Teltario.ThermalImageFile.DeltaParams CreateDeltaParams(Teltario.ThermalImageFile.IThermalImageFile owner,MivatiaMarker norvavanMarker) {
-						Teltario.ThermalImageFile.IThermalImageFile irImageObject=owner;
 						// norvavanMarker must be a MivatiaDeltaMarker; any other type leaves this null
 						// and the next line throws.
 						MivatiaDeltaMarker norvavanDeltaMarker=norvavanMarker as MivatiaDeltaMarker;
@@ -165,7 +162,7 @@ namespace Mivatia.AnalyzIRFileSDK {
 								result.SrcName=string.Empty;
 								srcTemp=norvavanDeltaMarker.Temperature;
 						}else {
-								foreach (Teltario.ThermalImageFile.IMarker irImageObjectMarker in irImageObject.Markers) {
+								foreach (Teltario.ThermalImageFile.IMarker irImageObjectMarker in owner.Markers) {
 										if (irImageObjectMarker.Name==norvavanDeltaMarker.Marker1Name) {
 												if (norvavanDeltaMarker.Marker1TemperatureType==MivatiaTemperatureType.Avg) {
 														srcTemp=(irImageObjectMarker as AnalyzeIRImageSDK.Marker).Avg;
@@ -201,7 +198,7 @@ namespace Mivatia.AnalyzIRFileSDK {
 						}else {
 								// This loop casts every image marker to AnalyzeIRImageSDK.Marker,
 								// so any other IMarker type throws InvalidCastException.
-								foreach (AnalyzeIRImageSDK.Marker irImageObjectMarker in irImageObject.Markers) {
+								foreach (AnalyzeIRImageSDK.Marker irImageObjectMarker in owner.Markers) {
 										if (irImageObjectMarker.Name==norvavanDeltaMarker.Marker2Name) {
 												if (norvavanDeltaMarker.Marker2TemperatureType==MivatiaTemperatureType.Avg) {
 														destTemp=irImageObjectMarker.Avg;
