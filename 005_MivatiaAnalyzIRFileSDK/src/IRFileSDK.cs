@@ -1693,8 +1693,7 @@ namespace Mivatia.AnalyzIRFileSDK
                         {
                             for (int x = 0; x < sizeX; x++)
                             {
-                                int count = counts[x, y];
-                                values[x, y] = LUT[count];
+                                values[x, y] = LUT[counts[x, y]];
                             }
                         }
                         time = frameChunk.DateTime;

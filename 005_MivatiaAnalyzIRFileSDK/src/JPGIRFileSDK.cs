@@ -351,7 +351,7 @@ namespace Mivatia.AnalyzIRFileSDK
                         BinaryUtil.Write(writer, OWBJPEGFileStream.IRSIdentifier.ToCharArray());
                         // Write byte 0x00 terminator
                         BinaryUtil.Write(writer, (byte)0x00);
-                        BinaryUtil.Write(writer, irData, offset, (int)length);
+                        BinaryUtil.Write(writer, irData, offset, length);
                     }
                     // Advance offset
                     offset += OWBJPEGFileStream.MaxIRSTSegmentSize;
