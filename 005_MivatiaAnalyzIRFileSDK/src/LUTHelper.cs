@@ -9,22 +9,22 @@ namespace Mivatia.AnalyzIRFileSDK {
 				//主要用于获取场景 LUT 映射表,场景 LUT 主要用于图像合成时
 				//---------------------------------------
 				public static float[] GetLUT(IRFileSDK file) {
-						LocalThermalParams item=new LocalThermalParams();
-						item.LocalParams=false;
-						item.Emissivity=file.Emissivity;
-						item.Distance=file.Distance;
-						item.ReflTemp=file.ReflectedTemperature;
+						LocalThermalParams thermalParams=new LocalThermalParams();
+						thermalParams.LocalParams=false;
+						thermalParams.Emissivity=file.Emissivity;
+						thermalParams.Distance=file.Distance;
+						thermalParams.ReflTemp=file.ReflectedTemperature;
 
-						return GetLUT(file,IRFileSDK.LUT_SIZE,item);
+						return GetLUT(file,IRFileSDK.LUT_SIZE,thermalParams);
 				}
 				public static float[] GetLUT(IRFileSDK file,int lutSize) {
-						LocalThermalParams item=new LocalThermalParams();
-						item.LocalParams=false;
-						item.Emissivity=file.Emissivity;
-						item.Distance=file.Distance;
-						item.ReflTemp=file.ReflectedTemperature;
+						LocalThermalParams thermalParams=new LocalThermalParams();
+						thermalParams.LocalParams=false;
+						thermalParams.Emissivity=file.Emissivity;
+						thermalParams.Distance=file.Distance;
+						thermalParams.ReflTemp=file.ReflectedTemperature;
 
-						return GetLUT(file,lutSize,item);
+						return GetLUT(file,lutSize,thermalParams);
 				}
 				public static float[] GetLUT(IRFileSDK file,LocalThermalParams thermalParams) {
 						return GetLUT(file,IRFileSDK.LUT_SIZE,thermalParams);
