@@ -43,28 +43,28 @@ namespace Mivatia.AnalyzIRFileSDK
         /// The marker's type selects the AD helper; any other type returns false with value left
         /// Empty.
         /// </summary>
-        public static bool GetTemperature(IRFileSDK file, float[] lut, OWBIRFrame frame, out NORVAVANMarkerTemperaturePoint value, MivatiaMarker Owner)
+        public static bool GetTemperature(IRFileSDK file, float[] lut, OWBIRFrame frame, out NORVAVANMarkerTemperaturePoint value, MivatiaMarker owner)
         {
             value = NORVAVANMarkerTemperaturePoint.Empty;
             NORVAVANMarkerADPoint adValue = NORVAVANMarkerADPoint.Empty;
-            switch (Owner.MarkerType)
+            switch (owner.MarkerType)
             {
                 case MivatiaMarkerType.Ellipse:
                     // The && means the lookup table is read only when AD values were found; AD
                     // values are always collected with zero pixels ignored.
-                    return GetEllipseAD(file, frame, true, out adValue, Owner)
+                    return GetEllipseAD(file, frame, true, out adValue, owner)
                      && GetTemperature(lut, adValue, out value);
                 case MivatiaMarkerType.Polygon:
-                    return GetPolygonAD(file, frame, true, out adValue, Owner)
+                    return GetPolygonAD(file, frame, true, out adValue, owner)
                      && GetTemperature(lut, adValue, out value);
                 case MivatiaMarkerType.Polyline:
-                    return GetPolylineAD(file, frame, true, out adValue, Owner)
+                    return GetPolylineAD(file, frame, true, out adValue, owner)
                      && GetTemperature(lut, adValue, out value);
                 case MivatiaMarkerType.Rectangle:
-                    return GetRectangleAD(file, frame, true, out adValue, Owner)
+                    return GetRectangleAD(file, frame, true, out adValue, owner)
                      && GetTemperature(lut, adValue, out value);
                 case MivatiaMarkerType.Spot:
-                    return GetSpotAD(file, frame, true, out adValue, Owner)
+                    return GetSpotAD(file, frame, true, out adValue, owner)
                      && GetTemperature(lut, adValue, out value);
                 default:
                     return false;
@@ -75,26 +75,26 @@ namespace Mivatia.AnalyzIRFileSDK
         /// Same dispatch as the lookup-table overload, but the table is built from the file and the
         /// local thermal parameters.
         /// </summary>
-        public static bool GetTemperature(IRFileSDK file, OWBIRFrame frame, out NORVAVANMarkerTemperaturePoint value, MivatiaMarker Owner, LocalThermalParams local)
+        public static bool GetTemperature(IRFileSDK file, OWBIRFrame frame, out NORVAVANMarkerTemperaturePoint value, MivatiaMarker owner, LocalThermalParams local)
         {
             value = NORVAVANMarkerTemperaturePoint.Empty;
             NORVAVANMarkerADPoint adValue = NORVAVANMarkerADPoint.Empty;
-            switch (Owner.MarkerType)
+            switch (owner.MarkerType)
             {
                 case MivatiaMarkerType.Ellipse:
-                    return GetEllipseAD(file, frame, true, out adValue, Owner)
+                    return GetEllipseAD(file, frame, true, out adValue, owner)
                         && GetTemperature(file, adValue, out value, local);
                 case MivatiaMarkerType.Polygon:
-                    return GetPolygonAD(file, frame, true, out adValue, Owner)
+                    return GetPolygonAD(file, frame, true, out adValue, owner)
                         && GetTemperature(file, adValue, out value, local);
                 case MivatiaMarkerType.Polyline:
-                    return GetPolylineAD(file, frame, true, out adValue, Owner)
+                    return GetPolylineAD(file, frame, true, out adValue, owner)
                         && GetTemperature(file, adValue, out value, local);
                 case MivatiaMarkerType.Rectangle:
-                    return GetRectangleAD(file, frame, true, out adValue, Owner)
+                    return GetRectangleAD(file, frame, true, out adValue, owner)
                         && GetTemperature(file, adValue, out value, local);
                 case MivatiaMarkerType.Spot:
-                    return GetSpotAD(file, frame, true, out adValue, Owner)
+                    return GetSpotAD(file, frame, true, out adValue, owner)
                         && GetTemperature(file, adValue, out value, local);
                 default:
                     return false;
