@@ -581,7 +581,7 @@ namespace Mivatia.AnalyzIRFileSDK
                     for (int i = this._entries.Count - 1; i >= 0; --i)
                     {
                         IMarker marker = this._entries[i];
-                        if (string.Equals(marker.Name, "global"))
+                        if (string.Equals(marker.Name, IRFileSDK.GLOBAL_MARKER))
                         {
                             continue;
                         }
@@ -1008,7 +1008,7 @@ namespace Mivatia.AnalyzIRFileSDK
 
             // Until a file is opened, the table maps each raw value to itself, so index 1000 reads
             // 1000.
-            this.LUT = new float[65536];
+            this.LUT = new float[IRFileSDK.LUT_SIZE];
             for (int i = 0; i < LUT.Length; ++i)
             {
                 LUT[i] = i;
@@ -1147,7 +1147,7 @@ namespace Mivatia.AnalyzIRFileSDK
                 // In manual mode (ScaleMode 1) the required gap between max and min is halved.
                 // With MinSpan 4 the gap is 4 in auto mode and 2 in manual mode.
                 float limit = this.MinSpan;
-                if (_file.ScaleMode == 1)
+                if (_file.ScaleMode == IRFileSDK.SCALE_MODE_FIXED)
                 {
                     limit = this.MinSpan / 2;
                 }
@@ -1192,7 +1192,7 @@ namespace Mivatia.AnalyzIRFileSDK
             set
             {
                 float limit = this.MinSpan;
-                if (_file.ScaleMode == 1)
+                if (_file.ScaleMode == IRFileSDK.SCALE_MODE_FIXED)
                 {
                     limit = this.MinSpan / 2;
                 }
@@ -1265,7 +1265,7 @@ namespace Mivatia.AnalyzIRFileSDK
             TempManager.Update(_file, LUT);
 
             // 计算 Global 最大值
-            MivatiaMarkerTemperatureObject item = TempManager.Get("global");
+            MivatiaMarkerTemperatureObject item = TempManager.Get(IRFileSDK.GLOBAL_MARKER);
             if (item != null)
             {
                 // 自动放缩
@@ -1414,7 +1414,7 @@ namespace Mivatia.AnalyzIRFileSDK
 
             // In mode 3 the thermal cache is re-rendered on every call, even when it already
             // existed, before blending with the visual image.
-            if (_file.ImageMode == 3)
+            if (_file.ImageMode == MivatiaCommons.PICTURE_IN_PICTURE)
             {
                 if (!refresh)
                 {
@@ -1715,19 +1715,19 @@ namespace Mivatia.AnalyzIRFileSDK
             }
 
             Gain gain = new Gain();
-            if (_file.ScaleMode == 1)
+            if (_file.ScaleMode == IRFileSDK.SCALE_MODE_FIXED)
             {
                 gain.Mode = GainMode.Manual;
                 gain.Max = this._scaleMax;
                 gain.Min = this._scaleMin;
             }
-            else if (_file.ScaleMode == 2)
+            else if (_file.ScaleMode == IRFileSDK.SCALE_MODE_AUTO)
             {
                 gain.Mode = GainMode.Auto;
                 gain.Max = AutoMax;
                 gain.Min = AutoMin;
             }
-            else if (_file.ScaleMode == 3)
+            else if (_file.ScaleMode == IRFileSDK.SCALE_MODE_INTELLIGENT)
             {
                 gain.Mode = GainMode.OnlyOne;
             }
@@ -1746,7 +1746,7 @@ namespace Mivatia.AnalyzIRFileSDK
 
             if (value.Mode == GainMode.Manual)
             {
-                _file.ScaleMode = 1;
+                _file.ScaleMode = IRFileSDK.SCALE_MODE_FIXED;
                 // Manual mode is stored first so that the AutoMax and AutoMin setters use the
                 // halved span limit.
                 AutoMax = value.Max;
@@ -1754,11 +1754,11 @@ namespace Mivatia.AnalyzIRFileSDK
             }
             else if (value.Mode == GainMode.Auto)
             {
-                _file.ScaleMode = 2;
+                _file.ScaleMode = IRFileSDK.SCALE_MODE_AUTO;
                 // Auto mode recomputes the global marker from the current table and takes its
                 // extremes as the display range.
-                TempManager.UpdateSingleMarker(_file, "global", this.LUT);
-                MivatiaMarkerTemperatureObject tempObject = TempManager.Get("global");
+                TempManager.UpdateSingleMarker(_file, IRFileSDK.GLOBAL_MARKER, this.LUT);
+                MivatiaMarkerTemperatureObject tempObject = TempManager.Get(IRFileSDK.GLOBAL_MARKER);
                 AutoMax = tempObject.Max;
                 AutoMin = tempObject.Min;
 
@@ -1767,7 +1767,7 @@ namespace Mivatia.AnalyzIRFileSDK
             }
             else if (value.Mode == GainMode.OnlyOne)
             {
-                _file.ScaleMode = 3;
+                _file.ScaleMode = IRFileSDK.SCALE_MODE_INTELLIGENT;
             }
 
             // NORVAVAN 中 ScaleMax 存储最高值和最低值两个0..255椭圆区间
@@ -1845,15 +1845,15 @@ namespace Mivatia.AnalyzIRFileSDK
 
             // Image modes 1 and 2 both read as VisualOnly. Mode 3 is split by the threshold flag
             // first and then by transparency.
-            if (_file.ImageMode == 1)
+            if (_file.ImageMode == MivatiaCommons.IR_IMAGE)
             {
                 viewInfo.Type = ViewType.VisualOnly;
             }
-            else if (_file.ImageMode == 2)
+            else if (_file.ImageMode == MivatiaCommons.DC_IMAGE)
             {
                 viewInfo.Type = ViewType.VisualOnly;
             }
-            else if (_file.ImageMode == 3)
+            else if (_file.ImageMode == MivatiaCommons.PICTURE_IN_PICTURE)
             {
                 if (_file.Threshold.Enabled)
                 {
@@ -1893,13 +1893,13 @@ namespace Mivatia.AnalyzIRFileSDK
             switch (value.Type)
             {
                 case ViewType.VisualOnly:
-                    _file.ImageMode = 1;
+                    _file.ImageMode = MivatiaCommons.IR_IMAGE;
                     _file.Threshold = isothermItem;
                     _file.Transparency = (byte)(value.Alpha * 255.0f / 100.0f);
                     break;
 
                 case ViewType.Fusion:
-                    _file.ImageMode = 3;
+                    _file.ImageMode = MivatiaCommons.PICTURE_IN_PICTURE;
                     _file.Threshold = isothermItem;
 
                     // NORVAVAN 全部为整数, 100% 将越界
@@ -1910,7 +1910,7 @@ namespace Mivatia.AnalyzIRFileSDK
                     break;
 
                 case ViewType.Isotherm:
-                    _file.ImageMode = 3;
+                    _file.ImageMode = MivatiaCommons.PICTURE_IN_PICTURE;
                     isothermItem.Enabled = true;
 
                     _file.Threshold = isothermItem;
@@ -2011,9 +2011,9 @@ namespace Mivatia.AnalyzIRFileSDK
                 this.IsModified = false;
 
                 // 与 Timer 对象匹配
-                if (_file.ScaleMode == 2)
+                if (_file.ScaleMode == IRFileSDK.SCALE_MODE_AUTO)
                 {
-                    MivatiaMarkerTemperatureObject item = TempManager.Get("global");
+                    MivatiaMarkerTemperatureObject item = TempManager.Get(IRFileSDK.GLOBAL_MARKER);
                     if (item != null)
                     {
                         AutoMax = item.Max;
@@ -2921,7 +2921,7 @@ namespace Mivatia.AnalyzIRFileSDK
             Marker m;
 
             // 修复温度对象
-            MivatiaMarker omarker = new MivatiaRectangleMarker("global",
+            MivatiaMarker omarker = new MivatiaRectangleMarker(IRFileSDK.GLOBAL_MARKER,
                 false, _file.Emissivity,
                 new Rectangle(0, 0, _file.Width, _file.Height));
 
@@ -3789,7 +3789,7 @@ namespace Mivatia.AnalyzIRFileSDK
             }
 
             // 如使用温度计算矩形去最大值，不能使用强制转换，测试发现两个值是一致的，实际应取整
-            if (_file.ScaleMode != 2)
+            if (_file.ScaleMode != IRFileSDK.SCALE_MODE_AUTO)
             {
                 _file.ScaleMax = _scaleMax;
                 _file.ScaleMin = _scaleMin;

@@ -175,7 +175,7 @@ namespace Mivatia.AnalyzIRFileSDK
                 NORVAVANIsothermItem threshold = NORVAVANIsothermItem.Empty;
                 // Only image mode 3 applies the owner's transparency. Every other mode renders
                 // fully opaque at 255.
-                if (owner.ImageMode == 3)
+                if (owner.ImageMode == MivatiaCommons.PICTURE_IN_PICTURE)
                 {
                     transparency = owner.Transparency;
                 }
@@ -231,7 +231,7 @@ namespace Mivatia.AnalyzIRFileSDK
             {
                 byte iTransparency = 255;
                 NORVAVANIsothermItem iThreshold = NORVAVANIsothermItem.Empty;
-                if (imageMode == 3)
+                if (imageMode == MivatiaCommons.PICTURE_IN_PICTURE)
                 {
                     iTransparency = transparency;
                 }
@@ -277,7 +277,7 @@ namespace Mivatia.AnalyzIRFileSDK
             {
                 byte iTransparency = 255;
                 NORVAVANIsothermItem iThreshold = NORVAVANIsothermItem.Empty;
-                if (imageMode == 3)
+                if (imageMode == MivatiaCommons.PICTURE_IN_PICTURE)
                 {
                     iTransparency = transparency;
                 }
@@ -333,7 +333,7 @@ namespace Mivatia.AnalyzIRFileSDK
 
                 byte transparency = 255;
                 NORVAVANIsothermItem threshold = NORVAVANIsothermItem.Empty;
-                if (owner.ImageMode == 3)
+                if (owner.ImageMode == MivatiaCommons.PICTURE_IN_PICTURE)
                 {
                     transparency = owner.Transparency;
                 }

@@ -296,7 +296,7 @@ namespace Mivatia.AnalyzIRFileSDK
                 var to = temperObjectList[index];
                 index--;
                 // Markers named "global" are kept when a new image's markers are loaded.
-                if (to.Owner.Name == "global")
+                if (to.Owner.Name == IRFileSDK.GLOBAL_MARKER)
                     continue;
                 _items.Remove(to.Owner.Name);
                 to.Detach();
