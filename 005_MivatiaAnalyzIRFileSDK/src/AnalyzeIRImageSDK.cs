@@ -1024,12 +1024,12 @@ namespace Mivatia.AnalyzIRFileSDK
         {
             get
             {
-                return _TempManager;
+                return _tempManager;
             }
 
             set
             {
-                _TempManager = value;
+                _tempManager = value;
             }
         }
 
@@ -2592,15 +2592,15 @@ namespace Mivatia.AnalyzIRFileSDK
         {
             for (int i = 0; i < Deltas.Count; ++i)
             {
-                IDelta deltas = this.Deltas[i];
-                DeltaParams deltaParams = deltas.DeltaParams;
+                IDelta delta = this.Deltas[i];
+                DeltaParams deltaParams = delta.DeltaParams;
                 if (string.Equals(deltaParams.SrcName, marker.Name) || string.Equals(deltaParams.DestName, marker.Name))
                 {
-                    (deltas as Delta).Sync();
+                    (delta as Delta).Sync();
 
                     if (DeltaChanged != null)
                     {
-                        DeltaChanged(this, new DeltaEventArgs(deltas));
+                        DeltaChanged(this, new DeltaEventArgs(delta));
                     }
                 }
             }
@@ -2623,8 +2623,8 @@ namespace Mivatia.AnalyzIRFileSDK
             List<string> deltaNames = new List<string>(GetDeltaNames());
             for (int i = 0; i < Deltas.Count; ++i)
             {
-                IDelta deltas = this.Deltas[i];
-                if (deltaNames.Contains(deltas.Name))
+                IDelta delta = this.Deltas[i];
+                if (deltaNames.Contains(delta.Name))
                 {
                     continue;
                 }
@@ -2634,7 +2634,7 @@ namespace Mivatia.AnalyzIRFileSDK
                 this.Deltas.RemoveAt(i);
                 if (DeltaRemoved != null)
                 {
-                    this.DeltaRemoved(this, new DeltaEventArgs(deltas));
+                    this.DeltaRemoved(this, new DeltaEventArgs(delta));
                 }
             }
 
@@ -2658,15 +2658,15 @@ namespace Mivatia.AnalyzIRFileSDK
 
             for (int i = 0; i < Deltas.Count; ++i)
             {
-                IDelta deltas = this.Deltas[i];
-                DeltaParams deltaParams = deltas.DeltaParams;
+                IDelta delta = this.Deltas[i];
+                DeltaParams deltaParams = delta.DeltaParams;
                 if (string.Equals(deltaParams.SrcName, oldName) || string.Equals(deltaParams.DestName, oldName))
                 {
-                    (deltas as Delta).Sync();
+                    (delta as Delta).Sync();
 
                     if (DeltaChanged != null)
                     {
-                        DeltaChanged(this, new DeltaEventArgs(deltas));
+                        DeltaChanged(this, new DeltaEventArgs(delta));
                     }
                 }
             }
@@ -2773,10 +2773,10 @@ namespace Mivatia.AnalyzIRFileSDK
             // rather than the cached marker statistics.
             for (int i = 0; i < Deltas.Count; ++i)
             {
-                IDelta deltas = this.Deltas[i];
-                ((Delta)deltas).Sync();
+                IDelta delta = this.Deltas[i];
+                ((Delta)delta).Sync();
 
-                this.DoDeltaChanged(deltas);
+                this.DoDeltaChanged(delta);
             }
 
             for (int i = 0; i < Markers.Count; ++i)
@@ -3646,9 +3646,9 @@ namespace Mivatia.AnalyzIRFileSDK
             }
         }
 
-        private System.Drawing.Point MirrorSpot(System.Drawing.Point point, MirrorType rotateType)
+        private System.Drawing.Point MirrorSpot(System.Drawing.Point point, MirrorType mirrorType)
         {
-            switch (rotateType)
+            switch (mirrorType)
             {
                 // Vertical mirrors left-to-right, so only X changes. Horizontal mirrors
                 // top-to-bottom, so only Y changes. The names follow the axis of the flip line,
@@ -4008,16 +4008,16 @@ namespace Mivatia.AnalyzIRFileSDK
             TempManager.MarkerAdded(chunk, _file, LUT);
         }
 
-        private bool SetFileDelta(IDelta marker)
+        private bool SetFileDelta(IDelta delta)
         {
             for (int i = 0; i < this._file.GetInfoChunk().Count; ++i)
             {
-                if (this._file.GetInfoChunk()[i].Name == marker.Name && this._file.GetInfoChunk()[i].MarkerType == MivatiaMarkerType.Delta)
+                if (this._file.GetInfoChunk()[i].Name == delta.Name && this._file.GetInfoChunk()[i].MarkerType == MivatiaMarkerType.Delta)
                 {
                     IRFileSDK.DeltaMarkerChunk deltaChunk = this._file.GetInfoChunk()[i] as IRFileSDK.DeltaMarkerChunk;
 
-                    deltaChunk.Marker1Name = marker.DeltaParams.SrcName;
-                    switch (marker.DeltaParams.SrcValueType)
+                    deltaChunk.Marker1Name = delta.DeltaParams.SrcName;
+                    switch (delta.DeltaParams.SrcValueType)
                     {
                         case ValueType.AvgTemp:
                             deltaChunk.Marker1TemperatureType = MivatiaTemperatureType.Avg;
@@ -4035,9 +4035,9 @@ namespace Mivatia.AnalyzIRFileSDK
                             deltaChunk.Marker1TemperatureType = MivatiaTemperatureType.None;
                             break;
                     }
-                    deltaChunk.Temperature = GetDeltaChunkTemperature(marker);
-                    deltaChunk.Marker2Name = marker.DeltaParams.DestName;
-                    switch (marker.DeltaParams.DestValueType)
+                    deltaChunk.Temperature = GetDeltaChunkTemperature(delta);
+                    deltaChunk.Marker2Name = delta.DeltaParams.DestName;
+                    switch (delta.DeltaParams.DestValueType)
                     {
                         case ValueType.AvgTemp:
                             deltaChunk.Marker2TemperatureType = MivatiaTemperatureType.Avg;
@@ -4061,45 +4061,45 @@ namespace Mivatia.AnalyzIRFileSDK
             return false;
         }
 
-        private void AddFileDelta(IDelta marker)
+        private void AddFileDelta(IDelta delta)
         {
-            string name = marker.Name;
+            string name = delta.Name;
             MivatiaDeltaMarkerType type = MivatiaDeltaMarkerType.Marker;
-            string marker1Name = marker.DeltaParams.SrcName;
-            MivatiaTemperatureType valueType = MivatiaTemperatureType.None;
-            switch (marker.DeltaParams.SrcValueType)
+            string marker1Name = delta.DeltaParams.SrcName;
+            MivatiaTemperatureType marker1TemperatureType = MivatiaTemperatureType.None;
+            switch (delta.DeltaParams.SrcValueType)
             {
                 case ValueType.AvgTemp:
-                    valueType = MivatiaTemperatureType.Avg;
+                    marker1TemperatureType = MivatiaTemperatureType.Avg;
                     break;
 
                 case ValueType.MaxTemp:
-                    valueType = MivatiaTemperatureType.Max;
+                    marker1TemperatureType = MivatiaTemperatureType.Max;
                     break;
 
                 case ValueType.MinTemp:
-                    valueType = MivatiaTemperatureType.Min;
+                    marker1TemperatureType = MivatiaTemperatureType.Min;
                     break;
             }
-            string marker2Name = marker.DeltaParams.DestName;
-            MivatiaTemperatureType temperatureType = MivatiaTemperatureType.None;
-            switch (marker.DeltaParams.DestValueType)
+            string marker2Name = delta.DeltaParams.DestName;
+            MivatiaTemperatureType marker2TemperatureType = MivatiaTemperatureType.None;
+            switch (delta.DeltaParams.DestValueType)
             {
                 case ValueType.AvgTemp:
-                    temperatureType = MivatiaTemperatureType.Avg;
+                    marker2TemperatureType = MivatiaTemperatureType.Avg;
                     break;
 
                 case ValueType.MaxTemp:
-                    temperatureType = MivatiaTemperatureType.Max;
+                    marker2TemperatureType = MivatiaTemperatureType.Max;
                     break;
 
                 case ValueType.MinTemp:
-                    temperatureType = MivatiaTemperatureType.Min;
+                    marker2TemperatureType = MivatiaTemperatureType.Min;
                     break;
             }
-            float measuredValue = GetDeltaChunkTemperature(marker);
+            float measuredValue = GetDeltaChunkTemperature(delta);
 
-            IRFileSDK.DeltaMarkerChunk item = new IRFileSDK.DeltaMarkerChunk(name, type, marker1Name, valueType, marker2Name, temperatureType, measuredValue, new Point());
+            IRFileSDK.DeltaMarkerChunk item = new IRFileSDK.DeltaMarkerChunk(name, type, marker1Name, marker1TemperatureType, marker2Name, marker2TemperatureType, measuredValue, new Point());
             this._file.GetInfoChunk().Add(item);
             TempManager.MarkerAdded(item, _file, LUT);
         }
@@ -4165,7 +4165,7 @@ namespace Mivatia.AnalyzIRFileSDK
         /// </summary>
         private float _minSpan = 4.0f; // NORVAVAN 中为灰度，屏幕也可为饱和度，这里灰度范围 #0000-#FFFF
 
-        private TemperatureObjectManager _TempManager;
+        private TemperatureObjectManager _tempManager;
 
         /// <summary>
         /// Preset reference numbers 1 to 16 are fixed here, in this order.
