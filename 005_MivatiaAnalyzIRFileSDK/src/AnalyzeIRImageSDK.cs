@@ -9,8 +9,6 @@ using ValueType = Teltario.ThermalImageFile.ValueType;
 
 namespace Mivatia.AnalyzIRFileSDK
 {
-    #region IDelta implementation
-
     internal class AnalyzeIRImageSDK : IThermalImageFile, IImageFile, IPaletteCreator, IMarkerFactory, IDeltaFactory
     {
         #region IMarker implementation
@@ -739,55 +737,55 @@ namespace Mivatia.AnalyzIRFileSDK
             /// </summary>
             public void Sync()
             {
-                float deltaTemp1 = 0f, deltaTemp2 = 0f;
+                float srcTemp = 0f, destTemp = 0f;
 
                 if (this._deltaParams.SrcName == FIXED_TEMP_NAME)
                 {
-                    deltaTemp1 = this._deltaParams.SrcTemp;
+                    srcTemp = this._deltaParams.SrcTemp;
                 }
                 else
                 {
-                    MivatiaMarkerTemperatureObject tempObject1 = (Owner as AnalyzeIRImageSDK).TempManager.Get(this._deltaParams.SrcName);
+                    MivatiaMarkerTemperatureObject srcObject = (Owner as AnalyzeIRImageSDK).TempManager.Get(this._deltaParams.SrcName);
                     switch (this._deltaParams.SrcValueType)
                     {
                         case ValueType.AvgTemp:
-                            deltaTemp1 = tempObject1.Average;
+                            srcTemp = srcObject.Average;
                             break;
 
                         case ValueType.MaxTemp:
-                            deltaTemp1 = tempObject1.Max;
+                            srcTemp = srcObject.Max;
                             break;
 
                         case ValueType.MinTemp:
-                            deltaTemp1 = tempObject1.Min;
+                            srcTemp = srcObject.Min;
                             break;
                     }
                 }
 
                 if (this._deltaParams.DestName == FIXED_TEMP_NAME)
                 {
-                    deltaTemp2 = this._deltaParams.DestTemp;
+                    destTemp = this._deltaParams.DestTemp;
                 }
                 else
                 {
-                    MivatiaMarkerTemperatureObject tempObject2 = (Owner as AnalyzeIRImageSDK).TempManager.Get(this._deltaParams.DestName);
+                    MivatiaMarkerTemperatureObject destObject = (Owner as AnalyzeIRImageSDK).TempManager.Get(this._deltaParams.DestName);
                     switch (this._deltaParams.DestValueType)
                     {
                         case ValueType.AvgTemp:
-                            deltaTemp2 = tempObject2.Average;
+                            destTemp = destObject.Average;
                             break;
 
                         case ValueType.MaxTemp:
-                            deltaTemp2 = tempObject2.Max;
+                            destTemp = destObject.Max;
                             break;
 
                         case ValueType.MinTemp:
-                            deltaTemp2 = tempObject2.Min;
+                            destTemp = destObject.Min;
                             break;
                     }
                 }
 
-                Value = deltaTemp1 - deltaTemp2;
+                Value = srcTemp - destTemp;
             }
 
             #region Private Members
@@ -1369,8 +1367,7 @@ namespace Mivatia.AnalyzIRFileSDK
                 return null;
             }
 
-            var stream2 = _file.GetDCImage() as MemoryStream;
-            _visualImageCache = new Bitmap(stream2);
+            _visualImageCache = new Bitmap(_file.GetDCImage() as MemoryStream);
 
             return _visualImageCache;
         }
@@ -1587,13 +1584,13 @@ namespace Mivatia.AnalyzIRFileSDK
                 return new AudioAnnotation(false, AudioType.Empty, null);
             }
 
-            var stream2 = _file.GetAudio() as MemoryStream;
+            var audioStream = _file.GetAudio() as MemoryStream;
 
             // 本文件中仅有 WAV
-            bool exist = stream2.Length != 0;
+            bool exist = audioStream.Length != 0;
             var type = AudioType.Wave;
-            byte[] data = new byte[stream2.Length];
-            stream2.Read(data, 0, (int)stream2.Length);
+            byte[] data = new byte[audioStream.Length];
+            audioStream.Read(data, 0, (int)audioStream.Length);
 
             return new AudioAnnotation(exist, type, data);
         }
@@ -2165,8 +2162,8 @@ namespace Mivatia.AnalyzIRFileSDK
                 // The frame is indexed [X, Y]. Any out-of-range point or table index is caught and
                 // reported as 0, so callers cannot tell zero apart from an invalid point. Local
                 // parameters get their own table, as for markers.
-                ushort num = integerValues[point.X, point.Y];
-                temperature = (thermalParams.LocalParams ? LUTHelper.GetLUT(_file, thermalParams) : this.LUT)[num];
+                ushort rawValue = integerValues[point.X, point.Y];
+                temperature = (thermalParams.LocalParams ? LUTHelper.GetLUT(_file, thermalParams) : this.LUT)[rawValue];
             }
             catch
             {
@@ -2921,79 +2918,79 @@ namespace Mivatia.AnalyzIRFileSDK
             Marker m;
 
             // 修复温度对象
-            MivatiaMarker omarker = new MivatiaRectangleMarker(IRFileSDK.GLOBAL_MARKER,
+            MivatiaMarker globalMarker = new MivatiaRectangleMarker(IRFileSDK.GLOBAL_MARKER,
                 false, _file.Emissivity,
                 new Rectangle(0, 0, _file.Width, _file.Height));
 
-            TempManager.AddGlobalMarker(omarker, _file, LUT);
+            TempManager.AddGlobalMarker(globalMarker, _file, LUT);
 
             TempManager.InitObjects(_file, LUT);
 
-            m = new MarkerRectangle(this, omarker.Name,
-                Helper.Instance.CreateLocalThermalParams(omarker),
-                (omarker as MivatiaRectangleMarker).Rectangle);
+            m = new MarkerRectangle(this, globalMarker.Name,
+                Helper.Instance.CreateLocalThermalParams(globalMarker),
+                (globalMarker as MivatiaRectangleMarker).Rectangle);
             m.Sync();
             markerCollection.Add(m);
 
-            foreach (MivatiaMarker ow in this._file.GetMarkerList())
+            foreach (MivatiaMarker fileMarker in this._file.GetMarkerList())
             {
                 // Delta chunks share the file's marker list but are loaded by
                 // CreateDeltaCollection.
-                if (ow.MarkerType == MivatiaMarkerType.Delta)
+                if (fileMarker.MarkerType == MivatiaMarkerType.Delta)
                 {
                     continue;
                 }
 
-                LocalThermalParams thermalParams = Helper.Instance.CreateLocalThermalParams(ow);
-                switch (ow.MarkerType)
+                LocalThermalParams thermalParams = Helper.Instance.CreateLocalThermalParams(fileMarker);
+                switch (fileMarker.MarkerType)
                 {
                     case MivatiaMarkerType.Spot:
-                        m = new MarkerSpot(this, ow.Name, thermalParams, (ow as MivatiaSpotMarker).Point);
+                        m = new MarkerSpot(this, fileMarker.Name, thermalParams, (fileMarker as MivatiaSpotMarker).Point);
                         // Markers with independent emissivity are recomputed with their own
                         // parameters before sync. The others keep the values from InitObjects.
-                        if (ow.IndependentEmissivity)
+                        if (fileMarker.IndependentEmissivity)
                         {
-                            TempManager.UpdateSingleMarker(_file, ow.Name, thermalParams);
+                            TempManager.UpdateSingleMarker(_file, fileMarker.Name, thermalParams);
                         }
                         m.Sync();
                         markerCollection.Add(m);
                         break;
 
                     case MivatiaMarkerType.Rectangle:
-                        m = new MarkerRectangle(this, ow.Name, thermalParams, (ow as MivatiaRectangleMarker).Rectangle);
-                        if (ow.IndependentEmissivity)
+                        m = new MarkerRectangle(this, fileMarker.Name, thermalParams, (fileMarker as MivatiaRectangleMarker).Rectangle);
+                        if (fileMarker.IndependentEmissivity)
                         {
-                            TempManager.UpdateSingleMarker(_file, ow.Name, thermalParams);
+                            TempManager.UpdateSingleMarker(_file, fileMarker.Name, thermalParams);
                         }
                         m.Sync();
                         markerCollection.Add(m);
                         break;
 
                     case MivatiaMarkerType.Ellipse:
-                        m = new MarkerEllipse(this, ow.Name, thermalParams, (ow as MivatiaEllipseMarker).Rectangle);
-                        if (ow.IndependentEmissivity)
+                        m = new MarkerEllipse(this, fileMarker.Name, thermalParams, (fileMarker as MivatiaEllipseMarker).Rectangle);
+                        if (fileMarker.IndependentEmissivity)
                         {
-                            TempManager.UpdateSingleMarker(_file, ow.Name, thermalParams);
+                            TempManager.UpdateSingleMarker(_file, fileMarker.Name, thermalParams);
                         }
                         m.Sync();
                         markerCollection.Add(m);
                         break;
 
                     case MivatiaMarkerType.Polyline:
-                        m = new MarkerPolyline(this, ow.Name, thermalParams, (ow as MivatiaPolylineMarker).Points);
-                        if (ow.IndependentEmissivity)
+                        m = new MarkerPolyline(this, fileMarker.Name, thermalParams, (fileMarker as MivatiaPolylineMarker).Points);
+                        if (fileMarker.IndependentEmissivity)
                         {
-                            TempManager.UpdateSingleMarker(_file, ow.Name, thermalParams);
+                            TempManager.UpdateSingleMarker(_file, fileMarker.Name, thermalParams);
                         }
                         m.Sync();
                         markerCollection.Add(m);
                         break;
 
                     case MivatiaMarkerType.Polygon:
-                        m = new MarkerPolygon(this, ow.Name, thermalParams, (ow as MivatiaPolygonMarker).Points);
-                        if (ow.IndependentEmissivity)
+                        m = new MarkerPolygon(this, fileMarker.Name, thermalParams, (fileMarker as MivatiaPolygonMarker).Points);
+                        if (fileMarker.IndependentEmissivity)
                         {
-                            TempManager.UpdateSingleMarker(_file, ow.Name, thermalParams);
+                            TempManager.UpdateSingleMarker(_file, fileMarker.Name, thermalParams);
                         }
                         m.Sync();
                         markerCollection.Add(m);
@@ -3011,20 +3008,20 @@ namespace Mivatia.AnalyzIRFileSDK
             this._isDeltasSynced = false;
             var deltaCollection = new DeltaCollection(this);
 
-            foreach (MivatiaMarker ow in this._file.GetMarkerList())
+            foreach (MivatiaMarker fileMarker in this._file.GetMarkerList())
             {
-                if (ow.MarkerType != MivatiaMarkerType.Delta)
+                if (fileMarker.MarkerType != MivatiaMarkerType.Delta)
                 {
                     continue;
                 }
 
-                MivatiaDeltaMarker norvavanDeltaMarker = ow as MivatiaDeltaMarker;
+                MivatiaDeltaMarker norvavanDeltaMarker = fileMarker as MivatiaDeltaMarker;
 
                 // 创建 Delta 前创建所需温度对象，计算所有相关参数
                 DeltaParams deltaParams = TempManager.CreateDeltaParams(norvavanDeltaMarker);
 
                 // 创建 Delta 对象
-                Delta delta = new Delta(this, ow.Name, deltaParams);
+                Delta delta = new Delta(this, fileMarker.Name, deltaParams);
                 delta.Sync();
 
                 deltaCollection.Add(delta);
@@ -3052,13 +3049,13 @@ namespace Mivatia.AnalyzIRFileSDK
                 return;
             }
 
-            System.Reflection.PropertyInfo pi = type.GetProperty(propertyName);
-            if (pi == null)
+            System.Reflection.PropertyInfo property = type.GetProperty(propertyName);
+            if (property == null)
             {
                 return;
             }
 
-            pi.SetValue(obj, value, null);
+            property.SetValue(obj, value, null);
         }
 
         private void RotateImage(RotateType rotateType)
@@ -3089,8 +3086,7 @@ namespace Mivatia.AnalyzIRFileSDK
 
                     case MivatiaMarkerType.Rectangle:
                         MivatiaRectangleMarker rectM = m as MivatiaRectangleMarker;
-                        Rectangle v0 = RotateRect(rectM.Rectangle, rotateType);
-                        ReflectionSetProperty(rectM.GetType(), "Rectangle", rectM, v0);
+                        ReflectionSetProperty(rectM.GetType(), "Rectangle", rectM, RotateRect(rectM.Rectangle, rotateType));
                         break;
 
                     case MivatiaMarkerType.Ellipse:
@@ -3185,12 +3181,12 @@ namespace Mivatia.AnalyzIRFileSDK
                         break;
                 }
 
-                var stream2 = new MemoryStream();
-                image.Save(stream2, ImageFormat.Jpeg);
+                var jpegStream = new MemoryStream();
+                image.Save(jpegStream, ImageFormat.Jpeg);
                 // The visual image is written back only when it is embedded in the file.
                 if (_file.EmbededDCImage)
                 {
-                    _file.SetDCImage(stream2);
+                    _file.SetDCImage(jpegStream);
                 }
                 image.Dispose();
             }
@@ -3198,26 +3194,26 @@ namespace Mivatia.AnalyzIRFileSDK
             // 相机原始数据需保持，否则叠加时会出问题
             int index = 1;
 
-            OWBIRFrame oFrame = GetFrame();
-            ushort[,] iValues = oFrame.GetValues();
+            OWBIRFrame frame = GetFrame();
+            ushort[,] values = frame.GetValues();
 
             switch (rotateType)
             {
                 case RotateType.Rotate270:
-                    iValues = oFrame.GetValues(RotateType.Rotate270);
+                    values = frame.GetValues(RotateType.Rotate270);
                     break;
 
                 case RotateType.Rotate90:
-                    iValues = oFrame.GetValues(RotateType.Rotate90);
+                    values = frame.GetValues(RotateType.Rotate90);
                     break;
 
                 case RotateType.Rotate180:
-                    iValues = oFrame.GetValues(RotateType.Rotate180);
+                    values = frame.GetValues(RotateType.Rotate180);
                     break;
             }
 
             // 2015年4月14日，修改 Delta 无法旋转的问题
-            _file.AddRotateFrame(false, iValues, oFrame.Time);
+            _file.AddRotateFrame(false, values, frame.Time);
 
             this.LUT = LUTHelper.GetLUT(this._file);
 
@@ -3234,64 +3230,63 @@ namespace Mivatia.AnalyzIRFileSDK
 
             for (int i = 0; i < markerInfo.Count; ++i)
             {
-                MivatiaMarker m1 = markerInfo[i];
+                MivatiaMarker fileMarker = markerInfo[i];
 
                 // Delta entries in the file list have no matching IMarker, so they must not
                 // advance index. Otherwise every later marker would be paired with the wrong
                 // wrapper.
-                if (m1.MarkerType == MivatiaMarkerType.Delta)
+                if (fileMarker.MarkerType == MivatiaMarkerType.Delta)
                 {
                     // 更新 Delta 数据计算参数
                     for (int di = 0; di < this.Deltas.Count; ++di)
                     {
                         IDelta delta = this.Deltas[di];
-                        if (delta.Name.Equals(m1.Name))
+                        if (delta.Name.Equals(fileMarker.Name))
                         {
-                            DeltaParams deltaParams = this.CreateDeltaParams(this, m1);
-                            delta.DeltaParams = deltaParams;
+                            delta.DeltaParams = this.CreateDeltaParams(this, fileMarker);
                         }
                     }
                 }
                 else
                 {
                     // 跳过原始参考的 LocalThermalParams 内存对象
-                    IMarker m2 = this.Markers[index];
+                    IMarker marker = this.Markers[index];
                     ++index;
 
-                    switch (m1.MarkerType)
+                    switch (fileMarker.MarkerType)
                     {
                         case MivatiaMarkerType.Spot:
-                            IMarkerSpot spot = m2 as IMarkerSpot;
-                            Point p = (m1 as MivatiaSpotMarker).Point;
-                            (GetChunk(m1.Name) as IRFileSDK.SpotMarkerChunk).Point = p;
+                            IMarkerSpot spot = marker as IMarkerSpot;
+                            Point p = (fileMarker as MivatiaSpotMarker).Point;
+                            (GetChunk(fileMarker.Name) as IRFileSDK.SpotMarkerChunk).Point = p;
                             (spot as MarkerSpot).Point = p;
                             break;
 
                         case MivatiaMarkerType.Rectangle:
-                            IMarkerRectangle rect = m2 as IMarkerRectangle;
-                            Rectangle r = (m1 as MivatiaRectangleMarker).Rectangle;
-                            (GetChunk(m1.Name) as IRFileSDK.RectangleMarkerChunk).Rectangle = r;
+                            IMarkerRectangle rect = marker as IMarkerRectangle;
+                            Rectangle r = (fileMarker as MivatiaRectangleMarker).Rectangle;
+                            (GetChunk(fileMarker.Name) as IRFileSDK.RectangleMarkerChunk).Rectangle = r;
                             (rect as MarkerRectangle).Rectangle = r;
                             break;
 
                         case MivatiaMarkerType.Ellipse:
-                            IMarkerEllipse ellipse = m2 as IMarkerEllipse;
-                            Rectangle e = (m1 as MivatiaEllipseMarker).Rectangle;
-                            (GetChunk(m1.Name) as IRFileSDK.EllipseMarkerChunk).Rectangle = e;
+                            IMarkerEllipse ellipse = marker as IMarkerEllipse;
+                            Rectangle e = (fileMarker as MivatiaEllipseMarker).Rectangle;
+                            (GetChunk(fileMarker.Name) as IRFileSDK.EllipseMarkerChunk).Rectangle = e;
                             (ellipse as MarkerEllipse).Rectangle = e;
                             break;
 
                         case MivatiaMarkerType.Polyline:
-                            IMarkerPolyline polyline = m2 as IMarkerPolyline;
-                            Point[] pl = (m1 as MivatiaPolylineMarker).Points;
-                            (GetChunk(m1.Name) as IRFileSDK.PolylineMarkerChunk).Points = pl;
+                            IMarkerPolyline polyline = marker as IMarkerPolyline;
+                            Point[] pl = (fileMarker as MivatiaPolylineMarker).Points;
+                            (GetChunk(fileMarker.Name) as IRFileSDK.PolylineMarkerChunk).Points = pl;
                             (polyline as MarkerPolyline).Points = pl;
                             break;
 
                         case MivatiaMarkerType.Polygon:
-                            IMarkerPolygon polygon = m2 as IMarkerPolygon;
-                            Point[] pg = (m1 as MivatiaPolygonMarker).Points;
-                            (GetChunk(m1.Name) as IRFileSDK.PolygonMarkerChunk).Points = (m1 as MivatiaPolygonMarker).Points;
+                            IMarkerPolygon polygon = marker as IMarkerPolygon;
+                            Point[] pg = (fileMarker as MivatiaPolygonMarker).Points;
+                            (GetChunk(fileMarker.Name) as IRFileSDK.PolygonMarkerChunk).Points = (fileMarker as MivatiaPolygonMarker).Points;
                             (polygon as MarkerPolygon).Points = pg;
                             break;
                     }
@@ -3328,8 +3323,7 @@ namespace Mivatia.AnalyzIRFileSDK
 
                     case MivatiaMarkerType.Rectangle:
                         MivatiaRectangleMarker rectM = m as MivatiaRectangleMarker;
-                        Rectangle v0 = MirrorRect(rectM.Rectangle, mirrorType);
-                        ReflectionSetProperty(rectM.GetType(), "Rectangle", rectM, v0);
+                        ReflectionSetProperty(rectM.GetType(), "Rectangle", rectM, MirrorRect(rectM.Rectangle, mirrorType));
                         break;
 
                     case MivatiaMarkerType.Ellipse:
@@ -3412,11 +3406,11 @@ namespace Mivatia.AnalyzIRFileSDK
                         break;
                 }
 
-                var stream2 = new MemoryStream();
-                image.Save(stream2, ImageFormat.Jpeg);
+                var jpegStream = new MemoryStream();
+                image.Save(jpegStream, ImageFormat.Jpeg);
                 if (_file.EmbededDCImage)
                 {
-                    _file.SetDCImage(stream2);
+                    _file.SetDCImage(jpegStream);
                 }
                 image.Dispose();
             }
@@ -3424,19 +3418,19 @@ namespace Mivatia.AnalyzIRFileSDK
             // 相机原始数据需保持，否则叠加时会出问题
             int index = 1;
 
-            var oFrame = this.GetFrame();
-            ushort[,] iValues = oFrame.GetValues();
+            var frame = this.GetFrame();
+            ushort[,] values = frame.GetValues();
 
             switch (mirrorType)
             {
                 case MirrorType.Vertical:
                 case MirrorType.Horizontal:
-                    iValues = oFrame.GetValues(mirrorType);
+                    values = frame.GetValues(mirrorType);
                     break;
             }
 
             // 2015年4月14日，修改 Delta 无法旋转的问题
-            _file.AddRotateFrame(false, iValues, oFrame.Time);
+            _file.AddRotateFrame(false, values, frame.Time);
 
             LUT = LUTHelper.GetLUT(_file);
 
@@ -3447,61 +3441,60 @@ namespace Mivatia.AnalyzIRFileSDK
             (this.Markers[0] as AnalyzeIRImageSDK.Marker).Sync();
             for (int i = 0; i < markerInfo.Count; ++i)
             {
-                MivatiaMarker m1 = markerInfo[i];
+                MivatiaMarker fileMarker = markerInfo[i];
 
-                if (m1.MarkerType == MivatiaMarkerType.Delta)
+                if (fileMarker.MarkerType == MivatiaMarkerType.Delta)
                 {
                     // 更新 Delta 数据计算参数
                     for (int di = 0; di < this.Deltas.Count; ++di)
                     {
                         IDelta delta = this.Deltas[di];
-                        if (delta.Name.Equals(m1.Name))
+                        if (delta.Name.Equals(fileMarker.Name))
                         {
-                            DeltaParams deltaParams = this.CreateDeltaParams(this, m1);
-                            delta.DeltaParams = deltaParams;
+                            delta.DeltaParams = this.CreateDeltaParams(this, fileMarker);
                         }
                     }
                 }
                 else
                 {
                     // 跳过原始参考的 LocalThermalParams 内存对象
-                    IMarker m2 = this.Markers[index];
+                    IMarker marker = this.Markers[index];
                     ++index;
 
-                    switch (m1.MarkerType)
+                    switch (fileMarker.MarkerType)
                     {
                         case MivatiaMarkerType.Spot:
-                            IMarkerSpot spot = m2 as IMarkerSpot;
-                            Point p = (m1 as MivatiaSpotMarker).Point;
-                            (GetChunk(m1.Name) as IRFileSDK.SpotMarkerChunk).Point = p;
+                            IMarkerSpot spot = marker as IMarkerSpot;
+                            Point p = (fileMarker as MivatiaSpotMarker).Point;
+                            (GetChunk(fileMarker.Name) as IRFileSDK.SpotMarkerChunk).Point = p;
                             (spot as MarkerSpot).Point = p;
                             break;
 
                         case MivatiaMarkerType.Rectangle:
-                            IMarkerRectangle rect = m2 as IMarkerRectangle;
-                            Rectangle r = (m1 as MivatiaRectangleMarker).Rectangle;
-                            (GetChunk(m1.Name) as IRFileSDK.RectangleMarkerChunk).Rectangle = r;
+                            IMarkerRectangle rect = marker as IMarkerRectangle;
+                            Rectangle r = (fileMarker as MivatiaRectangleMarker).Rectangle;
+                            (GetChunk(fileMarker.Name) as IRFileSDK.RectangleMarkerChunk).Rectangle = r;
                             (rect as MarkerRectangle).Rectangle = r;
                             break;
 
                         case MivatiaMarkerType.Ellipse:
-                            IMarkerEllipse ellipse = m2 as IMarkerEllipse;
-                            Rectangle e = (m1 as MivatiaEllipseMarker).Rectangle;
-                            (GetChunk(m1.Name) as IRFileSDK.EllipseMarkerChunk).Rectangle = e;
+                            IMarkerEllipse ellipse = marker as IMarkerEllipse;
+                            Rectangle e = (fileMarker as MivatiaEllipseMarker).Rectangle;
+                            (GetChunk(fileMarker.Name) as IRFileSDK.EllipseMarkerChunk).Rectangle = e;
                             (ellipse as MarkerEllipse).Rectangle = e;
                             break;
 
                         case MivatiaMarkerType.Polyline:
-                            IMarkerPolyline polyline = m2 as IMarkerPolyline;
-                            Point[] pl = (m1 as MivatiaPolylineMarker).Points;
-                            (GetChunk(m1.Name) as IRFileSDK.PolylineMarkerChunk).Points = pl;
+                            IMarkerPolyline polyline = marker as IMarkerPolyline;
+                            Point[] pl = (fileMarker as MivatiaPolylineMarker).Points;
+                            (GetChunk(fileMarker.Name) as IRFileSDK.PolylineMarkerChunk).Points = pl;
                             (polyline as MarkerPolyline).Points = pl;
                             break;
 
                         case MivatiaMarkerType.Polygon:
-                            IMarkerPolygon polygon = m2 as IMarkerPolygon;
-                            Point[] pg = (m1 as MivatiaPolygonMarker).Points;
-                            (GetChunk(m1.Name) as IRFileSDK.PolygonMarkerChunk).Points = (m1 as MivatiaPolygonMarker).Points;
+                            IMarkerPolygon polygon = marker as IMarkerPolygon;
+                            Point[] pg = (fileMarker as MivatiaPolygonMarker).Points;
+                            (GetChunk(fileMarker.Name) as IRFileSDK.PolygonMarkerChunk).Points = (fileMarker as MivatiaPolygonMarker).Points;
                             (polygon as MarkerPolygon).Points = pg;
                             break;
                     }
@@ -3517,7 +3510,6 @@ namespace Mivatia.AnalyzIRFileSDK
         /// </summary>
         private Teltario.ThermalImageFile.DeltaParams CreateDeltaParams(AnalyzeIRImageSDK owner, MivatiaMarker norvavanMarker)
         {
-            AnalyzeIRImageSDK os = owner;
             MivatiaDeltaMarker del = norvavanMarker as MivatiaDeltaMarker;
 
             Teltario.ThermalImageFile.DeltaParams deltaParams = new Teltario.ThermalImageFile.DeltaParams();
@@ -3536,18 +3528,18 @@ namespace Mivatia.AnalyzIRFileSDK
             }
 
             // 指定温度
-            float wt = 0;
+            float temperature = 0;
             // A fixed-temperature side keeps the name FIXED_TEMP_NAME, and the fixed value is
             // taken from the delta's Temperature field.
             if (del.Marker1Name == FIXED_TEMP_NAME)
             {
-                wt = del.Temperature;
+                temperature = del.Temperature;
             }
             else
             {
                 // The matching marker's cached statistic is used. If no marker matches, the
                 // temperature stays 0.
-                foreach (Marker mk in os.Markers)
+                foreach (Marker mk in owner.Markers)
                 {
                     if (mk.Name != del.Marker1Name)
                     {
@@ -3556,20 +3548,20 @@ namespace Mivatia.AnalyzIRFileSDK
 
                     if (del.Marker1TemperatureType == MivatiaTemperatureType.Avg)
                     {
-                        wt = mk.Avg;
+                        temperature = mk.Avg;
                     }
                     else if (del.Marker1TemperatureType == MivatiaTemperatureType.Max)
                     {
-                        wt = mk.Max;
+                        temperature = mk.Max;
                     }
                     else if (del.Marker1TemperatureType == MivatiaTemperatureType.Min)
                     {
-                        wt = mk.Min;
+                        temperature = mk.Min;
                     }
                     break;
                 }
             }
-            deltaParams.SrcTemp = wt;
+            deltaParams.SrcTemp = temperature;
 
             deltaParams.DestName = del.Marker2Name;
             if (del.Marker2TemperatureType == MivatiaTemperatureType.Avg)
@@ -3586,14 +3578,14 @@ namespace Mivatia.AnalyzIRFileSDK
             }
 
             // 指定 Delta 温度
-            wt = 0;
+            temperature = 0;
             if (del.Marker2Name == FIXED_TEMP_NAME)
             {
-                wt = del.Temperature;
+                temperature = del.Temperature;
             }
             else
             {
-                foreach (Marker mk in os.Markers)
+                foreach (Marker mk in owner.Markers)
                 {
                     if (mk.Name != del.Marker2Name)
                     {
@@ -3602,20 +3594,20 @@ namespace Mivatia.AnalyzIRFileSDK
 
                     if (del.Marker2TemperatureType == MivatiaTemperatureType.Avg)
                     {
-                        wt = mk.Avg;
+                        temperature = mk.Avg;
                     }
                     else if (del.Marker2TemperatureType == MivatiaTemperatureType.Max)
                     {
-                        wt = mk.Max;
+                        temperature = mk.Max;
                     }
                     else if (del.Marker2TemperatureType == MivatiaTemperatureType.Min)
                     {
-                        wt = mk.Min;
+                        temperature = mk.Min;
                     }
                     break;
                 }
             }
-            deltaParams.DestTemp = wt;
+            deltaParams.DestTemp = temperature;
 
             return deltaParams;
         }
@@ -3774,15 +3766,15 @@ namespace Mivatia.AnalyzIRFileSDK
                 MivatiaTemperatureType srcType = ToTemperatureType(delta.DeltaParams.SrcValueType);
                 MivatiaTemperatureType destType = ToTemperatureType(delta.DeltaParams.DestValueType);
 
-                var deltaMarker = this.GetDeltaChunk(delta.Name) as IRFileSDK.DeltaMarkerChunk;
+                var deltaChunk = this.GetDeltaChunk(delta.Name) as IRFileSDK.DeltaMarkerChunk;
                 // Only deltas that already have a delta chunk are saved, because the chunk
                 // supplies the point to store.
-                if (deltaMarker != null)
+                if (deltaChunk != null)
                 {
                     MivatiaDeltaMarker norvavanDeltaMarker = new MivatiaDeltaMarker(delta.Name, MivatiaDeltaMarkerType.Marker,
                         delta.DeltaParams.SrcName, srcType,
                         delta.DeltaParams.DestName, destType,
-                        GetDeltaChunkTemperature(delta), deltaMarker.Point);
+                        GetDeltaChunkTemperature(delta), deltaChunk.Point);
 
                     norvavanMarkerList.Add(norvavanDeltaMarker);
                 }
@@ -3914,11 +3906,11 @@ namespace Mivatia.AnalyzIRFileSDK
         {
             bool returnValue = true;
 
-            ushort IntValue = values[w, h];
-            var floatValue = lut[IntValue];
+            ushort rawValue = values[w, h];
+            var temperature = lut[rawValue];
             // The range check is inclusive at both ends, in kelvin like the thresholds. A pixel
             // exactly at Min or Max stays opaque.
-            if (floatValue <= maxTemp && floatValue >= minTemp)
+            if (temperature <= maxTemp && temperature >= minTemp)
             {
                 returnValue = false;
             }
@@ -3932,13 +3924,12 @@ namespace Mivatia.AnalyzIRFileSDK
 
         private bool SetFileMarker(IMarker marker)
         {
-            bool flag = false;
+            bool found = false;
             for (int i = 0; i < this._file.GetInfoChunk().Count; ++i)
             {
                 if (this._file.GetInfoChunk()[i].Name == marker.Name)
                 {
-                    IRFileSDK.MarkerChunk norvavanChunk = null;
-                    norvavanChunk = this._file.GetInfoChunk()[i];
+                    IRFileSDK.MarkerChunk norvavanChunk = this._file.GetInfoChunk()[i];
                     norvavanChunk.IndependentEmissivity = marker.ThermalParams.LocalParams;
                     switch (marker.Type)
                     {
@@ -3969,12 +3960,12 @@ namespace Mivatia.AnalyzIRFileSDK
                             break;
                     }
 
-                    flag = true;
+                    found = true;
                     break;
                 }
             }
 
-            return flag;
+            return found;
         }
 
         private void AddFileMarker(IMarker marker)
@@ -4279,6 +4270,4 @@ namespace Mivatia.AnalyzIRFileSDK
 
         #endregion
     }
-
-    #endregion
 }
