@@ -20,7 +20,7 @@ namespace Mivatia.AnalyzIRFileSDK
         /// 图像打开时
         /// </summary>
         /// <param name="file"></param>
-        public void InitObjects(IRFileSDK file, float[] LUT)
+        public void InitObjects(IRFileSDK file, float[] lut)
         {
             lock (_fileLock)
             {
@@ -35,12 +35,12 @@ namespace Mivatia.AnalyzIRFileSDK
                     // A second marker with the same name, or one named "global" while it is still
                     // held, makes Add throw.
                     _items.Add(to.Owner.Name, to);
-                    to.UpdateNumbers(file, LUT);
+                    to.UpdateNumbers(file, lut);
                 }
             }
         }
 
-        public void InitObjects(IRFileSDK file,List<MivatiaMarker> list, float[] LUT)
+        public void InitObjects(IRFileSDK file,List<MivatiaMarker> list, float[] lut)
         {
             lock (_fileLock)
             {
@@ -50,12 +50,12 @@ namespace Mivatia.AnalyzIRFileSDK
                 {
                     var to = new MivatiaMarkerTemperatureObject(marker);
                     _items.Add(to.Owner.Name, to);
-                    to.UpdateNumbers(file, LUT);
+                    to.UpdateNumbers(file, lut);
                 }
             }
         }
 
-        public void AddGlobalMarker(MivatiaMarker globalMarker, IRFileSDK file, float[] LUT)
+        public void AddGlobalMarker(MivatiaMarker globalMarker, IRFileSDK file, float[] lut)
         {
             lock (_fileLock)
             {
@@ -64,7 +64,7 @@ namespace Mivatia.AnalyzIRFileSDK
 
                 var to = new MivatiaMarkerTemperatureObject(globalMarker);
                 _items.Add(to.Owner.Name, to);
-                to.UpdateNumbers(file, LUT);
+                to.UpdateNumbers(file, lut);
             }
         }
 
@@ -205,12 +205,12 @@ namespace Mivatia.AnalyzIRFileSDK
             {
                 if (_items.ContainsKey(oldName))
                 {
-                    var tc = _items[oldName];
+                    var temperatureObject = _items[oldName];
                     _items.Remove(oldName);
                     // Add throws if newName is already used. The object's Owner takes the new name
                     // too, since the other methods look objects up by Owner.Name.
-                    _items.Add(newName, tc);
-                    tc.Owner.Name = newName;
+                    _items.Add(newName, temperatureObject);
+                    temperatureObject.Owner.Name = newName;
                 }
             }
         }
@@ -230,57 +230,57 @@ namespace Mivatia.AnalyzIRFileSDK
 
         public DeltaParams CreateDeltaParams(MivatiaDeltaMarker deltaMarker)
         {
-            DeltaParams tData = new DeltaParams();
-            tData.SrcName = deltaMarker.Marker1Name;
+            DeltaParams deltaParams = new DeltaParams();
+            deltaParams.SrcName = deltaMarker.Marker1Name;
 
             // If the temperature type is none of Avg, Max or Min, the temperature stays 0 and the
             // value type stays at its default.
             float srcTemp = 0;
-            var MarkerTO = Get(deltaMarker.Marker1Name);
+            var srcObject = Get(deltaMarker.Marker1Name);
             if (deltaMarker.Marker1TemperatureType == MivatiaTemperatureType.Avg)
             {
-                tData.SrcValueType = Teltario.ThermalImageFile.ValueType.VT_AVG;
-                srcTemp = MarkerTO.Average;
+                deltaParams.SrcValueType = Teltario.ThermalImageFile.ValueType.VT_AVG;
+                srcTemp = srcObject.Average;
             }
             else if (deltaMarker.Marker1TemperatureType == MivatiaTemperatureType.Max)
             {
-                tData.SrcValueType = Teltario.ThermalImageFile.ValueType.VT_MAX;
-                srcTemp = MarkerTO.Max;
+                deltaParams.SrcValueType = Teltario.ThermalImageFile.ValueType.VT_MAX;
+                srcTemp = srcObject.Max;
             }
             else if (deltaMarker.Marker1TemperatureType == MivatiaTemperatureType.Min)
             {
-                tData.SrcValueType = Teltario.ThermalImageFile.ValueType.VT_MIN;
-                srcTemp = MarkerTO.Min;
+                deltaParams.SrcValueType = Teltario.ThermalImageFile.ValueType.VT_MIN;
+                srcTemp = srcObject.Min;
             }
             // A fixed-temperature side takes the temperature stored in the delta.
             if (deltaMarker.Marker1Name == MivatiaCommons.FIXED_TEMP_NAME)
                 srcTemp = deltaMarker.Temperature;
-            tData.SrcTemp = srcTemp;
+            deltaParams.SrcTemp = srcTemp;
 
-            tData.DestName = deltaMarker.Marker2Name;
+            deltaParams.DestName = deltaMarker.Marker2Name;
 
             float destTemp = 0;
-            var Marker2TO = Get(deltaMarker.Marker2Name);
+            var destObject = Get(deltaMarker.Marker2Name);
             if (deltaMarker.Marker2TemperatureType == MivatiaTemperatureType.Avg)
             {
-                tData.DestValueType = Teltario.ThermalImageFile.ValueType.VT_AVG;
-                destTemp = Marker2TO.Average;
+                deltaParams.DestValueType = Teltario.ThermalImageFile.ValueType.VT_AVG;
+                destTemp = destObject.Average;
             }
             else if (deltaMarker.Marker2TemperatureType == MivatiaTemperatureType.Max)
             {
-                tData.DestValueType = Teltario.ThermalImageFile.ValueType.VT_MAX;
-                destTemp = Marker2TO.Max;
+                deltaParams.DestValueType = Teltario.ThermalImageFile.ValueType.VT_MAX;
+                destTemp = destObject.Max;
             }
             else if (deltaMarker.Marker2TemperatureType == MivatiaTemperatureType.Min)
             {
-                tData.DestValueType = Teltario.ThermalImageFile.ValueType.VT_MIN;
-                destTemp = Marker2TO.Min;
+                deltaParams.DestValueType = Teltario.ThermalImageFile.ValueType.VT_MIN;
+                destTemp = destObject.Min;
             }
             if (deltaMarker.Marker2Name == MivatiaCommons.FIXED_TEMP_NAME)
                 destTemp = deltaMarker.Temperature;
-            tData.DestTemp = destTemp;
+            deltaParams.DestTemp = destTemp;
 
-            return tData;
+            return deltaParams;
         }
 
         private void ClearMarkersNotGlobal()
