@@ -235,9 +235,8 @@ namespace Mivatia.AnalyzIRFileSDK
                 {
                     iTransparency = transparency;
                 }
-                NORVAVANPalette palette = ownerPalette;
 
-                if (Image == null || Palette != palette || LUT != ownerLUT || Transparency != iTransparency || Threshold != iThreshold)
+                if (Image == null || Palette != ownerPalette || LUT != ownerLUT || Transparency != iTransparency || Threshold != iThreshold)
                 {
                     LUT = ownerLUT;
                     ushort scaleMaxAD = TemperatureToMinAD(ownerScaleMax);
@@ -254,7 +253,7 @@ namespace Mivatia.AnalyzIRFileSDK
                             thresholdMaxAD = TemperatureToMaxAD(iThreshold.Max);
                             thresholdMinAD = TemperatureToMinAD(iThreshold.Min);
                         }
-                        Palette = palette;
+                        Palette = ownerPalette;
                         LUT = ownerLUT;
                         Transparency = iTransparency;
                         Threshold = iThreshold;
@@ -337,9 +336,8 @@ namespace Mivatia.AnalyzIRFileSDK
                 {
                     transparency = owner.Transparency;
                 }
-                NORVAVANPalette iPalette = palette;
 
-                if (Image == null || Palette != iPalette || LUT != owner.LUT || Transparency != transparency || Threshold != threshold)
+                if (Image == null || Palette != palette || LUT != owner.LUT || Transparency != transparency || Threshold != threshold)
                 {
                     ushort scaleMaxAD = TemperatureToMinAD(scaleMax);
                     ushort scaleMinAD = TemperatureToMaxAD(scaleMin);
@@ -889,14 +887,14 @@ namespace Mivatia.AnalyzIRFileSDK
             value = NORVAVANMarkerADPoint.Empty;
             OWBADPoint hPointValue;
             OWBADPoint lPointValue;
-            float sumTemperature;
+            float sumValue;
             int count;
 
-            if (GetPointListAD(pointList, ignoreZero, out hPointValue, out lPointValue, out sumTemperature, out count))
+            if (GetPointListAD(pointList, ignoreZero, out hPointValue, out lPointValue, out sumValue, out count))
             {
                 value.Max = hPointValue;
                 value.Min = lPointValue;
-                value.Avg = (ushort)Math.Round(sumTemperature / count);
+                value.Avg = (ushort)Math.Round(sumValue / count);
                 return true;
             }
             return false;
@@ -905,7 +903,7 @@ namespace Mivatia.AnalyzIRFileSDK
         /// Points outside the frame are skipped rather than treated as errors. A point listed twice
         /// is counted twice.
         /// </summary>
-        public bool GetPointListAD(List<Point> pointList, bool ignoreZero, out OWBADPoint hPointValue, out OWBADPoint lPointValue, out float sumTemperature, out int count)
+        public bool GetPointListAD(List<Point> pointList, bool ignoreZero, out OWBADPoint hPointValue, out OWBADPoint lPointValue, out float sumValue, out int count)
         {
             int cameraWidth = ValuesInner.GetLength(0);
             int cameraHeight = ValuesInner.GetLength(1);
@@ -916,7 +914,7 @@ namespace Mivatia.AnalyzIRFileSDK
             lPointValue = OWBADPoint.Empty;
             hPointValue.Value = 0;
             lPointValue.Value = 65535;
-            sumTemperature = 0f;
+            sumValue = 0f;
             count = 0;
             bool isFirst = true;
 
@@ -928,7 +926,7 @@ namespace Mivatia.AnalyzIRFileSDK
                     if (_Values[point.X, point.Y] == 0 && ignoreZero)
                         continue;
 
-                    sumTemperature += _Values[point.X, point.Y];
+                    sumValue += _Values[point.X, point.Y];
                     count++;
                     if (isFirst)
                     {
@@ -1048,14 +1046,14 @@ namespace Mivatia.AnalyzIRFileSDK
             value = NORVAVANMarkerADPoint.Empty;
             OWBADPoint hPointValue;
             OWBADPoint lPointValue;
-            float sumTemperature;
+            float sumValue;
             int count;
 
-            if (GetPolylineAD(points, ignoreZero, out hPointValue, out lPointValue, out sumTemperature, out count))
+            if (GetPolylineAD(points, ignoreZero, out hPointValue, out lPointValue, out sumValue, out count))
             {
                 value.Max = hPointValue;
                 value.Min = lPointValue;
-                value.Avg = (ushort)Math.Round(sumTemperature / count);
+                value.Avg = (ushort)Math.Round(sumValue / count);
                 return true;
             }
             return false;
@@ -1065,13 +1063,13 @@ namespace Mivatia.AnalyzIRFileSDK
         /// Merges the statistics of every segment. The extreme values from the first segment that
         /// returns data start the comparison. Fewer than two points returns false.
         /// </summary>
-        public bool GetPolylineAD(Point[] points, bool ignoreZero, out OWBADPoint hPointValue, out OWBADPoint lPointValue, out float sumTemperature, out int count)
+        public bool GetPolylineAD(Point[] points, bool ignoreZero, out OWBADPoint hPointValue, out OWBADPoint lPointValue, out float sumValue, out int count)
         {
             hPointValue = OWBADPoint.Empty;
             lPointValue = OWBADPoint.Empty;
             hPointValue.Value = 0;
             lPointValue.Value = 65535;
-            sumTemperature = 0f;
+            sumValue = 0f;
             count = 0;
             int pointCount = points.GetLength(0);
             bool isFirst = true;
@@ -1104,7 +1102,7 @@ namespace Mivatia.AnalyzIRFileSDK
                                     lPointValue = tmpMinValue;
                                 }
                             }
-                            sumTemperature += tmpSumValue;
+                            sumValue += tmpSumValue;
                             count += tmpCount;
                         }
                     }
@@ -1131,22 +1129,22 @@ namespace Mivatia.AnalyzIRFileSDK
             int cameraWidth = ValuesInner.GetLength(0);
             int cameraHeight = ValuesInner.GetLength(1);
 
-            Point btmPoint = new Point(startP.X, startP.Y);
-            Point topPoint = new Point(endP.X, endP.Y);
+            Point startPoint = new Point(startP.X, startP.Y);
+            Point endPoint = new Point(endP.X, endP.Y);
             valueList = new List<ushort>();
 
-            if (Math.Abs(topPoint.X - btmPoint.X) >= Math.Abs(topPoint.Y - btmPoint.Y))
+            if (Math.Abs(endPoint.X - startPoint.X) >= Math.Abs(endPoint.Y - startPoint.Y))
             {
-                maxItem = Math.Abs(topPoint.X - btmPoint.X);
+                maxItem = Math.Abs(endPoint.X - startPoint.X);
             }
-            else maxItem = Math.Abs(topPoint.Y - btmPoint.Y);
+            else maxItem = Math.Abs(endPoint.Y - startPoint.Y);
 
             // The step count is the larger of the two axis distances, so each step moves at most
             // one pixel along either axis. For example, from (0,0) to (4,2): maxItem is 4,
             // xIncrement is 1 and yIncrement is 0.5. Equal start and end points would make maxItem
             // 0, which is why the callers skip repeated points.
-            xIncrement = (float)(topPoint.X - btmPoint.X) / (float)maxItem;
-            yIncrement = (float)(topPoint.Y - btmPoint.Y) / (float)maxItem;
+            xIncrement = (float)(endPoint.X - startPoint.X) / (float)maxItem;
+            yIncrement = (float)(endPoint.Y - startPoint.Y) / (float)maxItem;
 
             int minXItem = 0;
             int maxXItem = maxItem;
@@ -1154,26 +1152,26 @@ namespace Mivatia.AnalyzIRFileSDK
             // leaves the default step range in place.
             if (xIncrement > Single.Epsilon)
             {
-                minXItem = (int)Math.Ceiling(-btmPoint.X / xIncrement);
-                maxXItem = (int)Math.Floor((cameraWidth - btmPoint.X) / xIncrement);
+                minXItem = (int)Math.Ceiling(-startPoint.X / xIncrement);
+                maxXItem = (int)Math.Floor((cameraWidth - startPoint.X) / xIncrement);
             }
             else if (xIncrement < -1e-45f)
             {
-                maxXItem = (int)Math.Ceiling(-btmPoint.X / xIncrement);
-                minXItem = (int)Math.Floor((cameraWidth - btmPoint.X) / xIncrement);
+                maxXItem = (int)Math.Ceiling(-startPoint.X / xIncrement);
+                minXItem = (int)Math.Floor((cameraWidth - startPoint.X) / xIncrement);
             }
 
             int minYItem = 0;
             int maxYItem = maxItem;
             if (yIncrement > Single.Epsilon)
             {
-                minYItem = (int)Math.Ceiling(-btmPoint.Y / yIncrement);
-                maxYItem = (int)Math.Floor((cameraHeight - btmPoint.Y) / yIncrement);
+                minYItem = (int)Math.Ceiling(-startPoint.Y / yIncrement);
+                maxYItem = (int)Math.Floor((cameraHeight - startPoint.Y) / yIncrement);
             }
             else if (yIncrement < -1e-45f)
             {
-                maxYItem = (int)Math.Ceiling(-btmPoint.Y / yIncrement);
-                minYItem = (int)Math.Floor((cameraHeight - btmPoint.Y) / yIncrement);
+                maxYItem = (int)Math.Ceiling(-startPoint.Y / yIncrement);
+                minYItem = (int)Math.Floor((cameraHeight - startPoint.Y) / yIncrement);
             }
             // The step range is narrowed to the steps whose estimated positions fall inside the
             // frame on both axes.
@@ -1197,8 +1195,8 @@ namespace Mivatia.AnalyzIRFileSDK
                 maxItemCount = maxYItem;
             }
 
-            realX = btmPoint.X + minItemCount * xIncrement;
-            realY = btmPoint.Y + minItemCount * yIncrement;
+            realX = startPoint.X + minItemCount * xIncrement;
+            realY = startPoint.Y + minItemCount * yIncrement;
             for (int i = minItemCount; i <= maxItemCount; i++)
             {
                 x = (int)Math.Round(realX);
@@ -1226,7 +1224,7 @@ namespace Mivatia.AnalyzIRFileSDK
         /// This is the same walk as the list overload, but it keeps the maximum, minimum, sum and
         /// count instead of the samples.
         /// </summary>
-        public bool GetPolylineAD(Point startP, Point endP, bool ignoreZero, out OWBADPoint hPointValue, out OWBADPoint lPointValue, out float sumTemperature, out int count)
+        public bool GetPolylineAD(Point startP, Point endP, bool ignoreZero, out OWBADPoint hPointValue, out OWBADPoint lPointValue, out float sumValue, out int count)
         {
             int maxItem, x, y;
             float xIncrement, yIncrement, realX, realY;
@@ -1234,49 +1232,49 @@ namespace Mivatia.AnalyzIRFileSDK
             int cameraWidth = ValuesInner.GetLength(0);
             int cameraHeight = ValuesInner.GetLength(1);
 
-            Point btmPoint = new Point(startP.X, startP.Y);
-            Point topPoint = new Point(endP.X, endP.Y);
+            Point startPoint = new Point(startP.X, startP.Y);
+            Point endPoint = new Point(endP.X, endP.Y);
             bool isFirst = true;
             hPointValue = OWBADPoint.Empty;
             lPointValue = OWBADPoint.Empty;
             hPointValue.Value = 0;
             lPointValue.Value = 65535;
-            sumTemperature = 0f;
+            sumValue = 0f;
             count = 0;
 
-            if (Math.Abs(topPoint.X - btmPoint.X) >= Math.Abs(topPoint.Y - btmPoint.Y))
+            if (Math.Abs(endPoint.X - startPoint.X) >= Math.Abs(endPoint.Y - startPoint.Y))
             {
-                maxItem = Math.Abs(topPoint.X - btmPoint.X);
+                maxItem = Math.Abs(endPoint.X - startPoint.X);
             }
-            else maxItem = Math.Abs(topPoint.Y - btmPoint.Y);
+            else maxItem = Math.Abs(endPoint.Y - startPoint.Y);
 
-            xIncrement = (float)(topPoint.X - btmPoint.X) / (float)maxItem;
-            yIncrement = (float)(topPoint.Y - btmPoint.Y) / (float)maxItem;
+            xIncrement = (float)(endPoint.X - startPoint.X) / (float)maxItem;
+            yIncrement = (float)(endPoint.Y - startPoint.Y) / (float)maxItem;
 
             int minXItem = 0;
             int maxXItem = maxItem;
             if (xIncrement > Single.Epsilon)
             {
-                minXItem = (int)Math.Ceiling(-btmPoint.X / xIncrement);
-                maxXItem = (int)Math.Floor((cameraWidth - btmPoint.X) / xIncrement);
+                minXItem = (int)Math.Ceiling(-startPoint.X / xIncrement);
+                maxXItem = (int)Math.Floor((cameraWidth - startPoint.X) / xIncrement);
             }
             else if (xIncrement < -1e-45f)
             {
-                maxXItem = (int)Math.Ceiling(-btmPoint.X / xIncrement);
-                minXItem = (int)Math.Floor((cameraWidth - btmPoint.X) / xIncrement);
+                maxXItem = (int)Math.Ceiling(-startPoint.X / xIncrement);
+                minXItem = (int)Math.Floor((cameraWidth - startPoint.X) / xIncrement);
             }
 
             int minYItem = 0;
             int maxYItem = maxItem;
             if (yIncrement > Single.Epsilon)
             {
-                minYItem = (int)Math.Ceiling(-btmPoint.Y / yIncrement);
-                maxYItem = (int)Math.Floor((cameraHeight - btmPoint.Y) / yIncrement);
+                minYItem = (int)Math.Ceiling(-startPoint.Y / yIncrement);
+                maxYItem = (int)Math.Floor((cameraHeight - startPoint.Y) / yIncrement);
             }
             else if (yIncrement < -1e-45f)
             {
-                maxYItem = (int)Math.Ceiling(-btmPoint.Y / yIncrement);
-                minYItem = (int)Math.Floor((cameraHeight - btmPoint.Y) / yIncrement);
+                maxYItem = (int)Math.Ceiling(-startPoint.Y / yIncrement);
+                minYItem = (int)Math.Floor((cameraHeight - startPoint.Y) / yIncrement);
             }
             int minItemCount = 0;
             int maxItemCount = maxItem;
@@ -1299,8 +1297,8 @@ namespace Mivatia.AnalyzIRFileSDK
             }
 
 
-            realX = btmPoint.X + minItemCount * xIncrement;
-            realY = btmPoint.Y + minItemCount * yIncrement;
+            realX = startPoint.X + minItemCount * xIncrement;
+            realY = startPoint.Y + minItemCount * yIncrement;
             for (int i = minItemCount; i <= maxItemCount; i++)
             {
                 x = (int)Math.Round(realX);
@@ -1309,7 +1307,7 @@ namespace Mivatia.AnalyzIRFileSDK
                 {
                     if (_Values != null && !(_Values[x, y] == 0 && ignoreZero))
                     {
-                        sumTemperature += _Values[x, y];
+                        sumValue += _Values[x, y];
                         count++;
 
                         if (isFirst)
@@ -1707,7 +1705,7 @@ namespace Mivatia.AnalyzIRFileSDK
                         if (paletteIndex > palette.NoOfColors - 1)
                             paletteIndex = Convert.ToByte(palette.NoOfColors - 1);
 
-                        byte iTransparency = transparency;
+                        byte alpha = transparency;
                         if (thresholdEnabled)
                         {
                             // Counts outside the thresholdMinAD..thresholdMaxAD band are made
@@ -1715,14 +1713,14 @@ namespace Mivatia.AnalyzIRFileSDK
                             // transparency.
                             if (orgValue > thresholdMaxAD || orgValue < thresholdMinAD)
                             {
-                                iTransparency = 0;
+                                alpha = 0;
                             }
                         }
                         *ptr = palette.Colors[paletteIndex].B;
                         ptr[1] = palette.Colors[paletteIndex].G;
                         ptr[2] = palette.Colors[paletteIndex].R;
                         // The fourth byte is alpha. 255 is opaque and 0 is invisible.
-                        ptr[3] = iTransparency;
+                        ptr[3] = alpha;
 
                         ptr += 4;
                     }
@@ -1809,20 +1807,20 @@ namespace Mivatia.AnalyzIRFileSDK
                         if (paletteIndex > palette.NoOfColors - 1)
                             paletteIndex = Convert.ToByte(palette.NoOfColors - 1);
 
-                        byte iTransparency = transparency;
+                        byte alpha = transparency;
                         if (thresholdEnabled)
                         {
                             // As in the raw-count version, values outside the threshold band get
                             // alpha 0.
                             if (orgValue > thresholdMax || orgValue < thresholdMin)
                             {
-                                iTransparency = 0;
+                                alpha = 0;
                             }
                         }
                         *ptr = palette.Colors[paletteIndex].B;
                         ptr[1] = palette.Colors[paletteIndex].G;
                         ptr[2] = palette.Colors[paletteIndex].R;
-                        ptr[3] = iTransparency;
+                        ptr[3] = alpha;
 
                         ptr += 4;
                     }
