@@ -246,7 +246,7 @@ namespace Mivatia.AnalyzIRFileSDK
 			value = MarkerADPoint.Empty;
 			value.Max = new ADPoint(0, 0, 0);
 			// Starting values are placeholders; the first counted pixel replaces both through
-			// flag.
+			// isFirst.
 			value.Min = new ADPoint(0, 0, 65535);
 			float avgSum = 0;
 			int count = 0;
@@ -254,18 +254,18 @@ namespace Mivatia.AnalyzIRFileSDK
 			int rightPosition = rect.Right;
 			int topPosition = rect.Top;
 			int bottomPosition = rect.Bottom;
-			bool flag = true;
+			bool isFirst = true;
 			for (int i = topPosition; i <= bottomPosition; i++)
 				for (int j = leftPosition; j <= rightPosition; j++)
 				{
 					if (Values[i, j] == 0 && ignoreZero) continue;
 					avgSum += Values[i, j];
 					count++;
-					if (flag)
+					if (isFirst)
 					{
 						value.Max = new ADPoint(j, i, Values[i, j]);
 						value.Min = new ADPoint(j, i, Values[i, j]);
-						flag = false;
+						isFirst = false;
 						continue;
 					}
 
@@ -338,7 +338,7 @@ namespace Mivatia.AnalyzIRFileSDK
 			double rectWidthPower = Math.Pow((double)(halfRectWidth), 2);
 			double rectHeightPower = Math.Pow((double)(halfRectHeight), 2);
 			double rectScale = rectWidthPower / rectHeightPower;
-			bool flag = true;
+			bool isFirst = true;
 			// At j=0 the top and bottom rows are the same row, so only the top one is read.
 			for (int j = 0; j < halfRectHeight; j++)
 			{
@@ -360,7 +360,7 @@ namespace Mivatia.AnalyzIRFileSDK
 						if (Values[topPosition, i] == 0 && ignoreZero) continue;
 						sumValue += Values[topPosition, i];
 						count++;
-						if (flag)
+						if (isFirst)
 						{
 							hPointValue.X = i;
 							hPointValue.Y = topPosition;
@@ -369,7 +369,7 @@ namespace Mivatia.AnalyzIRFileSDK
 							lPointValue.X = i;
 							lPointValue.Y = topPosition;
 							lPointValue.Value = Values[topPosition, i];
-							flag = false;
+							isFirst = false;
 							continue;
 						}
 						if (Values[topPosition, i] > hPointValue.Value)
@@ -393,7 +393,7 @@ namespace Mivatia.AnalyzIRFileSDK
 						if (Values[bottomPosition, i] == 0 && ignoreZero) continue;
 						sumValue += Values[bottomPosition, i];
 						count++;
-						if (flag)
+						if (isFirst)
 						{
 							hPointValue.X = i;
 							hPointValue.Y = bottomPosition;
@@ -402,7 +402,7 @@ namespace Mivatia.AnalyzIRFileSDK
 							lPointValue.X = i;
 							lPointValue.Y = bottomPosition;
 							lPointValue.Value = Values[bottomPosition, i];
-							flag = false;
+							isFirst = false;
 							continue;
 						}
 						if (Values[bottomPosition, i] > hPointValue.Value)
@@ -468,7 +468,7 @@ namespace Mivatia.AnalyzIRFileSDK
 			lPointValue.Value = 65535;
 			sumTemperature = 0.0f;
 			count = 0;
-			bool flag = true;
+			bool isFirst = true;
 			for (int i = 0; i < pointList.Count; i++)
 			{
 				Point pointTemp = pointList[i];
@@ -478,7 +478,7 @@ namespace Mivatia.AnalyzIRFileSDK
 				if (Values[pointTemp.Y, pointTemp.X] == 0 && ignoreZero) continue;
 				sumTemperature += Values[pointTemp.Y, pointTemp.X];
 				count++;
-				if (flag)
+				if (isFirst)
 				{
 					hPointValue.X = pointTemp.X;
 					hPointValue.Y = pointTemp.Y;
@@ -486,7 +486,7 @@ namespace Mivatia.AnalyzIRFileSDK
 					lPointValue.X = pointTemp.X;
 					lPointValue.Y = pointTemp.Y;
 					lPointValue.Value = Values[pointTemp.Y, pointTemp.X];
-					flag = false;
+					isFirst = false;
 					continue;
 				}
 
@@ -537,7 +537,7 @@ namespace Mivatia.AnalyzIRFileSDK
 			sumTemperature = 0.0f;
 			count = 0;
 			int pointsCount = points.GetLength(0);
-			bool IsFirstNonEmptyMarker = true;
+			bool isFirst = true;
 			if (pointsCount > 1)
 			{
 				// With fewer than two points no segment exists, and the result is false.
@@ -550,11 +550,11 @@ namespace Mivatia.AnalyzIRFileSDK
 						int countTemp = 0;
 						if (GetPolylineAD(points[i], points[i + 1], ignoreZero, out HPointValueTemp, out LPointValueTemp, out SumValueTemp, out countTemp))
 						{
-							if (IsFirstNonEmptyMarker)
+							if (isFirst)
 							{
 								hPointValue = HPointValueTemp;
 								lPointValue = LPointValueTemp;
-								IsFirstNonEmptyMarker = false;
+								isFirst = false;
 							}
 							else
 							{
@@ -586,7 +586,7 @@ namespace Mivatia.AnalyzIRFileSDK
 			float xInc, yInc, xOfFrame, yOfFrame;
 			Point startPoint = new Point(startP.X, startP.Y);
 			Point endPoint = new Point(endP.X, endP.Y);
-			bool flag = true;
+			bool isFirst = true;
 			hPointValue = ADPoint.Empty;
 			lPointValue = ADPoint.Empty;
 			hPointValue.Value = 0;
@@ -662,7 +662,7 @@ namespace Mivatia.AnalyzIRFileSDK
 					}
 					sumTemperature += Values[yOfPoint, xOfPoint];
 					count++;
-					if (flag)
+					if (isFirst)
 					{
 						hPointValue.X = xOfPoint;
 						hPointValue.Y = yOfPoint;
@@ -670,7 +670,7 @@ namespace Mivatia.AnalyzIRFileSDK
 						lPointValue.X = xOfPoint;
 						lPointValue.Y = yOfPoint;
 						lPointValue.Value = Values[yOfPoint, xOfPoint];
-						flag = false;
+						isFirst = false;
 						xOfFrame += xInc;
 						yOfFrame += yInc;
 						continue;
@@ -958,19 +958,19 @@ namespace Mivatia.AnalyzIRFileSDK
 								color = 0;
 							if (color > palette.NoOfColors - 1)
 								color = Convert.ToByte(palette.NoOfColors - 1);
-							Byte A = (Byte)255;
+							Byte alpha = 255;
 							if (thresholdEnabled)
 							{
 								// Pixels outside the threshold AD band become fully transparent,
 								// and those inside stay opaque.
 								if ((valueOfDraw > thresholdMaxAD)||(valueOfDraw < thresholdMinAD))
-									A = (Byte)0;
+									alpha = 0;
 							}
 							//Bgra32
 							*(ptr2) = palette.Colors[color].B;
 							*(ptr2 + 1) = palette.Colors[color].G;
 							*(ptr2 + 2) = palette.Colors[color].R;
-							*(ptr2 + 3) = A;
+							*(ptr2 + 3) = alpha;
 							ptr2 += 4;
 						}
 						ptr2 += offset2;

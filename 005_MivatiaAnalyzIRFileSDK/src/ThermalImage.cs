@@ -176,8 +176,7 @@ namespace Mivatia.AnalyzIRFileSDK
             {
                 // Delta sources are resolved against this frame's _markers, so the values read here
                 // are what Sync(Marker) computed for this frame.
-                IMarkerCollection markers = _markers;
-                IMarker srcMarker = markers[deltaParams.SrcName];
+                IMarker srcMarker = _markers[deltaParams.SrcName];
                 // A value type outside Max, Min and Average leaves srcValue at 0, so the delta
                 // then equals minus the destination value.
                 switch (deltaParams.SrcValueType)
@@ -200,8 +199,7 @@ namespace Mivatia.AnalyzIRFileSDK
             }
             else
             {
-                IMarkerCollection markers = _markers;
-                IMarker destMarker = markers[deltaParams.DestName];
+                IMarker destMarker = _markers[deltaParams.DestName];
                 switch (deltaParams.DestValueType)
                 {
                     case ValueType.Max:
