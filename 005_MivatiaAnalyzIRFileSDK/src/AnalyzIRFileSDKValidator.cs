@@ -41,10 +41,10 @@ namespace Mivatia.AnalyzIRFileSDK
         {
             // A file is reported as JPG only if it opens; any exception counts as not valid.
             Teltario.ThermalImageFile.FileType fileType = Teltario.ThermalImageFile.FileType.FILE_TYPE_NONE;
-            JPGIRFileSDK viewModel = new JPGIRFileSDK(MivatiaFileCreateMode.LUT);
+            JPGIRFileSDK file = new JPGIRFileSDK(MivatiaFileCreateMode.LUT);
             try
             {
-                if (viewModel.Open(fileName, FileMode.Open))
+                if (file.Open(fileName, FileMode.Open))
                     fileType = Teltario.ThermalImageFile.FileType.FILE_TYPE_JPG;
                 else
                     fileType = Teltario.ThermalImageFile.FileType.FILE_TYPE_NONE;
@@ -56,7 +56,7 @@ namespace Mivatia.AnalyzIRFileSDK
             finally
             {
                 // Close runs even after a failed or throwing Open, so the file is not left open.
-                viewModel.Close();
+                file.Close();
             }
             return fileType;
         }

@@ -144,11 +144,11 @@ namespace Mivatia.AnalyzIRFileSDK
             {
                 return 0;
             }
-            double l_Division = x / y;
+            double quotient = x / y;
 
             // The result takes the sign of y, not of x. For example, Mod(-1, 3) gives 2 and Mod(5,
             // -3) gives -1.
-            return y * (l_Division - System.Math.Floor(l_Division));
+            return y * (quotient - System.Math.Floor(quotient));
         } //Mod()
 
         ///<summary>

@@ -63,8 +63,8 @@ namespace Mivatia.AnalyzIRFileSDK
 				return 0;
 			}
 
-			double d = x / y;
-			return y * (d - Math.Floor(d));
+			double quotient = x / y;
+			return y * (quotient - Math.Floor(quotient));
 		}
 		/// <summary>
 		/// The tolerance is absolute. Near 300 K, float steps are about 3e-5, so this acts as exact

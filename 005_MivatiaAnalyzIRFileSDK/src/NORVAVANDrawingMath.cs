@@ -76,9 +76,9 @@ namespace Mivatia.AnalyzIRFileSDK {
 				/// </summary>
 				public static float PointToLineDistance(System.Drawing.PointF sPoint,System.Drawing.PointF ePoint,System.Drawing.PointF tPoint) {
 						PointF linePoint=new PointF(ePoint.X-sPoint.X,ePoint.Y-sPoint.Y);             //线
-						PointF tagePoint=new PointF(tPoint.X-sPoint.X,tPoint.Y-sPoint.Y);             //标
+						PointF targetPoint=new PointF(tPoint.X-sPoint.X,tPoint.Y-sPoint.Y);             //标
 
-						float val=(linePoint.X*tagePoint.X+linePoint.Y*tagePoint.Y);
+						float val=(linePoint.X*targetPoint.X+linePoint.Y*targetPoint.Y);
 						val/=(sPoint.X-ePoint.X)*(sPoint.X-ePoint.X)+(sPoint.Y-ePoint.Y)*(sPoint.Y - ePoint.Y);
 
 						if (val<0f) {
@@ -108,8 +108,8 @@ namespace Mivatia.AnalyzIRFileSDK {
 						PointF internalPoint=new PointF(point.X,point.Y);
 
 						for (i=0;i<pointList.Length;i++) {
-								PointF pointI=(PointF)pointList[i];
-								PointF pointJ=(PointF)pointList[j];
+								PointF pointI=pointList[i];
+								PointF pointJ=pointList[j];
 
 								//以20为例:判断(10,20)在x线以上，(30和50)都在以下，则所需要的实心点的X值为大于10的
 								//以20为例:判断(30,20)在X线以下，(10和50)都在以上，则所需要的实心点的X值为小于30的
@@ -135,8 +135,8 @@ namespace Mivatia.AnalyzIRFileSDK {
 
 						intersection.Clear();
 						for (i=0;i<points.Length;i++) { 
-								PointF pointI=(PointF)points[i];
-								PointF pointJ=(PointF)points[j];
+								PointF pointI=points[i];
+								PointF pointJ=points[j];
 
 								if ((pointI.Y<y && pointJ.Y>=y) || (pointJ.Y<y && pointI.Y>=y)) { 
 										intersection.Add((int)System.Math.Round(pointI.X+(y-pointI.Y)/(pointJ.Y-pointI.Y)*(pointJ.X-pointI.X))); 
