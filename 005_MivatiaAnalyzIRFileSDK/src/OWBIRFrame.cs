@@ -1143,8 +1143,8 @@ namespace Mivatia.AnalyzIRFileSDK
             // one pixel along either axis. For example, from (0,0) to (4,2): maxItem is 4,
             // xIncrement is 1 and yIncrement is 0.5. Equal start and end points would make maxItem
             // 0, which is why the callers skip repeated points.
-            xIncrement = (float)(endPoint.X - startPoint.X) / (float)maxItem;
-            yIncrement = (float)(endPoint.Y - startPoint.Y) / (float)maxItem;
+            xIncrement = (float)(endPoint.X - startPoint.X) / maxItem;
+            yIncrement = (float)(endPoint.Y - startPoint.Y) / maxItem;
 
             int minXItem = 0;
             int maxXItem = maxItem;
@@ -1248,8 +1248,8 @@ namespace Mivatia.AnalyzIRFileSDK
             }
             else maxItem = Math.Abs(endPoint.Y - startPoint.Y);
 
-            xIncrement = (float)(endPoint.X - startPoint.X) / (float)maxItem;
-            yIncrement = (float)(endPoint.Y - startPoint.Y) / (float)maxItem;
+            xIncrement = (float)(endPoint.X - startPoint.X) / maxItem;
+            yIncrement = (float)(endPoint.Y - startPoint.Y) / maxItem;
 
             int minXItem = 0;
             int maxXItem = maxItem;
