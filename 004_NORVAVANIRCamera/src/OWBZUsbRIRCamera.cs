@@ -92,7 +92,7 @@ namespace NORVAVAN.IRCamera
                     if (AutoCalibrateInner != value)
                     {
                         // The calibration-mode call reports success with 0, not 200.
-                        if (OWBZUsbSDK.PutSensorCaliMode(HRest, value ? "auto" : "manual") == OWBZUsbSDK.ZUSB_CALI_MODE_OK)
+                        if (OWBZUsbSDK.PutSensorCaliMode(HRest, value ? "auto" : "manual") == 0)
                         {
                             AutoCalibrateInner = value;
                         }
@@ -128,7 +128,7 @@ namespace NORVAVAN.IRCamera
                         config.Selected_T_Range = (int)TemperatureRanges[value].Tag + 1;
                         // The cached value changes only when the device accepts the change with
                         // 200. Otherwise the old value stays in effect.
-                        if (OWBZUsbSDK.PutSensorJConfig(HRest, config) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                        if (OWBZUsbSDK.PutSensorJConfig(HRest, config) == 200)
                         {
                             FullTemperatureRangeIndex = (int)TemperatureRanges[value].Tag;
                             TemperatureRangeIndexInner = value;
@@ -172,7 +172,7 @@ namespace NORVAVAN.IRCamera
                         {
                             OWBZUsbSDK.SensorJConfig_Selected_Lens config2 = new OWBZUsbSDK.SensorJConfig_Selected_Lens();
                             config2.Selected_Lens = value + 1;
-                            if (OWBZUsbSDK.PutSensorJConfig(HRest, config2) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                            if (OWBZUsbSDK.PutSensorJConfig(HRest, config2) == 200)
                             {
                                 LensIndexInner = value;
                                 // The range list is rebuilt before the LUT is loaded, because the
@@ -186,7 +186,7 @@ namespace NORVAVAN.IRCamera
                             OWBZUsbSDK.SensorJConfig config = new OWBZUsbSDK.SensorJConfig();
                             config.Selected_Lens = value + 1;
                             config.Selected_T_Range = temperatureRangeIndices[0] + 1;
-                            if (OWBZUsbSDK.PutSensorJConfig(HRest, config) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                            if (OWBZUsbSDK.PutSensorJConfig(HRest, config) == 200)
                             {
                                 LensIndexInner = value;
                                 FullTemperatureRangeIndex = temperatureRangeIndices[0];
@@ -220,7 +220,7 @@ namespace NORVAVAN.IRCamera
                         // The device sets both mirror axes in one call, so the other axis keeps
                         // its cached value.
                         mirror.V = VertMirrorInner;
-                        if (OWBZUsbSDK.PutSensorMirror(HRest, mirror) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                        if (OWBZUsbSDK.PutSensorMirror(HRest, mirror) == 200)
                         {
                             HorizMirrorInner = value;
                         }
@@ -248,7 +248,7 @@ namespace NORVAVAN.IRCamera
                         OWBZUsbSDK.SensorMirror mirror = new OWBZUsbSDK.SensorMirror();
                         mirror.H = HorizMirrorInner;
                         mirror.V = value;
-                        if (OWBZUsbSDK.PutSensorMirror(HRest, mirror) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                        if (OWBZUsbSDK.PutSensorMirror(HRest, mirror) == 200)
                         {
                             VertMirrorInner = value;
                         }
@@ -344,7 +344,7 @@ namespace NORVAVAN.IRCamera
 
                 // 返回值为0的话表示出错，相机没有初始温度表。
                 int ret = OWBZUsbSDK.GetSensorCurrentLUTIndex(HRest, ref lutIndex);
-                if (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (ret != 200)
                 {
                     ErrorCode = ret;
                     return;
@@ -354,7 +354,7 @@ namespace NORVAVAN.IRCamera
                 ret = OWBZUsbSDK.GetSensorLUTTable(HRest, lutIndex, ref lutItems);
                 // At least two breakpoints are needed to form one segment. With fewer, the
                 // existing LUT is kept.
-                if (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || lutItems == null || lutItems.Length < 2)
+                if (ret != 200 || lutItems == null || lutItems.Length < 2)
                 {
                     ErrorCode = ret;
                     return;
@@ -527,7 +527,7 @@ namespace NORVAVAN.IRCamera
                     // 获取基本信息。
                     OWBZUsbSDK.AdminInfo adminInfo = null;
                     int ret = OWBZUsbSDK.GetAdminInfo(HRest, ref adminInfo);
-                    if (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                    if (ret != 200)
                     {
                         ErrorCode = ret;
                         return false;
@@ -573,7 +573,7 @@ namespace NORVAVAN.IRCamera
                         // 获取图像平面宽度与高度。
                         OWBZUsbSDK.SensorDimension sensorDimension = null;
                         ret = OWBZUsbSDK.GetSensorDimension(HRest, ref sensorDimension);
-                        if (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                        if (ret != 200)
                         {
                             ErrorCode = ret;
                             return false;
@@ -594,7 +594,7 @@ namespace NORVAVAN.IRCamera
                         {
                             OWBZUsbSDK.StreamUsb endpoint = null;
                             ret = OWBZUsbSDK.GetStreamUsb(HRest, ref endpoint);
-                            if (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                            if (ret != 200)
                             {
                                 // The unlock is sent before returning on this failure only.
                                 OWBZUsbSDK.PostAndroidUnlock(HRest);
@@ -612,7 +612,7 @@ namespace NORVAVAN.IRCamera
                         // 获取帧率。
                         int value = 0;
                         ret = OWBZUsbSDK.GetAdminMaxFPS(HRest, ref value);
-                        if (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                        if (ret != 200)
                         {
                             // A failed read gives 0, so FrameRate falls back to 30 fps, as it does
                             // for a zero or negative value.
@@ -631,7 +631,7 @@ namespace NORVAVAN.IRCamera
                         // 获取校正模式。
                         string sensorCaliMode = string.Empty;
                         ret = OWBZUsbSDK.GetSensorCaliMode(HRest, ref sensorCaliMode);
-                        if (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                        if (ret != 200)
                         {
                             ErrorCode = ret;
                             return false;
@@ -644,13 +644,13 @@ namespace NORVAVAN.IRCamera
                         ret = OWBZUsbSDK.GetSensorLens(HRest, ref sensorLensArray);
                         // When unsealed, a missing lens list is tolerated and the single default
                         // lens and range from InitProperties remain.
-                        if (Sealed && (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || sensorLensArray == null)) // 封装状态下出错返回
+                        if (Sealed && (ret != 200 || sensorLensArray == null)) // 封装状态下出错返回
                         {
                             ErrorCode = ret;
                             return false;
                         }
 
-                        if (ret == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && sensorLensArray != null)
+                        if (ret == 200 && sensorLensArray != null)
                         {
                             // Entry 0 of each SDK list is skipped, and device entries are numbered
                             // from 1. The local arrays are zero-based, so device lens 1 becomes
@@ -664,13 +664,13 @@ namespace NORVAVAN.IRCamera
                             // 获取温度范围列表。
                             OWBZUsbSDK.SensorT_Range[] sensorT_RangeArray = null;
                             ret = OWBZUsbSDK.GetSensorT_Range(HRest, ref sensorT_RangeArray);
-                            if (Sealed && (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || sensorT_RangeArray == null)) // 封装状态下出错返回
+                            if (Sealed && (ret != 200 || sensorT_RangeArray == null)) // 封装状态下出错返回
                             {
                                 ErrorCode = ret;
                                 return false;
                             }
 
-                            if (ret == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && sensorT_RangeArray != null)
+                            if (ret == 200 && sensorT_RangeArray != null)
                             {
                                 FullTemperatureRanges = new NORVAVANTemperatureRange[sensorT_RangeArray.Length - 1];
                                 for (int i = 1; i < sensorT_RangeArray.Length; i++)
@@ -684,13 +684,13 @@ namespace NORVAVAN.IRCamera
                                 // 获取镜头温度范围映射对照表。
                                 OWBZUsbSDK.SensorLUT[] sensorLUTs = null;
                                 ret = OWBZUsbSDK.GetSensorLUTs(HRest, ref sensorLUTs);
-                                if (Sealed && (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || sensorLUTs == null)) // 封装状态下出错返回
+                                if (Sealed && (ret != 200 || sensorLUTs == null)) // 封装状态下出错返回
                                 {
                                     ErrorCode = ret;
                                     return false;
                                 }
 
-                                if (ret == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && sensorLUTs != null)
+                                if (ret == 200 && sensorLUTs != null)
                                 {
                                     LensTemperatureRangesMap.Clear();
                                     // Builds the lens-to-range map from the device list,
@@ -710,13 +710,13 @@ namespace NORVAVAN.IRCamera
                                     // 获取镜头与温度范围配置。
                                     OWBZUsbSDK.SensorJConfig sensorJConfig = null;
                                     ret = OWBZUsbSDK.GetSensorJConfig(HRest, ref sensorJConfig);
-                                    if (Sealed && (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || sensorJConfig == null)) // 封装状态下出错返回
+                                    if (Sealed && (ret != 200 || sensorJConfig == null)) // 封装状态下出错返回
                                     {
                                         ErrorCode = ret;
                                         return false;
                                     }
 
-                                    if (ret == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && sensorJConfig != null)
+                                    if (ret == 200 && sensorJConfig != null)
                                     {
                                         // If the selected lens has no entry in the map, the device
                                         // is first reset to lens 1 and range 1.
@@ -726,7 +726,7 @@ namespace NORVAVAN.IRCamera
                                             config.Selected_Lens = 1;
                                             config.Selected_T_Range = 1;
                                             ret = OWBZUsbSDK.PutSensorJConfig(HRest, config);
-                                            if (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                                            if (ret != 200)
                                             {
                                                 ErrorCode = ret;
                                                 return false;
@@ -758,7 +758,7 @@ namespace NORVAVAN.IRCamera
                                             OWBZUsbSDK.SensorJConfig_Selected_T_Range config = new OWBZUsbSDK.SensorJConfig_Selected_T_Range();
                                             config.Selected_T_Range = temperatureRangeIndices[0] + 1;
                                             ret = OWBZUsbSDK.PutSensorJConfig(HRest, config);
-                                            if (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                                            if (ret != 200)
                                             {
                                                 ErrorCode = ret;
                                                 return false;
@@ -775,7 +775,7 @@ namespace NORVAVAN.IRCamera
                         // 获取镜像状态。
                         OWBZUsbSDK.SensorMirror mirror = null;
                         ret = OWBZUsbSDK.GetSensorMirror(HRest, ref mirror);
-                        if (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                        if (ret != 200)
                         {
                             ErrorCode = ret;
                             return false;
@@ -874,7 +874,7 @@ namespace NORVAVAN.IRCamera
                 }
 
                 // 获取实际图像数据。
-                if (OWBZUsbSDK.GetFrame(HRest, GBuffer, (uint) GSize) == OWBZUsbSDK.ZUSB_FRAME_OK)
+                if (OWBZUsbSDK.GetFrame(HRest, GBuffer, (uint) GSize) == 0)
                 {
                     values = new ushort[Width, Height];
 
@@ -922,7 +922,7 @@ namespace NORVAVAN.IRCamera
             lock (CameraLock)
             {
                 int ret = OWBZUsbSDK.PostAdminReboot(HRest);
-                if (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (ret != 200)
                 {
                     ErrorCode = ret;
                     return false;
@@ -962,7 +962,7 @@ namespace NORVAVAN.IRCamera
             lock (CameraLock)
             {
                 value = 0;
-                if (OWBZUsbSDK.GetAdminMaxFPS(HRest, ref value) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.GetAdminMaxFPS(HRest, ref value) == 200)
                 {
                     return true;
                 }
@@ -1023,7 +1023,7 @@ namespace NORVAVAN.IRCamera
             {
                 // If the query fails, value remains true (sealed).
                 value = true;
-                if (OWBZUsbSDK.GetAdminSealed(HRest, ref value) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.GetAdminSealed(HRest, ref value) == 200)
                 {
                     return true;
                 }
@@ -1037,7 +1037,7 @@ namespace NORVAVAN.IRCamera
             {
                 OWBZUsbSDK.AdminSeal adminSeal = new OWBZUsbSDK.AdminSeal();
                 adminSeal.Seal_Date = sealDate;
-                if (OWBZUsbSDK.PostAdminSeal(HRest, adminSeal) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.PostAdminSeal(HRest, adminSeal) == 200)
                 {
                     // 刷新相机基本信息。
                     RefreshCameraInfo();
@@ -1051,7 +1051,7 @@ namespace NORVAVAN.IRCamera
         {
             lock (CameraLock)
             {
-                if (OWBZUsbSDK.PostAdminUnseal(HRest) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.PostAdminUnseal(HRest) == 200)
                 {
                     // 刷新相机基本信息。
                     RefreshCameraInfo();
@@ -1072,7 +1072,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD1 = "fb";
 
                 OWBZUsbSDK.SensorData sensorData = new OWBZUsbSDK.SensorData();
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200)
                 {
                     return false;
                 }
@@ -1101,7 +1101,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD1 = "f8";
 
                 OWBZUsbSDK.SensorData sensorData = new OWBZUsbSDK.SensorData();
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200)
                 {
                     return false;
                 }
@@ -1128,7 +1128,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD1 = "f9";
 
                 OWBZUsbSDK.SensorData sensorData = new OWBZUsbSDK.SensorData();
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200)
                 {
                     return false;
                 }
@@ -1155,7 +1155,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD1 = "fe";
 
                 OWBZUsbSDK.SensorData sensorData = new OWBZUsbSDK.SensorData();
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200)
                 {
                     return false;
                 }
@@ -1182,7 +1182,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD1 = "fc";
 
                 OWBZUsbSDK.SensorData sensorData = new OWBZUsbSDK.SensorData();
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200)
                 {
                     return false;
                 }
@@ -1209,7 +1209,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD1 = "f7";
 
                 OWBZUsbSDK.SensorData sensorData = new OWBZUsbSDK.SensorData();
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200)
                 {
                     return false;
                 }
@@ -1243,7 +1243,7 @@ namespace NORVAVAN.IRCamera
                 device_ID.Device_ID = cameraID;
                 device_ID.Create_Date = createDate;
 
-                if (OWBZUsbSDK.PutAdminDevice_ID(HRest, device_ID) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.PutAdminDevice_ID(HRest, device_ID) == 200)
                 {
                     // 刷新相机基本信息。
                     RefreshCameraInfo();
@@ -1279,7 +1279,7 @@ namespace NORVAVAN.IRCamera
                 hsi.Device_Tag2 = cameraInfo.CameraTag2;
                 hsi.Max_FPS = cameraInfo.MaxFrameRate;
                 hsi.Modify_Date = cameraInfo.ModifyDate;
-                if (OWBZUsbSDK.PutAdminHSI(HRest, hsi) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.PutAdminHSI(HRest, hsi) != 200)
                 {
                     return false;
                 }
@@ -1292,7 +1292,7 @@ namespace NORVAVAN.IRCamera
                     temperatureRanges[i + 1].High = cameraInfo.TemperatureRanges[i].RangeMax - 273.15f;
                     temperatureRanges[i + 1].Low = cameraInfo.TemperatureRanges[i].RangeMin - 273.15f;
                 }
-                if (OWBZUsbSDK.PutSensorT_Range(HRest, temperatureRanges) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.PutSensorT_Range(HRest, temperatureRanges) != 200)
                 {
                     return false;
                 }
@@ -1304,7 +1304,7 @@ namespace NORVAVAN.IRCamera
                     lenses[i + 1] = new OWBZUsbSDK.SensorLens();
                     lenses[i + 1].Model = cameraInfo.Lens[i].Model;
                 }
-                if (OWBZUsbSDK.PutSensorLens(HRest, lenses) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.PutSensorLens(HRest, lenses) != 200)
                 {
                     return false;
                 }
@@ -1351,7 +1351,7 @@ namespace NORVAVAN.IRCamera
                         }
                     }
                 }
-                if (OWBZUsbSDK.PutSensorLUTs(HRest, luts) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.PutSensorLUTs(HRest, luts) != 200)
                 {
                     return false;
                 }
@@ -1360,7 +1360,7 @@ namespace NORVAVAN.IRCamera
                 OWBZUsbSDK.SensorJConfig config = new OWBZUsbSDK.SensorJConfig();
                 config.Selected_Lens = 1;
                 config.Selected_T_Range = 1;
-                if (OWBZUsbSDK.PutSensorJConfig(HRest, config) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.PutSensorJConfig(HRest, config) != 200)
                 {
                     return false;
                 }
@@ -1373,7 +1373,7 @@ namespace NORVAVAN.IRCamera
                 // The model and series strings are sent as 32 bytes and the sensor series as 16
                 // bytes, hex-encoded. The same command object is reused for each step.
                 command.Data = NORVAVANString.BytesToHexString(NORVAVANString.StringToBytes(cameraInfo.TempCoreModel, 32, Encoding.UTF8), "x2", string.Empty);
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -1382,7 +1382,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD0 = "a0";
                 command.CMD1 = "78";
                 command.Data = NORVAVANString.BytesToHexString(NORVAVANString.StringToBytes(cameraInfo.TempCoreSeriesNo, 32, Encoding.UTF8), "x2", string.Empty);
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -1391,7 +1391,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD0 = "a0";
                 command.CMD1 = "77";
                 command.Data = NORVAVANString.BytesToHexString(NORVAVANString.StringToBytes(cameraInfo.TempSensorSeriesNo, 16, Encoding.UTF8), "x2", string.Empty);
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -1407,7 +1407,7 @@ namespace NORVAVAN.IRCamera
                 {
                     command.Data = "0000";
                 }
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -1417,7 +1417,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD1 = "6f";
                 // Writing null data sends the commit command with no payload.
                 command.Data = null;
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -1470,7 +1470,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD0 = "a0";
                 command.CMD1 = "4a";
                 command.Data = NORVAVANString.BytesToHexString(tag, "x2", string.Empty);
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -1505,7 +1505,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD0 = "a0";
                 command.CMD1 = "c9";
                 command.Data = null;
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -1516,7 +1516,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD0 = "75";
                 command.CMD1 = "e0";
                 command.Data = null;
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -1535,7 +1535,7 @@ namespace NORVAVAN.IRCamera
                     command.CMD0 = "75";
                     command.CMD1 = "e1";
                     command.Data = null;
-                    if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                    if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                     {
                         return false;
                     }
@@ -1551,7 +1551,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD0 = "75";
                 command.CMD1 = "e2";
                 command.Data = null;
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -1658,7 +1658,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD0 = "75";
                 command.CMD1 = "c0";
                 command.Data = null;
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -1671,7 +1671,7 @@ namespace NORVAVAN.IRCamera
                     command.CMD0 = "75";
                     command.CMD1 = "c7";
                     command.Data = NORVAVANString.BytesToHexString(page, "x2", string.Empty);
-                    if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                    if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                     {
                         return false;
                     }
@@ -1681,7 +1681,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD0 = "75";
                 command.CMD1 = "c8";
                 command.Data = null;
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -1690,7 +1690,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD0 = "a0";
                 command.CMD1 = "49";
                 command.Data = null;
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -1714,7 +1714,7 @@ namespace NORVAVAN.IRCamera
                 OWBZUsbSDK.SensorData sensorData = new OWBZUsbSDK.SensorData();
                 command.CMD0 = "a0";
                 command.CMD1 = "f4";
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == 200 && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
                 {
                     byte[] data = NORVAVANString.HexStringToBytes(sensorData.Data, string.Empty);
                     if (data.Length != 2)
@@ -1762,7 +1762,7 @@ namespace NORVAVAN.IRCamera
                 OWBZUsbSDK.SensorData sensorData = new OWBZUsbSDK.SensorData();
                 command.CMD0 = "a0";
                 command.CMD1 = "ea";
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == 200 && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
                 {
                     byte[] data = NORVAVANString.HexStringToBytes(sensorData.Data, string.Empty);
                     if (data.Length != 2)
@@ -1793,7 +1793,7 @@ namespace NORVAVAN.IRCamera
                 {
                     command.Data = "0000";
                 }
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -1804,7 +1804,7 @@ namespace NORVAVAN.IRCamera
         
         public override bool PreNUC()
         {
-            int ret = OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK;
+            int ret = 200;
             OWBZUsbSDK.SensorCommand__Timeout command = new OWBZUsbSDK.SensorCommand__Timeout();
             OWBZUsbSDK.SensorData sensorData = new OWBZUsbSDK.SensorData();
             command.CMD0 = "a0";
@@ -1816,7 +1816,7 @@ namespace NORVAVAN.IRCamera
             {
                 ret = OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData);
             }
-            if (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+            if (ret != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
             {
                 return false;
             }
@@ -1835,7 +1835,7 @@ namespace NORVAVAN.IRCamera
                 command.Data = "00f2";
                 // This command is given a 60-second timeout.
                 command.Timeout = 60;
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -1853,7 +1853,7 @@ namespace NORVAVAN.IRCamera
                 OWBZUsbSDK.SensorData sensorData = new OWBZUsbSDK.SensorData();
                 command.CMD0 = "a0";
                 command.CMD1 = "e0";
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == 200 && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
                 {
                     byte[] data = NORVAVANString.HexStringToBytes(sensorData.Data, string.Empty);
                     if (data.Length != 2)
@@ -1893,7 +1893,7 @@ namespace NORVAVAN.IRCamera
                         command.Data = "00ff";
                         break;
                 }
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -1918,7 +1918,7 @@ namespace NORVAVAN.IRCamera
                 // The reply is 8 bytes: FID and VSK as big-endian 16-bit values, Gain in one byte,
                 // then INT as a big-endian value at offset 5.
                 command.Data = string.Concat(lensIndex.ToString("x2"), temperatureRangeIndex.ToString("x2"));
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == 200 && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
                 {
                     byte[] data = NORVAVANString.HexStringToBytes(sensorData.Data, string.Empty);
                     if (data.Length != 8)
@@ -1946,7 +1946,7 @@ namespace NORVAVAN.IRCamera
                 OWBZUsbSDK.SensorData sensorData = new OWBZUsbSDK.SensorData();
                 command.CMD0 = "a0";
                 command.CMD1 = "e6";
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == 200 && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
                 {
                     byte[] data = NORVAVANString.HexStringToBytes(sensorData.Data, string.Empty);
                     if (data.Length != 2)
@@ -1969,7 +1969,7 @@ namespace NORVAVAN.IRCamera
                 OWBZUsbSDK.SensorData sensorData = new OWBZUsbSDK.SensorData();
                 command.CMD0 = "a0";
                 command.CMD1 = "e7";
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == 200 && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
                 {
                     byte[] data = NORVAVANString.HexStringToBytes(sensorData.Data, string.Empty);
                     if (data.Length != 2)
@@ -1992,7 +1992,7 @@ namespace NORVAVAN.IRCamera
                 OWBZUsbSDK.SensorData sensorData = new OWBZUsbSDK.SensorData();
                 command.CMD0 = "a0";
                 command.CMD1 = "e8";
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == 200 && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
                 {
                     byte[] data = NORVAVANString.HexStringToBytes(sensorData.Data, string.Empty);
                     if (data.Length != 2)
@@ -2015,7 +2015,7 @@ namespace NORVAVAN.IRCamera
                 OWBZUsbSDK.SensorData sensorData = new OWBZUsbSDK.SensorData();
                 command.CMD0 = "a0";
                 command.CMD1 = "e9";
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == 200 && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
                 {
                     byte[] data = NORVAVANString.HexStringToBytes(sensorData.Data, string.Empty);
                     if (data.Length != 2)
@@ -2039,11 +2039,11 @@ namespace NORVAVAN.IRCamera
                 int lutIndex = 0;
                 
                 int ret = OWBZUsbSDK.GetSensorCurrentLUTIndex(HRest, ref lutIndex);
-                if (ret != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (ret != 200)
                 {
                     // A 404 here means the camera has no current table. When empty tables are
                     // allowed, this returns success with empty arrays.
-                    if (allowEmptyLUT && ret == OWBZUsbSDK.WELTEZA_DSSP_HTTP_NOT_FOUND)
+                    if (allowEmptyLUT && ret == 404)
                     {
                         return true;
                     }
@@ -2051,7 +2051,7 @@ namespace NORVAVAN.IRCamera
                 }
 
                 OWBZUsbSDK.SensorLUTItem[] lutItems = null;
-                if (OWBZUsbSDK.GetSensorLUTTable(HRest, lutIndex, ref lutItems) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.GetSensorLUTTable(HRest, lutIndex, ref lutItems) != 200)
                 {
                     return false;
                 }
@@ -2082,7 +2082,7 @@ namespace NORVAVAN.IRCamera
 
                 OWBZUsbSDK.SensorLUTItem[] lut = null;
                 // The device numbers its tables from 1, so index 0 asks for table 1.
-                if (OWBZUsbSDK.GetSensorLUTTable(HRest, index + 1, ref lut) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.GetSensorLUTTable(HRest, index + 1, ref lut) != 200)
                 {
                     return false;
                 }
@@ -2118,7 +2118,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD0 = "a0";
                 command.CMD1 = "f3";
                 command.Data = string.Concat(lensIndex.ToString("x2"), temperatureRangeIndex.ToString("x2"));
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == 200 && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
                 {
                     byte[] data = NORVAVANString.HexStringToBytes(sensorData.Data, string.Empty);
                     if (data.Length != 256)
@@ -2171,7 +2171,7 @@ namespace NORVAVAN.IRCamera
             lock (CameraLock)
             {
                 OWBZUsbSDK.SensorLUT[] sensorLUTs = null;
-                if (OWBZUsbSDK.GetSensorLUTs(HRest, ref sensorLUTs) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.GetSensorLUTs(HRest, ref sensorLUTs) != 200)
                 {
                     return false;
                 }
@@ -2209,8 +2209,8 @@ namespace NORVAVAN.IRCamera
 
                 // The LUT table is written first and the selection re-applied after it. If either
                 // step fails, the core tag is not written.
-                if (OWBZUsbSDK.PutSensorLUTTable(HRest, lutIndex, lut) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK ||
-                    OWBZUsbSDK.PutSensorJConfig(HRest, jConfig) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.PutSensorLUTTable(HRest, lutIndex, lut) != 200 ||
+                    OWBZUsbSDK.PutSensorJConfig(HRest, jConfig) != 200)
                 {
                     return false;
                 }
@@ -2270,7 +2270,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD0 = "a0";
                 command.CMD1 = "72";
                 command.Data = NORVAVANString.BytesToHexString(tag, "x2", string.Empty);
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -2320,7 +2320,7 @@ namespace NORVAVAN.IRCamera
         private void RefreshCameraInfo()
         {
             OWBZUsbSDK.AdminInfo adminInfo = null;
-            if (OWBZUsbSDK.GetAdminInfo(HRest, ref adminInfo) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+            if (OWBZUsbSDK.GetAdminInfo(HRest, ref adminInfo) == 200)
             {
                 CreateDate = adminInfo.Create_Date;
                 Firmware = adminInfo.Device_FW.Name;
@@ -2373,7 +2373,7 @@ namespace NORVAVAN.IRCamera
                 
                 // 获取镜头列表。
                 OWBZUsbSDK.SensorLens[] sensorLensArray = null;
-                if (OWBZUsbSDK.GetSensorLens(HRest, ref sensorLensArray) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && sensorLensArray != null)
+                if (OWBZUsbSDK.GetSensorLens(HRest, ref sensorLensArray) == 200 && sensorLensArray != null)
                 {
                     Lens = new string[sensorLensArray.Length - 1];
                     for (int i = 1; i < sensorLensArray.Length; i++)
@@ -2383,7 +2383,7 @@ namespace NORVAVAN.IRCamera
 
                     // 获取温度范围列表。
                     OWBZUsbSDK.SensorT_Range[] sensorT_RangeArray = null;
-                    if (OWBZUsbSDK.GetSensorT_Range(HRest, ref sensorT_RangeArray) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && sensorT_RangeArray != null)
+                    if (OWBZUsbSDK.GetSensorT_Range(HRest, ref sensorT_RangeArray) == 200 && sensorT_RangeArray != null)
                     {
                         FullTemperatureRanges = new NORVAVANTemperatureRange[sensorT_RangeArray.Length - 1];
                         for (int i = 1; i < sensorT_RangeArray.Length; i++)
@@ -2396,7 +2396,7 @@ namespace NORVAVAN.IRCamera
 
                         // 获取镜头温度范围映射对照表。
                         OWBZUsbSDK.SensorLUT[] sensorLUTs = null;
-                        if (OWBZUsbSDK.GetSensorLUTs(HRest, ref sensorLUTs) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && sensorLUTs != null)
+                        if (OWBZUsbSDK.GetSensorLUTs(HRest, ref sensorLUTs) == 200 && sensorLUTs != null)
                         {
                             LensTemperatureRangesMap.Clear();
                             for (int i = 1; i < sensorLUTs.Length; i++)
@@ -2412,7 +2412,7 @@ namespace NORVAVAN.IRCamera
 
                             // 获取镜头与温度范围配置。
                             OWBZUsbSDK.SensorJConfig sensorJConfig = null;
-                            if (OWBZUsbSDK.GetSensorJConfig(HRest, ref sensorJConfig) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && sensorJConfig != null)
+                            if (OWBZUsbSDK.GetSensorJConfig(HRest, ref sensorJConfig) == 200 && sensorJConfig != null)
                             {
                                 LensIndexInner = sensorJConfig.Selected_Lens - 1;
                                 FullTemperatureRangeIndex = sensorJConfig.Selected_T_Range - 1;
@@ -2434,7 +2434,7 @@ namespace NORVAVAN.IRCamera
                                     config.Selected_T_Range = temperatureRangeIndices[0] + 1;
                                     // If the device refuses the change, the previous indices stay,
                                     // even though the range is not allowed for this lens.
-                                    if (OWBZUsbSDK.PutSensorJConfig(HRest, config) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                                    if (OWBZUsbSDK.PutSensorJConfig(HRest, config) == 200)
                                     {
                                         FullTemperatureRangeIndex = temperatureRangeIndices[0];
                                         TemperatureRangeIndexInner = 0;
@@ -2461,7 +2461,7 @@ namespace NORVAVAN.IRCamera
                 OWBZUsbSDK.SensorData sensorData = new OWBZUsbSDK.SensorData();
                 command.CMD0 = "a0";
                 command.CMD1 = "e1";
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == 200 && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
                 {
                     byte[] data = NORVAVANString.HexStringToBytes(sensorData.Data, string.Empty);
                     if (data.Length != 2)
@@ -2496,7 +2496,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD0 = "a0";
                 command.CMD1 = "e2";
                 command.Data = string.Concat(lensIndex.ToString("x2"), temperatureRangeIndex.ToString("x2"));
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) == 200 && NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] == 0)
                 {
                     byte[] data = NORVAVANString.HexStringToBytes(sensorData.Data, string.Empty);
                     if (data.Length != 4)
@@ -2552,7 +2552,7 @@ namespace NORVAVAN.IRCamera
                     baseTemperature[1] = (byte)((value - (int)value) * 256);
                 }
                 command.Data = NORVAVANString.BytesToHexString(baseTemperature, "x2", string.Empty);
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -2578,7 +2578,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD0 = "a0";
                 command.CMD1 = "62";
                 command.Data = string.Concat(lensIndex.ToString("x2"), temperatureRangeIndex.ToString("x2"), "0000");
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -2590,7 +2590,7 @@ namespace NORVAVAN.IRCamera
                 // timeout.
                 timedCommand.Data = string.Concat("00f0", lensIndex.ToString("x2"), temperatureRangeIndex.ToString("x2"));
                 timedCommand.Timeout = 60;
-                if (OWBZUsbSDK.PostSensorCommand(HRest, timedCommand, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, timedCommand, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -2673,7 +2673,7 @@ namespace NORVAVAN.IRCamera
                 command.CMD0 = "a0";
                 command.CMD1 = "ca";
                 command.Data = null;
-                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
+                if (OWBZUsbSDK.PostSensorCommand(HRest, command, ref sensorData) != 200 || NORVAVANString.HexStringToBytes(sensorData.Status, string.Empty)[0] != 0)
                 {
                     return false;
                 }
@@ -2734,7 +2734,7 @@ namespace NORVAVAN.IRCamera
                 if (hRest != IntPtr.Zero) // 连接成功。
                 {
                     value = true;
-                    if (OWBZUsbSDK.GetAdminSealed(hRest, ref value) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                    if (OWBZUsbSDK.GetAdminSealed(hRest, ref value) == 200)
                     {
                         return true;
                     }
@@ -2760,7 +2760,7 @@ namespace NORVAVAN.IRCamera
         {
             lock (CameraLock)
             {
-                if (OWBZUsbSDK.PutAdminHDMI(HRest, value) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.PutAdminHDMI(HRest, value) == 200)
                     return true;
 
                 return false;
@@ -2774,7 +2774,7 @@ namespace NORVAVAN.IRCamera
             {
                 value = true;
 
-                if (OWBZUsbSDK.GetAdminHDMI(HRest, ref value) == OWBZUsbSDK.WELTEZA_DSSP_HTTP_OK)
+                if (OWBZUsbSDK.GetAdminHDMI(HRest, ref value) == 200)
                 {
                     return true;
                 }
