@@ -744,7 +744,7 @@ namespace NORVAVAN.IRCamera
 
                 // The native buffer is read row by row. The array is indexed [x, y], so values[i,
                 // j] is column i of row j.
-                UInt16* p = (UInt16*)buffer.buf_ptr;
+                UInt16* p = (UInt16*)(IntPtr)buffer.buf_ptr;
                 Int32 k = 0;
                 for (Int32 j = 0; j < h; j++)
                 {
